@@ -99,7 +99,7 @@ namespace RenewKnife.Game.Audio
             source.Play();
         }
 
-        public static void SetLoop(string group, float volume, float pitch)
+        public static void SetLoop(string group, float volume, float pitch = 1f)
         {
             if (string.IsNullOrEmpty(group)) return;
             Init();

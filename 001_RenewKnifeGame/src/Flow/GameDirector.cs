@@ -295,8 +295,8 @@ namespace RenewKnife.Game.Flow
                     CurrentKnife = null;
                     // Summary reason : broken > early > day full
                     LastDayEndReason =
-                        Profile.Day != null && Profile.Day.Cuts >= 3 ? DayEndReason.Broken :
-                        m_EndedEarly ? DayEndReason.EndEarly : DayEndReason.DayFull;
+                        Profile.Day != null && Profile.Day.Cuts >= 3 ? DayEndReason.Cuts :
+                        m_EndedEarly ? DayEndReason.Early : DayEndReason.TimeUp;
                     break;
             }
             Save();                       // auto save on transition
@@ -360,8 +360,8 @@ namespace RenewKnife.Game.Flow
             // Each run gets a freshly seeded generator for offers, stages and auctions.
             m_Rng = new System.Random(Environment.TickCount);
             m_LastTimeOfDay = -1f;
-            SelectedCleaningTool = ValidCleaningTool(CleaningTool.Sponge);
-            SelectedStone = ValidStone(StoneKind.CeramicCoarse);
+            SelectedCleaningTool = ValidCleaningTool(CleaningTool.WaterBrush);
+            SelectedStone = ValidStone(StoneKind.Coarse240);
             
             if (Bench != null && Profile.Tools != null)
                 Bench.ShowTools(Profile.Tools);
@@ -527,9 +527,7 @@ namespace RenewKnife.Game.Flow
             // straight to sharpening.
             try { tasks = RepairModel.Tasks(k); }
             catch (Exception ex) { Debug.LogException(ex); return false; }
-            for (int i = 0; i < tasks.Count; i++)
-                if (tasks[i].Kind != RepairKind.None) return true;
-            return false;
+            return tasks.Count > 0;
         }
 
         public IReadOnlyList<string> SharpenBlockers
@@ -613,7 +611,7 @@ namespace RenewKnife.Game.Flow
             Save();
 
             if (Phase == GamePhase.Repair)
-                SelectRepairTask(RepairKind.ReplaceAngle, part);
+                SelectRepairTask(RepairKind.ReplacePart, part);
 
             RaiseRepairStateChanged();
             return true;
@@ -717,7 +715,7 @@ namespace RenewKnife.Game.Flow
             CutOccurred?.Invoke(outcome);
             // A broken outcome is not acted on here. Update moves to the summary on its next frame
             // while a work phase is current.
-            if (outcome == CutOutcome.Broken) m_PendingDayEnd = true;
+            if (outcome == CutOutcome.DayOver) m_PendingDayEnd = true;
         }
 
         /// <summary>

@@ -147,14 +147,14 @@ namespace RenewKnife.Game.KnifeModel
             {
                 if (Parts[i].Kind != kind) continue;
                 // For other kinds the index is ignored and the first match is returned.
-                if (kind != KnifePartKind.RivetLine || Parts[i].Index == index) return Parts[i];
+                if (kind != KnifePartKind.Rivet || Parts[i].Index == index) return Parts[i];
             }
             return null;
         }
 
         public Vector3 RivetPosition(int i)
         {
-            var part = FindPart(KnifePartKind.RivetLine, i);
+            var part = FindPart(KnifePartKind.Rivet, i);
             // A missing rivet gives Vector3.zero, which looks the same as a rivet at the origin.
             return part == null ? Vector3.zero : part.Center;
         }
@@ -162,7 +162,7 @@ namespace RenewKnife.Game.KnifeModel
         // リベット頭の点。指定した側の面（メッシュの Z 範囲の端）に置く。
         public Vector3 RivetHeadPoint(int i, BladeSide side)
         {
-            var part = FindPart(KnifePartKind.RivetLine, i);
+            var part = FindPart(KnifePartKind.Rivet, i);
             if (part == null || part.Mesh == null) return Vector3.zero;
             Bounds bounds = part.Mesh.bounds;
             // X and Y come from Center. Left takes the mesh's largest Z and the other side its

@@ -248,7 +248,7 @@ namespace RenewKnife.Game.UI
                 // Each event beyond FeedLines pushes out the oldest entry.
                 if (m_Feed.Count > FeedLines) m_Feed.RemoveAt(0);
 
-                if (e.Kind == AuctionEventKind.GaveUp) m_GaveUp.Add(e.Bidder);
+                if (e.Kind == AuctionEventKind.GiveUp) m_GaveUp.Add(e.Bidder);
 
                 changed = true;
 
@@ -405,7 +405,7 @@ namespace RenewKnife.Game.UI
 
                 switch (e.Kind)
                 {
-                    case AuctionEventKind.Line:
+                    case AuctionEventKind.Comment:
                         // Demo remarks are shown in italics without a speaker name.
                         if (e.TextKey == "auction.demo.good" || e.TextKey == "auction.demo.bad")
                             sb.Append("<i>").Append(text).Append("</i>");
@@ -413,16 +413,16 @@ namespace RenewKnife.Game.UI
                             sb.Append(who).Append(": ").Append(text);
                         break;
 
-                    case AuctionEventKind.GaveUp:
+                    case AuctionEventKind.GiveUp:
                         sb.Append(who).Append(" <color=").Append(muted).Append('>')
                           .Append(Loc.Get("ui.auction.giveup")).Append("</color>: <i>").Append(text).Append("</i>");
                         break;
 
-                    case AuctionEventKind.Walkaway:
+                    case AuctionEventKind.WinnerRemark:
                         sb.Append(who).Append(": <b><i>").Append(text).Append("</i></b>");
                         break;
 
-                    case AuctionEventKind.BidRaised:
+                    case AuctionEventKind.Bid:
                         sb.Append(who).Append(' ').Append(Loc.Format("ui.auction.bids", UIFormat.Money(e.Amount)));
                         break;
 

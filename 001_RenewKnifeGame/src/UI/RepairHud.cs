@@ -171,9 +171,9 @@ namespace RenewKnife.Game.UI
             for (int i = 0; i < tasks.Count; i++)
             {
                 RepairTask task = tasks[i];
-                // Sharpen tasks get no row and no number. Numbers count only visible rows, so
+                // Handle cleaning gets no row and no number. Numbers count only visible rows, so
                 // digit index 0 always maps to the row shown as 1.
-                if (task.Kind == RepairKind.Sharpen)
+                if (task.Kind == RepairKind.CleanHandle)
                 {
                     if (!task.Done)
                         laterPending = true;
@@ -200,7 +200,7 @@ namespace RenewKnife.Game.UI
 
                 // Buy and make buttons sit directly under their part's row. They are not in
                 // m_Rows, so digit keys never reach them.
-                if (task.Kind == RepairKind.Part && !task.Done && RepairModel.NeedsPart(knife, task.Part))
+                if (task.Kind == RepairKind.ReplacePart && !task.Done && RepairModel.NeedsPart(knife, task.Part))
                     BuildPartButtons(knife, profile, task.Part);
             }
 
@@ -223,9 +223,9 @@ namespace RenewKnife.Game.UI
                 bool allDone = true;
                 for (int i = 0; i < tasks.Count; i++)
                 {
-                    // Sharpen tasks are ignored here, matching the rows above, so every listed
+                    // Handle cleaning is ignored here, matching the rows above, so every listed
                     // task being done counts as all done.
-                    if (!tasks[i].Done && tasks[i].Kind != RepairKind.Sharpen)
+                    if (!tasks[i].Done && tasks[i].Kind != RepairKind.CleanHandle)
                         allDone = false;
                 }
                 UIKit.Label(m_TaskList, Loc.Get(allDone ? "ui.repair.alldone" : "ui.repair.canskip"), 21f,
@@ -326,7 +326,7 @@ namespace RenewKnife.Game.UI
                 return false;
 
             // Part tasks must also match the active part. Other kinds match on kind alone.
-            return task.Kind != RepairKind.Part || stage.ActivePart == task.Part;
+            return task.Kind != RepairKind.ReplacePart || stage.ActivePart == task.Part;
         }
 
         private string SelectionId()
@@ -426,7 +426,7 @@ namespace RenewKnife.Game.UI
             string text;
             switch (task.Kind)
             {
-                case RepairKind.Pivot:
+                case RepairKind.FreeMechanism:
                     // On an automatic knife with its button missing, the pivot row shows only the
                     // button-first warning, with no tool or open state.
                     if (knife.Definition.Automatic && knife.IsPartMissing(KnifePartKind.Button))
@@ -438,19 +438,19 @@ namespace RenewKnife.Game.UI
                         text = text + " · " + Loc.Format("ui.repair.state.open", new object[] { UIFormat.Percent01(RepairModel.Open01(knife)) });
                     return text;
 
-                case RepairKind.Rivets:
+                case RepairKind.TightenRivets:
                     text = ToolText(ShopItemId.Hammer, profile, warn);
                     if (!task.Done)
                         text = text + " · " + Loc.Format("ui.repair.state.loose", new object[] { UIFormat.Percent01(knife.MaxRivetLooseness()) });
                     return text;
 
-                case RepairKind.Crack:
-                    text = ToolText(ShopItemId.GlueKit, profile, warn);
+                case RepairKind.GlueCrack:
+                    text = ToolText(ShopItemId.RivetKit, profile, warn);
                     if (!task.Done)
                         text = text + " · " + Loc.Format("ui.repair.state.glued", new object[] { UIFormat.Percent01(knife.CrackGlued) });
                     return text;
 
-                case RepairKind.Tip:
+                case RepairKind.StraightenTip:
                     if (knife.TipSnapped)
                         return Warn(Loc.Get("ui.repair.state.snapped"), warn);
                     text = ToolText(ShopItemId.Hammer, profile, warn);
@@ -458,7 +458,7 @@ namespace RenewKnife.Game.UI
                         text = text + " · " + Loc.Format("ui.repair.state.bend", new object[] { UIFormat.Dec(Mathf.Abs(RepairModel.TipBendDegrees(knife)), 1) });
                     return text;
 
-                case RepairKind.Part:
+                case RepairKind.ReplacePart:
                     PartState part = knife.GetPart(task.Part);
                     // Parts that need a choice, or that are acquired but not yet fitted, show a
                     // short note. Fit quality is shown only once fitted.
@@ -642,8 +642,8 @@ namespace RenewKnife.Game.UI
             {
                 // A Part title names the active part. With no part it falls back to the generic
                 // Part label.
-                if (kind.Value == RepairKind.Part && stage.ActivePart != KnifePartKind.None)
-                    title = Loc.Format(CoreKeys.RepairTaskLabel(RepairKind.Part), new object[] { Loc.Get(CoreKeys.PartName(stage.ActivePart)) });
+                if (kind.Value == RepairKind.ReplacePart && stage.ActivePart != KnifePartKind.None)
+                    title = Loc.Format(CoreKeys.RepairTaskLabel(RepairKind.ReplacePart), new object[] { Loc.Get(CoreKeys.PartName(stage.ActivePart)) });
                 else
                     title = Loc.Get(CoreKeys.RepairTaskLabel(kind.Value));
             }
@@ -664,7 +664,7 @@ namespace RenewKnife.Game.UI
             SetText(m_HowTo, howTo);
 
             // The force gauge is shown only for Pivot, Rivets and Tip.
-            bool showGauge = kind.HasValue && (kind.Value == RepairKind.Pivot || kind.Value == RepairKind.Rivets || kind.Value == RepairKind.Tip);
+            bool showGauge = kind.HasValue && (kind.Value == RepairKind.FreeMechanism || kind.Value == RepairKind.TightenRivets || kind.Value == RepairKind.StraightenTip);
             if (m_GaugeRow.gameObject.activeSelf != showGauge)
                 m_GaugeRow.gameObject.SetActive(showGauge);
 
@@ -692,12 +692,12 @@ namespace RenewKnife.Game.UI
             {
                 switch (kind.Value)
                 {
-                    case RepairKind.Pivot:
+                    case RepairKind.FreeMechanism:
                         readout = Loc.Format("ui.repair.read.open", new object[] { UIFormat.Percent01(RepairModel.Open01(knife)) })
                             + "   ·   " + Loc.Format("ui.repair.read.oil", new object[] { UIFormat.Percent01(knife.PivotOil) });
                         break;
 
-                    case RepairKind.Rivets:
+                    case RepairKind.TightenRivets:
                         int rivet = stage.ActiveRivet;
                         int rivetCount = knife.RivetLooseness != null ? knife.RivetLooseness.Length : 0;
                         // ActiveRivet is zero-based and range-checked. Index 0 of 4 rivets reads
@@ -708,7 +708,7 @@ namespace RenewKnife.Game.UI
                             readout = Loc.Get("ui.repair.read.aimrivet");
                         break;
 
-                    case RepairKind.Tip:
+                    case RepairKind.StraightenTip:
                         if (knife.TipSnapped)
                         {
                             readout = Loc.Get("ui.repair.state.snapped");
@@ -724,11 +724,11 @@ namespace RenewKnife.Game.UI
                             readout = Loc.Format("ui.repair.read.tip", new object[] { UIFormat.Dec(Mathf.Abs(bend), 1), Loc.Get(bend > 0f ? "ui.repair.side.left" : "ui.repair.side.right"), UIFormat.Dec(tolerance, 1) });
                         break;
 
-                    case RepairKind.Crack:
+                    case RepairKind.GlueCrack:
                         readout = Loc.Format("ui.repair.read.glue", new object[] { UIFormat.Percent01(knife.CrackGlued) });
                         break;
 
-                    case RepairKind.Part:
+                    case RepairKind.ReplacePart:
                         readout = Loc.Format("ui.repair.read.seat", new object[] { UIFormat.Percent01(stage.PartSeating01) });
                         break;
                 }

@@ -18,8 +18,8 @@ namespace RenewKnife.Game.UI
         {
             // With no label key the enum name is shown as it stands.
             if (string.IsNullOrEmpty(t.LabelKey)) return t.Kind.ToString();
-            // Only rivet jobs tied to a real part get the part name substituted into the label.
-            if (t.Kind == RepairKind.Rivet && t.Part != KnifePartKind.None)
+            // Only part jobs tied to a real part get the part name substituted into the label.
+            if (t.Kind == RepairKind.ReplacePart && t.Part != KnifePartKind.None)
                 return Loc.Format(t.LabelKey, Loc.Get(CoreKeys.PartName(t.Part)));
             return Loc.Get(t.LabelKey);
         }
@@ -29,13 +29,13 @@ namespace RenewKnife.Game.UI
         {
             switch (kind)
             {
-                case RepairKind.Polish:     return ShopItemId.MetalPolish;
-                case RepairKind.FixHandle:  return ShopItemId.Glue;
-                case RepairKind.Silicone:   return ShopItemId.Glue;
-                case RepairKind.Rust:       return ShopItemId.RustRemover;
-                // Only wax grime needs a tool. Any other grime, or a null knife, is cleaned by
+                case RepairKind.FreeMechanism: return ShopItemId.Oil;
+                case RepairKind.TightenRivets: return ShopItemId.Hammer;
+                case RepairKind.StraightenTip: return ShopItemId.Hammer;
+                case RepairKind.GlueCrack:     return ShopItemId.RivetKit;
+                // Only grease needs a tool. Any other grime, or a null knife, is cleaned by
                 // hand.
-                case RepairKind.Handle:     return k != null && k.HandleGrime == HandleGrimeKind.Wax ? ShopItemId.WaxRemover : (ShopItemId?)null;
+                case RepairKind.CleanHandle:   return k != null && k.HandleGrime == HandleGrimeKind.Grease ? ShopItemId.Spirit : (ShopItemId?)null;
                 default:                    return null;
             }
         }
@@ -96,8 +96,8 @@ namespace RenewKnife.Game.UI
                     var t = tasks[i];
                     if (t.Done) continue;
                     ShopItemId? tool = ToolFor(t.Kind, k);
-                    // Per-part jobs that need a part call for the scale.
-                    if (t.Kind == RepairKind.Rivet && RepairModel.NeedsPart(k, t.Part)) tool = ShopItemId.Scale;
+                    // Per-part jobs that need a part call for the file.
+                    if (t.Kind == RepairKind.ReplacePart && RepairModel.NeedsPart(k, t.Part)) tool = ShopItemId.File;
                     // Later knives never overwrite a tool's entry, so the name kept comes from the
                     // first knife in inventory order that needs it.
                     if (tool == null || Owns(p, tool.Value) || dict.ContainsKey(tool.Value)) continue;

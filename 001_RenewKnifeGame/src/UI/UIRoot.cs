@@ -237,7 +237,7 @@ namespace RenewKnife.Game.UI
 
         public void OpenPause()
         {
-            if (Director == null || Director.Phase == GamePhase.None) return;
+            if (Director == null || Director.Phase == GamePhase.MainMenu) return;
             Director.SetPaused(true);
             OpenModal(m_Pause);
         }
@@ -269,8 +269,8 @@ namespace RenewKnife.Game.UI
             }
             if (m_Active != null && m_Active.HandleEscape()) return;
             // With no modal open and the screen not consuming Esc, Esc opens pause, except in
-            // phase None.
-            if (Director != null && Director.Phase != GamePhase.None) OpenPause();
+            // the main menu.
+            if (Director != null && Director.Phase != GamePhase.MainMenu) OpenPause();
         }
 
         private void BuildToast()
@@ -313,7 +313,7 @@ namespace RenewKnife.Game.UI
         {
             switch (outcome)
             {
-                case CutOutcome.GloveSaved: ShowToast(Loc.Get("ui.cut.glove"), 4f); break;
+                case CutOutcome.ForgivenByGlove: ShowToast(Loc.Get("ui.cut.glove"), 4f); break;
                 case CutOutcome.Bandaged: ShowToast(Loc.Get("ui.cut.bandaged"), 5f, true); break;
                 case CutOutcome.DayOver: ShowToast(Loc.Get("ui.cut.dayover"), 5f, true); break;
             }

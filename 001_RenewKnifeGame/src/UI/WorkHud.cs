@@ -412,7 +412,7 @@ namespace RenewKnife.Game.UI
             m_Glove = null;
             // The glove label exists only when gloves are owned. m_Glove stays null otherwise, and
             // SetText tolerates that.
-            if (Profile.Tools != null && Profile.Tools.Has(ShopItemId.Gloves))
+            if (Profile.Tools != null && Profile.Tools.Has(ShopItemId.LeatherGlove))
             {
                 m_Glove = UIKit.Label(status, "", 22f, UIKit.TextMuted);
                 m_Glove.alignment = TextAlignmentOptions.Right;
@@ -934,19 +934,19 @@ namespace RenewKnife.Game.UI
             string plum = "#" + UIKit.Hex(UIKit.InkBad);
             KnifeDefinition def = k.Definition;
             CleaningTool tool = Director.SelectedCleaningTool;
-            bool abrasiveTool = tool == CleaningTool.Sponge || tool == CleaningTool.Nailbrush || tool == CleaningTool.Regular;
+            bool abrasiveTool = tool == CleaningTool.Sand || tool == CleaningTool.SteelWool || tool == CleaningTool.Sandpaper;
             // The abrasive-tool warning comes first. It applies even once the handle is clean, but
             // only while over a handle that is not stainless.
-            if (cs != null && cs.OverHandle && abrasiveTool && def.HandleMaterial != HandleMaterial.Stainless)
+            if (cs != null && cs.OverHandle && abrasiveTool && def.HandleMaterial != HandleMaterial.Metal)
                 return "<color=" + plum + ">" + Loc.Get("ui.hud.handle.abrasive") + "</color>";
             if (k.HandleGrimeRemaining <= 0.03f) return Loc.Get("ui.hud.handle.done");
-            if (k.HandleGrime == HandleGrimeKind.OilOrSap)
+            if (k.HandleGrime == HandleGrimeKind.Grease)
             {
                 // Which number key the spirits sit on.
 
-                int at = m_ToolValues.IndexOf((int)CleaningTool.Spirits);
+                int at = m_ToolValues.IndexOf((int)CleaningTool.Spirit);
                 if (at >= 0) return Loc.Format("ui.hud.handle.spirit.use", (at + 1).ToString());
-                return Loc.Format("ui.hud.handle.spirit.missing", UIFormat.Money(RepairUi.ShopPrice(ShopItemId.Spirits)));
+                return Loc.Format("ui.hud.handle.spirit.missing", UIFormat.Money(RepairUi.ShopPrice(ShopItemId.Spirit)));
             }
             return Loc.Get("ui.hud.handle.dirt");
         }
@@ -958,9 +958,9 @@ namespace RenewKnife.Game.UI
             int done = 0;
             for (int i = 0; i < tasks.Count; i++)
             {
-                // Sharpen tasks are not counted. For example, three tasks with one sharpen read as
+                // Handle cleaning is not counted. For example, three tasks with one handle task read as
                 // "done/2".
-                if (tasks[i].Kind == RepairKind.Sharpen) continue;
+                if (tasks[i].Kind == RepairKind.CleanHandle) continue;
                 total++;
                 if (tasks[i].Done) done++;
             }
@@ -1021,18 +1021,18 @@ namespace RenewKnife.Game.UI
                 KnifeDefinition def = k.Definition;
                 // Stiffness counts as having been there only for folding knives that started above
                 // 0.15.
-                Structural(sb, known, DamageKind.MechanismStiffness, def.Folding && k.InitialMechanismStiffness > 0.15f, done);
-                Structural(sb, known, DamageKind.RivetLooseness, k.InitialRivetLooseness > 0.1f, done);
-                if (known.Contains(DamageKind.HandleCrack))
+                Structural(sb, known, DamageKind.StiffMechanism, def.Folding && k.InitialMechanismStiffness > 0.15f, done);
+                Structural(sb, known, DamageKind.LooseHandle, k.InitialRivetLooseness > 0.1f, done);
+                if (known.Contains(DamageKind.CrackedScale))
                 {
-                    string crack = Loc.Get(CoreKeys.Damage(DamageKind.HandleCrack));
+                    string crack = Loc.Get(CoreKeys.Damage(DamageKind.CrackedScale));
                     // Counts as glued from 0.95.
                     if (k.CrackGlued >= 0.95f) crack = Loc.Format("ui.damage.glued", crack);
                     Line(sb, k.CrackFromPlayer ? "<color=" + warm + ">" + crack + "</color>" : crack);
                 }
                 // A snapped tip is not listed as a fixed bend.
-                Structural(sb, known, DamageKind.Bent, Mathf.Abs(k.InitialTipBend) > 0.05f && !k.TipSnapped, done);
-                if (known.Contains(DamageKind.FrontFail)) Line(sb, "<color=" + warm + ">" + Loc.Get(CoreKeys.Damage(DamageKind.FrontFail)) + "</color>");
+                Structural(sb, known, DamageKind.BentTip, Mathf.Abs(k.InitialTipBend) > 0.05f && !k.TipSnapped, done);
+                if (known.Contains(DamageKind.BrokenTip)) Line(sb, "<color=" + warm + ">" + Loc.Get(CoreKeys.Damage(DamageKind.BrokenTip)) + "</color>");
             }
 
             // An empty list reads as "no damage".

@@ -113,7 +113,7 @@ namespace RenewKnife.Game.Workbench
             // 粗い方が下の面。
             coarse = new StonePad
             {
-                Kind = StoneKind.Stone240, Root = root.transform,
+                Kind = StoneKind.Coarse240, Root = root.transform,
                 HalfX = 0.0325f, HalfZ = 0.1f,
                 SurfaceLocal = Vector3.zero,
                 SurfaceIsBottom = true,
@@ -133,7 +133,7 @@ namespace RenewKnife.Game.Workbench
             // 細かい方が上の面。
             fine = new StonePad
             {
-                Kind = StoneKind.Stone800, Root = root.transform,
+                Kind = StoneKind.Fine800, Root = root.transform,
                 HalfX = 0.0325f, HalfZ = 0.1f,
                 SurfaceLocal = new Vector3(0f, 0.03f, 0f),
                 SlurryColor = new Color(0.52f, 0.40f, 0.30f),
@@ -171,7 +171,7 @@ namespace RenewKnife.Game.Workbench
             // 0.029 stays 1 mm inside the leather's 0.030 half-width.
             pad = new StonePad
             {
-                Kind = StoneKind.StropFine, Root = root.transform,
+                Kind = StoneKind.Strop, Root = root.transform,
                 HalfX = 0.029f, HalfZ = 0.135f,
                 SurfaceLocal = new Vector3(0f, 0.022f, 0f),
                 SlurryColor = new Color(0.20f, 0.17f, 0.15f),
@@ -327,7 +327,7 @@ namespace RenewKnife.Game.Workbench
         {
             return BenchMaterials.Shared("rag", Color.white,
                 ProcTex.Cloth("ragTex", new Color(0.78f, 0.74f, 0.66f),
-                              new Color(0.35f, 0.45f, 0.62f), diagonals: true),
+                              new Color(0.35f, 0.45f, 0.62f), stripes: true),
                 0.10f, 0f);
         }
 
@@ -710,7 +710,7 @@ namespace RenewKnife.Game.Workbench
                          wood, new Vector3(0.095f, 0.035f, 0f));
             var rag = BenchMaterials.Shared("ragDark", new Color(0.55f, 0.50f, 0.45f),
                 ProcTex.Cloth("ragTex2", new Color(0.7f, 0.55f, 0.45f),
-                              new Color(0.5f, 0.2f, 0.15f), diagonals: true),
+                              new Color(0.5f, 0.2f, 0.15f), stripes: true),
                 0.10f, 0f);
             ProcMesh.Obj("Cloth", root.transform,
                          ProcMesh.ClothPad(0.170f, 0.110f, 0.030f, 11),
@@ -805,7 +805,7 @@ namespace RenewKnife.Game.Workbench
 
             switch (tool)
             {
-                case CleaningTool.NylonBrush:
+                case CleaningTool.WaterBrush:
                 {
                     var handle = Wood();
                     var bristle = BenchMaterials.Shared("bristle", new Color(0.82f, 0.72f, 0.50f),
@@ -821,16 +821,16 @@ namespace RenewKnife.Game.Workbench
                                   new Vector3(0.012f, 0.045f, 0.012f));
                     break;
                 }
-                case CleaningTool.DampRag:
-                case CleaningTool.SpecialSandedRag:
-                case CleaningTool.FormulationAlcohol:
+                case CleaningTool.Rag:
+                case CleaningTool.Sand:
+                case CleaningTool.Spirit:
                 {
                     // The spirit rag reuses the "ragTex" key and colours from RagMat, with its own
                     // tint and values. Keep the texture arguments identical to RagMat's.
-                    var cloth = tool == CleaningTool.FormulationAlcohol
+                    var cloth = tool == CleaningTool.Spirit
                         ? BenchMaterials.Shared("spiritRag", new Color(0.80f, 0.74f, 0.86f),
                             ProcTex.Cloth("ragTex", new Color(0.78f, 0.74f, 0.66f),
-                                          new Color(0.35f, 0.45f, 0.62f), diagonals: true),
+                                          new Color(0.35f, 0.45f, 0.62f), stripes: true),
                             0.45f, 0f)
                         : RagMat();
                     // The 30° yaw is applied before the −90° pitch.
@@ -843,7 +843,7 @@ namespace RenewKnife.Game.Workbench
                     ProcMesh.Prim(PrimitiveType.Capsule, "Bunch", tf, cloth,
                                   new Vector3(0.036f, -0.042f, -0.016f), canted,
                                   new Vector3(0.016f, 0.024f, 0.012f));
-                    if (tool == CleaningTool.FormulationAlcohol)
+                    if (tool == CleaningTool.Spirit)
                     {
                         var wet = BenchMaterials.Shared("spiritWet", new Color(0.45f, 0.36f, 0.62f),
                                                         null, 0.85f);
@@ -851,7 +851,7 @@ namespace RenewKnife.Game.Workbench
                                       new Vector3(-0.004f, 0.002f, -0.0078f), Quaternion.identity,
                                       new Vector3(0.022f, 0.018f, 0.0012f));
                     }
-                    if (tool == CleaningTool.SpecialSandedRag)
+                    if (tool == CleaningTool.Sand)
                     {
                         // The key and values repeat SandDish's sand material. SteelWool and
                         // WetedPaper below likewise repeat the bench props' materials, so keep
@@ -880,7 +880,7 @@ namespace RenewKnife.Game.Workbench
                                   Quaternion.Euler(0, 0, -30f), new Vector3(0.030f, 0.024f, 0.022f));
                     break;
                 }
-                case CleaningTool.WetedPaper:
+                case CleaningTool.Sandpaper:
                 {
                     var grit = BenchMaterials.Shared("sandpaper", Color.white,
                         ProcTex.Grain("sandpaperTex", new Color(0.42f, 0.22f, 0.16f),

@@ -33,7 +33,7 @@ namespace RenewKnife.Game.Workbench
         public string TitleKey { get { return "stage.cleaning.title"; } }
 
         [SerializeField]
-        private CleaningTool tool = CleaningTool.Steel;
+        private CleaningTool tool = CleaningTool.SteelWool;
 
         public CleaningTool Tool
         {
@@ -118,12 +118,12 @@ namespace RenewKnife.Game.Workbench
         {
             switch (t)
             {
-                case CleaningTool.Sponge: return 0.016f;
-                case CleaningTool.Steel: return 0.020f;
-                case CleaningTool.Paper: return 0.016f;
+                case CleaningTool.WaterBrush: return 0.016f;
+                case CleaningTool.SteelWool: return 0.020f;
+                case CleaningTool.Sandpaper: return 0.016f;
                 case CleaningTool.Rag: return 0.014f;
-                case CleaningTool.ScratchPad: return 0.012f;
-                case CleaningTool.RustEraser: return 0.018f;
+                case CleaningTool.Sand: return 0.012f;
+                case CleaningTool.Spirit: return 0.018f;
                 default: return 0.016f;
             }
         }
@@ -135,12 +135,12 @@ namespace RenewKnife.Game.Workbench
         {
             switch (t)
             {
-                case CleaningTool.Sponge: return 0.05f;
-                case CleaningTool.Steel: return -0.08f;
-                case CleaningTool.Paper: return 0f;
+                case CleaningTool.WaterBrush: return 0.05f;
+                case CleaningTool.SteelWool: return -0.08f;
+                case CleaningTool.Sandpaper: return 0f;
                 case CleaningTool.Rag: return 0.12f;
-                case CleaningTool.ScratchPad: return 0.18f;
-                case CleaningTool.RustEraser: return -0.10f;
+                case CleaningTool.Sand: return 0.18f;
+                case CleaningTool.Spirit: return -0.10f;
                 default: return 0f;
             }
         }
@@ -178,7 +178,7 @@ namespace RenewKnife.Game.Workbench
             ctx.Bench.ShowTools(tools);
             ctx.Bench.FocusOn(BenchFocus.Overview);
             ctx.View.SetOpen(1f, false);
-            face = BladeSide.One;
+            face = BladeSide.Left;
             flipTimer = 0f;
             // Every attempt starts flat, showing face One.
             roll = yaw = rollTarget = yawTarget = 0f;
@@ -326,7 +326,7 @@ namespace RenewKnife.Game.Workbench
             var viewPose = ctx.Bench.ViewPose;
             // Start from a flat anchor pose, then apply yaw and roll around
             // the bounds centre as one rotation.
-            var anchor = view.InspectPose(viewPose, cam.fieldOfView, cam.aspect, BladeSide.One, 0.62f);
+            var anchor = view.InspectPose(viewPose, cam.fieldOfView, cam.aspect, BladeSide.Left, 0.62f);
             var localBounds = view.LocalBounds;
             var anchorPivot = anchor.position + anchor.rotation * localBounds.center;
             var right = anchor.rotation * Vector3.right;
@@ -338,10 +338,10 @@ namespace RenewKnife.Game.Workbench
             view.SetPoseTarget(anchorPivot - rot * localBounds.center, rot, tilting ? 30f : speedK);
             // Which face is showing right now, for which map the brush edits.
             var fwd = viewPose.rotation * Vector3.forward;
-            var n1 = view.FaceNormalWorld(BladeSide.One);
+            var n1 = view.FaceNormalWorld(BladeSide.Left);
             // Whichever face points at the camera is the one scrubbed. Edge-on (dot of 0) counts
             // as face One.
-            face = Vector3.Dot(n1, -fwd) >= 0f ? BladeSide.One : BladeSide.Two;
+            face = Vector3.Dot(n1, -fwd) >= 0f ? BladeSide.Left : BladeSide.Right;
         }
 
         // One prop per tool, created on demand; only the current tool's
@@ -574,7 +574,7 @@ namespace RenewKnife.Game.Workbench
                 // Circling scales it down to as little as 0.6.
                 float rustGain = Mathf.Lerp(0.35f, 1.25f, along * along) * Mathf.Lerp(1f, 0.6f, circ) * motion;
                 float mudRate = CleaningModel.RemovalRate(tool, DamageKind.Mud, pressure);
-                float rustRate = CleaningModel.RemovalRate(tool, DamageKind.Rust, pressure);
+                float rustRate = CleaningModel.RemovalRate(tool, DamageKind.SurfaceRust, pressure);
                 float mudStep = mudRate * mudGain * RemovalBoost;
                 float rustStep = rustRate * rustGain * RemovalBoost;
                 float bloodStep = mudRate * 1.1f * motion;
@@ -624,7 +624,7 @@ namespace RenewKnife.Game.Workbench
                 }
                 // The wash sound plays only on the frame of the press, and at most once every 2.5
                 // s.
-                if (tool == CleaningTool.Sponge && mouse.leftButton.wasPressedThisFrame
+                if (tool == CleaningTool.WaterBrush && mouse.leftButton.wasPressedThisFrame
                     && Time.time - lastWater > 2.5f)
                 {
                     lastWater = Time.time;
@@ -669,10 +669,10 @@ namespace RenewKnife.Game.Workbench
                 // Grease has the first claim on the hint. The pivot hint comes next, then the
                 // scratch warning.
                 if (grime > 0.3f && knife.HandleGrime == HandleGrimeKind.Grease
-                    && tool != CleaningTool.RustEraser)
+                    && tool != CleaningTool.Spirit)
                 {
                     var owned = ctx.Profile != null ? ctx.Profile.Tools : null;
-                    handleStatus = owned != null && owned.Has(ShopItemId.Degreaser)
+                    handleStatus = owned != null && owned.Has(ShopItemId.Spirit)
                         ? "bench.status.handle_grease"
                         : "bench.status.handle_grease_shop";
                 }
@@ -684,7 +684,7 @@ namespace RenewKnife.Game.Workbench
                 {
                     handleStatus = "bench.status.handle_scratch";
                 }
-                if (tool == CleaningTool.Sponge && mouse.leftButton.wasPressedThisFrame
+                if (tool == CleaningTool.WaterBrush && mouse.leftButton.wasPressedThisFrame
                     && Time.time - lastWater > 2.5f)
                 {
                     lastWater = Time.time;
@@ -717,7 +717,7 @@ namespace RenewKnife.Game.Workbench
                     float edgeS = StageCommon.SharpnessAt(knife, bodyU, StageCommon.ToolCap(ctx));
                     // Steel carries the full risk. Every other tool is scaled by 0.45.
                     float risk = CutRisk.PerSecond(edgeS, jerk, false, true)
-                        * (tool == CleaningTool.Steel ? 1f : NonRagCutFactor);
+                        * (tool == CleaningTool.SteelWool ? 1f : NonRagCutFactor);
                     if (StageCommon.RollCut(ctx, risk, dt))
                     {
                         var outcome = StageCommon.RegisterCut(ctx);

@@ -19,10 +19,10 @@ namespace RenewKnife.Game.Workbench
         {
             // None gives no feedback at all, and MessageKey returns null for it.
             if (outcome == CutOutcome.None) return;
-            GameAudio.PlayOneShot("cut_ouch", outcome == CutOutcome.Ok ? 0.6f : 0.9f);
+            GameAudio.PlayOneShot("cut_ouch", outcome == CutOutcome.ForgivenByGlove ? 0.6f : 0.9f);
             // The sound is played before this check, so a missing bench still gets audio.
             if (bench == null) return;
-            if (outcome == CutOutcome.Ok)
+            if (outcome == CutOutcome.ForgivenByGlove)
             {
                 bench.AddCameraJolt(0.4f);
                 return;
@@ -55,9 +55,9 @@ namespace RenewKnife.Game.Workbench
         {
             switch (outcome)
             {
-                case CutOutcome.Ok: return "bench.cut.glove";
-                case CutOutcome.NearMiss: return "bench.cut.bandage";
-                case CutOutcome.Cut: return "bench.cut.dayover";
+                case CutOutcome.ForgivenByGlove: return "bench.cut.glove";
+                case CutOutcome.Bandaged: return "bench.cut.bandage";
+                case CutOutcome.DayOver: return "bench.cut.dayover";
                 default: return null;
             }
         }

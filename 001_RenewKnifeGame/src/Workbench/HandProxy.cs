@@ -367,7 +367,7 @@ namespace RenewKnife.Game.Workbench
             // never raised: with 2 cuts, 3 bandages become 2 and 1 stays 1.
             if (day == null || day.Cuts <= 0) SetBandages(0);  // 缺口≤0 清零
             else if (bandageCount > day.Cuts) SetBandages(day.Cuts);
-            SetGlove(tools != null && tools.Has(ShopItemId.Glove));
+            SetGlove(tools != null && tools.Has(ShopItemId.LeatherGlove));
         }
 
         // World pose targets used by the bench animation.
@@ -414,7 +414,7 @@ namespace RenewKnife.Game.Workbench
         {
             get
             {
-                PoseDef p = Poses[(int)HandPose.Hold];
+                PoseDef p = Poses[(int)HandPose.Pinch];
                 // Uses the Hold table entry, not the live joints, so the pinch point stays fixed
                 // while angles blend.
                 return ToRoot((ThumbTipGeo(p.T) + FingerTipGeo(0, p.F)) * 0.5f);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using RenewKnife.Core;
 using RenewKnife.Game.Audio;
-using RenewKnife.Game.Input;
-using RenewKnife.Game.Scenes;
 using UnityEngine;
 
 namespace RenewKnife.Game.Workbench

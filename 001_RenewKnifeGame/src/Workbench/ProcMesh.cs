@@ -60,10 +60,15 @@ namespace RenewKnife.Game.Workbench
             return go;
         }
 
+        public static GameObject Empty(string name, Transform parent, Vector3 localPos = default(Vector3))
+        {
+            return Empty(name, parent, localPos, Quaternion.identity);
+        }
+
         /// <summary>
         /// 长方体网格。size 为外包尺寸（米）。
         /// </summary>
-        public static Mesh Box(Vector3 size, bool normalizedUV, float uvPerMetre, Vector2 uvOffset)
+        public static Mesh Box(Vector3 size, bool normalizedUV, float uvPerMetre, Vector2 uvOffset = default(Vector2))
         {
             Vector3 h = size * 0.5f;
             var verts = new List<Vector3>(24);

@@ -211,7 +211,7 @@ namespace RenewKnife.Game.Workbench
         }
 
         /// <summary>Fine two-tone ground grain.</summary>
-        public static Texture2D Grain(string key, Color a, Color b, float scale, float grain, int seed, int size)
+        public static Texture2D Grain(string key, Color a, Color b, float scale, float grain, int seed, int size = 256)
         {
             Texture2D t;
             if (Cached(key, out t)) return t;

@@ -117,11 +117,11 @@ namespace RenewKnife.Game.Workbench
                 if (k == null || !activeKind.HasValue) return 1f;
                 switch (activeKind.Value)
                 {
-                    case RepairKind.Mechanism:
+                    case RepairKind.FreeMechanism:
                         return Mathf.Clamp01(RepairModel.SafeJointForce(k));
-                    case RepairKind.Rivets:
+                    case RepairKind.TightenRivets:
                         return Mathf.Clamp01(RepairModel.SafeTapForce(k.Definition.HandleMaterial));
-                    case RepairKind.Tip:
+                    case RepairKind.StraightenTip:
                         return 0.7f;
                     default:
                         return 1f;
@@ -130,7 +130,7 @@ namespace RenewKnife.Game.Workbench
         }
         public float Open01 { get { return ctx != null && ctx.View != null ? ctx.View.Open01 : 1f; } }
         public float TipBendDeg { get { return RepairModel.TipBendDegrees(Knife); } }
-        public int ActiveRivet { get { return activeKind == RepairKind.Rivets ? activeRivet : -1; } }
+        public int ActiveRivet { get { return activeKind == RepairKind.TightenRivets ? activeRivet : -1; } }
         public float PartSeating01 { get { return holdingPart ? partSeating : 0f; } }
 
         public string StatusKey
@@ -151,11 +151,11 @@ namespace RenewKnife.Game.Workbench
                 switch (activeKind.Value)
                 {
                     case RepairKind.CleanHandle: return "bench.hint.repair.cleanhandle";
-                    case RepairKind.Mechanism: return k != null && k.Definition.Automatic ? "bench.hint.repair.mechanism_auto" : "bench.hint.repair.mechanism";
-                    case RepairKind.Rivets: return "bench.hint.repair.rivets";
-                    case RepairKind.PivotCrack: return "bench.hint.repair.crack";
-                    case RepairKind.Tip: return "bench.hint.repair.tip";
-                    case RepairKind.Part:
+                    case RepairKind.FreeMechanism: return k != null && k.Definition.Automatic ? "bench.hint.repair.mechanism_auto" : "bench.hint.repair.mechanism";
+                    case RepairKind.TightenRivets: return "bench.hint.repair.rivets";
+                    case RepairKind.GlueCrack: return "bench.hint.repair.crack";
+                    case RepairKind.StraightenTip: return "bench.hint.repair.tip";
+                    case RepairKind.ReplacePart:
                         PartState ps = k != null ? k.GetPart(activePart) : null;
                         // Without the part in hand or fitted, the hint says there is nothing to
                         // seat.
@@ -184,17 +184,17 @@ namespace RenewKnife.Game.Workbench
             CancelGestures();
             activeKind = kind;
             // Rivet work always addresses the Pin part, whatever part was passed.
-            activePart = kind == RepairKind.Rivets ? KnifePartKind.Pin : part;
+            activePart = kind == RepairKind.TightenRivets ? KnifePartKind.Rivet : part;
             // do not pop the discovery bark for a knife already mended before arrival
             glueDoneShown = Knife != null && Knife.CrackGlued >= 0.95f;
             if (!active) return;
             // Tip work needs the blade fully open; it is set at once, without smoothing.
-            if (kind == RepairKind.Tip && ctx.View != null && ctx.View.IsFolding)
+            if (kind == RepairKind.StraightenTip && ctx.View != null && ctx.View.IsFolding)
                 ctx.View.SetOpen(1f, smooth: false);
-            // The bend's sign picks the face to hammer: positive puts the edge up, negative the
-            // spine. A bend of 0.001 or less keeps the current face.
-            if (kind == RepairKind.Tip && Knife != null && Mathf.Abs(Knife.TipBend) > 0.001f)
-                faceUp = Knife.TipBend > 0f ? BladeSide.Edge : BladeSide.Spine;
+            // The bend's sign picks the face to hammer: positive puts the right face up, negative
+            // the left. A bend of 0.001 or less keeps the current face.
+            if (kind == RepairKind.StraightenTip && Knife != null && Mathf.Abs(Knife.TipBend) > 0.001f)
+                faceUp = Knife.TipBend > 0f ? BladeSide.Right : BladeSide.Left;
             PlaceKnife(immediate: false);
             Frame();
             UpdatePropVisibility();
@@ -215,7 +215,7 @@ namespace RenewKnife.Game.Workbench
         {
             // No flipping mid-gesture; aim points and tool poses depend on the face that is up.
             if (!active || Busy) return;
-            faceUp = faceUp == BladeSide.Edge ? BladeSide.Spine : BladeSide.Edge;
+            faceUp = faceUp == BladeSide.Right ? BladeSide.Left : BladeSide.Right;
             PlaceKnife(immediate: false);
             Frame();
         }
@@ -347,7 +347,7 @@ namespace RenewKnife.Game.Workbench
             ctx.Bench.ShowTools(tools);
             ctx.Bench.Hand.Visible = false;
 
-            faceUp = BladeSide.Edge;
+            faceUp = BladeSide.Right;
             force01 = 0f;
             statusKey = null;
             BuildProps();
@@ -364,13 +364,13 @@ namespace RenewKnife.Game.Workbench
                         if (!t0[i].Done && t0[i].Kind != RepairKind.CleanHandle)
                         {
                             activeKind = t0[i].Kind;
-                            activePart = t0[i].Kind == RepairKind.Rivets ? KnifePartKind.Pin : t0[i].Part;
+                            activePart = t0[i].Kind == RepairKind.TightenRivets ? KnifePartKind.Rivet : t0[i].Part;
                             break;
                         }
                     glueDoneShown = k0.CrackGlued >= 0.95f;
                 }
             }
-            if (activeKind == RepairKind.Tip && ctx.View.IsFolding)
+            if (activeKind == RepairKind.StraightenTip && ctx.View.IsFolding)
                 ctx.View.SetOpen(1f, smooth: false);
 
             taskSignature = TaskSignature();
@@ -389,9 +389,9 @@ namespace RenewKnife.Game.Workbench
             GameAudio.SetLoop("joint_creak", 0f, 1f);
             if (ctx != null && ctx.Bench != null)
             {
-                ctx.Bench.SetToolInUse(ShopItemId.Brush, false);
+                ctx.Bench.SetToolInUse(ShopItemId.Oil, false);
                 ctx.Bench.SetToolInUse(ShopItemId.Hammer, false);
-                ctx.Bench.SetToolInUse(ShopItemId.Superglue, false);
+                ctx.Bench.SetToolInUse(ShopItemId.RivetKit, false);
                 ctx.Bench.FocusOn(BenchFocus.Overview);
                 if (ctx.View != null)
                 {
@@ -504,17 +504,17 @@ namespace RenewKnife.Game.Workbench
         {
             if (ctx == null || ctx.Bench == null) return;
             ToolSet tools = Tools;
-            bool brush = activeKind == RepairKind.Mechanism && tools != null && tools.Has(ShopItemId.Brush);
-            bool hammerOn = (activeKind == RepairKind.Rivets || activeKind == RepairKind.Tip) && tools != null && tools.Has(ShopItemId.Hammer);
-            bool glue = activeKind == RepairKind.PivotCrack && tools != null && tools.Has(ShopItemId.Superglue);
+            bool brush = activeKind == RepairKind.FreeMechanism && tools != null && tools.Has(ShopItemId.Oil);
+            bool hammerOn = (activeKind == RepairKind.TightenRivets || activeKind == RepairKind.StraightenTip) && tools != null && tools.Has(ShopItemId.Hammer);
+            bool glue = activeKind == RepairKind.GlueCrack && tools != null && tools.Has(ShopItemId.RivetKit);
             if (oilHolder != null) oilHolder.SetActive(brush);
             if (hammer != null) hammer.SetActive(hammerOn);
             if (glueHolder != null) glueHolder.SetActive(glue);
-            ctx.Bench.SetToolInUse(ShopItemId.Brush, brush);
+            ctx.Bench.SetToolInUse(ShopItemId.Oil, brush);
             ctx.Bench.SetToolInUse(ShopItemId.Hammer, hammerOn);
-            ctx.Bench.SetToolInUse(ShopItemId.Superglue, glue);
+            ctx.Bench.SetToolInUse(ShopItemId.RivetKit, glue);
 
-            bool alignTask = activeKind == RepairKind.Tip;
+            bool alignTask = activeKind == RepairKind.StraightenTip;
             if (sightRef != null) sightRef.SetActive(alignTask);
             if (sightTip != null) sightTip.SetActive(alignTask);
 
@@ -544,7 +544,7 @@ namespace RenewKnife.Game.Workbench
             Vector3 up = Vector3.up;
             Vector3 onBoard = board.transform.position + up * 0.0152f;
             Pose pose = v.LyingPose(onBoard, up, Vector3.right, faceUp);
-            bool tipTask = activeKind == RepairKind.Tip;
+            bool tipTask = activeKind == RepairKind.StraightenTip;
             Vector3 focus;
             Vector3 anim;
             if (tipTask)
@@ -601,22 +601,22 @@ namespace RenewKnife.Game.Workbench
             {
                 switch (activeKind.Value)
                 {
-                    case RepairKind.Mechanism:
+                    case RepairKind.FreeMechanism:
                         center = KnifeWorld(b.center);
                         need = b.size.x * 0.95f;
                         break;
                     case RepairKind.CleanHandle:
-                    case RepairKind.Rivets:
-                    case RepairKind.PivotCrack:
+                    case RepairKind.TightenRivets:
+                    case RepairKind.GlueCrack:
                         center = KnifeWorld(v.HandleCenterLocal);
                         need = v.HandleLengthMetres * 1.45f + 0.03f;
                         break;
-                    case RepairKind.Tip:
+                    case RepairKind.StraightenTip:
                         center = KnifeWorld(TipFocusLocal());
                         need = Mathf.Max(0.09f, v.BladeLength * 0.6f);
                         dir = new Vector3(0f, 0.4f, -0.92f);
                         break;
-                    case RepairKind.Part:
+                    case RepairKind.ReplacePart:
                         KnifeModel.KnifeGeometry g = v.Geometry;
                         KnifeModel.KnifePartGeometry pg = g != null ? g.FindPart(activePart, 0) : null;
                         Vector3 pc = KnifeWorld(pg != null ? pg.Center : v.HandleCenterLocal);
@@ -665,13 +665,13 @@ namespace RenewKnife.Game.Workbench
 
             RepairKind k = activeKind.HasValue ? activeKind.Value : RepairKind.CleanHandle;
             bool examining = !activeKind.HasValue;
-            if (!examining && k == RepairKind.Mechanism)
+            if (!examining && k == RepairKind.FreeMechanism)
                 UpdateMechanism(view, cam, ray, sp, lmbDown, lmbHeld, dt);
-            else if (!examining && (k == RepairKind.Rivets || k == RepairKind.Tip))
+            else if (!examining && (k == RepairKind.TightenRivets || k == RepairKind.StraightenTip))
                 UpdateHammer(view, cam, ray, sp, lmbDown, lmbHeld, overUI, dt);
-            else if (!examining && k == RepairKind.PivotCrack)
+            else if (!examining && k == RepairKind.GlueCrack)
                 UpdateGlue(view, cam, ray, lmbDown, lmbHeld, dt);
-            else if (!examining && k == RepairKind.Part)
+            else if (!examining && k == RepairKind.ReplacePart)
                 UpdatePart(view, cam, ray, sp, lmbDown, lmbHeld, overUI);
             else if (lmbDown && !examining && k == RepairKind.CleanHandle)
                 Status("bench.hint.repair.cleanhandle");
@@ -766,7 +766,7 @@ namespace RenewKnife.Game.Workbench
             bool overPivot = g != null && g.Folding && ScreenDist(cam, pivot, sp) < AimPx;
             // The button needs 0.8 of the aim radius and is tested first, so it wins over the
             // pivot.
-            bool overButton = g != null && g.HasButton && !k.IsPartMissing(KnifePartKind.Spring)
+            bool overButton = g != null && g.HasButton && !k.IsPartMissing(KnifePartKind.Button)
                               && ScreenDist(cam, view.ButtonWorld, sp) < AimPx * 0.8f;
             ToolSet tools = Tools;
 
@@ -778,7 +778,7 @@ namespace RenewKnife.Game.Workbench
                 {
                     // Timer at zero makes the first drop land on the press; then one drop each
                     // 0.35 s. Holding 1 s gives 3 drops, 0.24 oil.
-                    if (tools != null && tools.Has(ShopItemId.Brush)) { oiling = true; oilTimer = 0f; }
+                    if (tools != null && tools.Has(ShopItemId.Oil)) { oiling = true; oilTimer = 0f; }
                     else Status("repair.msg.needoil");
                 }
                 else TryGrabBlade(view, ray);
@@ -950,7 +950,7 @@ namespace RenewKnife.Game.Workbench
             KnifeView view = ctx.View;
             if (k == null || view == null) return;
             if (!k.Definition.Automatic) return;
-            if (k.IsPartMissing(KnifePartKind.Spring))
+            if (k.IsPartMissing(KnifePartKind.Button))
             {
                 Status("repair.msg.needbutton");
                 return;
@@ -978,7 +978,7 @@ namespace RenewKnife.Game.Workbench
         {
             KnifeState k = Knife;
             ToolSet tools = Tools;
-            if (tools == null || !tools.Has(ShopItemId.Brush))
+            if (tools == null || !tools.Has(ShopItemId.Oil))
             {
                 Status("repair.msg.needoil");
                 return;
@@ -1044,7 +1044,7 @@ namespace RenewKnife.Game.Workbench
         void UpdateHammer(KnifeView view, Camera cam, Ray ray, Vector2 sp, bool lmbDown, bool lmbHeld, bool overUI, float dt)
         {
             if (Knife == null) return;
-            bool tip = activeKind == RepairKind.Tip;
+            bool tip = activeKind == RepairKind.StraightenTip;
             Vector3 target;
             bool valid;
             if (tip)
@@ -1205,7 +1205,7 @@ namespace RenewKnife.Game.Workbench
             // over the anvil.
             view.RebuildFromState();
             RebuildTray(force: true);
-            if (activeKind == RepairKind.Tip) PlaceKnife(immediate: false);
+            if (activeKind == RepairKind.StraightenTip) PlaceKnife(immediate: false);
             RaiseTaskChanged(force: r.Snapped && !wasSnapped);
         }
 
@@ -1274,7 +1274,7 @@ namespace RenewKnife.Game.Workbench
 
             if (lmbDown && !Busy)
             {
-                if (tools == null || !tools.Has(ShopItemId.Superglue))
+                if (tools == null || !tools.Has(ShopItemId.RivetKit))
                     Status("repair.msg.needkit");
                 else
                     gluing = true;
@@ -1301,7 +1301,7 @@ namespace RenewKnife.Game.Workbench
             KnifeView view = ctx.View;
             if (k == null || view == null) return 0f;
             ToolSet tools = Tools;
-            if (tools == null || !tools.Has(ShopItemId.Superglue)) { Status("repair.msg.needkit"); return 0f; }
+            if (tools == null || !tools.Has(ShopItemId.RivetKit)) { Status("repair.msg.needkit"); return 0f; }
             // Glue per step is capped by the room left at that spot. The amount used is returned,
             // so DevGlue can spread the rest along the crack.
             float used = Mathf.Min(amount, view.CrackRoomAt(along01));
@@ -1377,7 +1377,7 @@ namespace RenewKnife.Game.Workbench
             }
             if (best == null) return false;
             // Taking a tray part switches the task to that part.
-            if (activeKind != RepairKind.Part || activePart != best.Kind) SelectTask(RepairKind.Part, best.Kind);
+            if (activeKind != RepairKind.ReplacePart || activePart != best.Kind) SelectTask(RepairKind.ReplacePart, best.Kind);
             StartHold(best.Kind, fromSeat: false);
             return true;
         }

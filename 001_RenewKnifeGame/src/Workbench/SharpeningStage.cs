@@ -271,7 +271,7 @@ namespace RenewKnife.Game.Workbench
             }
             // The colour goes on the shared material, which both fingers use, and is re-applied on
             // every Begin.
-            var c = (ctx.Profile.Tools != null && ctx.Profile.Tools.Has(ShopItemId.GripBush))
+            var c = (ctx.Profile.Tools != null && ctx.Profile.Tools.Has(ShopItemId.LeatherGlove))
                 ? new Color(0.5f, 0.33f, 0.19f) : new Color(0.86f, 0.64f, 0.52f);
             for (int i = 0; i < fingerRenderers.Length; i++)
                 if (fingerRenderers[i] != null && fingerRenderers[i].sharedMaterial.HasProperty("_BaseColor"))
@@ -308,7 +308,7 @@ namespace RenewKnife.Game.Workbench
             if (wantPress)
             {
                 holdTime += dt;
-                if (BenchOptions.Pressure == PressureMode.LongHold)
+                if (BenchOptions.Pressure == PressureMode.Hold)
                     pressure += (1f - pressure) * (1f - Mathf.Exp(-dt / PressureRampTau));
             }
             else
@@ -354,7 +354,7 @@ namespace RenewKnife.Game.Workbench
                                                         padCenter.x + bladeLen * 0.5f + 0.035f);
                 mouseWorld.z = Mathf.Clamp(mouseWorld.z, padCenter.z - halfZ - 0.035f, padCenter.z + halfZ + 0.035f);
                 mouseWorld.y = padY;
-                if (pressing && BenchOptions.Pressure == PressureMode.LongHold)
+                if (pressing && BenchOptions.Pressure == PressureMode.Hold)
                     grip = Vector3.Lerp(grip, mouseWorld, 1f - Mathf.Exp(-dt * Mathf.Lerp(FollowRate, HoldDragFollowRate, pressure)));
                 else if (pressing)
                 {
@@ -459,7 +459,7 @@ namespace RenewKnife.Game.Workbench
                 if (fb.StropDamaged)
                     SetStatus("bench.status.strop_damaged", 2.5f);
                 else if (session.IdealPressure > 0f && pressure > session.IdealPressure + 0.3f
-                         && stone != StoneKind.Rough && stone != StoneKind.Coarse)
+                         && stone != StoneKind.RiverStone && stone != StoneKind.Coarse240)
                     SetStatus("bench.status.pressure_high", 1.5f);
                 FeedbackVisuals(fb, n, s0, s1);
             }
@@ -625,9 +625,9 @@ namespace RenewKnife.Game.Workbench
         {
             switch (k)
             {
-                case StoneKind.Rough: return 0.85f;
-                case StoneKind.Coarse: return 1.00f;
-                case StoneKind.Fine: return 0.45f;
+                case StoneKind.RiverStone: return 0.85f;
+                case StoneKind.Coarse240: return 1.00f;
+                case StoneKind.Fine800: return 0.45f;
                 case StoneKind.Strop: return 0f;
                 default: return 0.7f;
             }
@@ -637,7 +637,7 @@ namespace RenewKnife.Game.Workbench
         {
             switch (k)
             {
-                case StoneKind.Fine: return "grind_fine";
+                case StoneKind.Fine800: return "grind_fine";
                 case StoneKind.Strop: return "strop";
                 default: return "grind_coarse";
             }

@@ -140,7 +140,7 @@ namespace RenewKnife.Game.Workbench
             if (o == CutOutcome.None) return;
             // Every other outcome, including a glove save, restarts the grace window.
             lastCutTime = Time.time;
-            if (o == CutOutcome.Injured || o == CutOutcome.DayEnded)
+            if (o == CutOutcome.Bandaged || o == CutOutcome.DayOver)
             {
                 // Max keeps a heavier existing stain.
                 if (ctx.Knife != null)
@@ -159,11 +159,11 @@ namespace RenewKnife.Game.Workbench
         public static CutOutcome OutcomeAfterRegisteredCut(DayState day, bool gloveUsedBefore)
         {
             // A missing day counts as an injury.
-            if (day == null) return CutOutcome.Injured;
-            if (day.IsOver) return CutOutcome.DayEnded;
+            if (day == null) return CutOutcome.Bandaged;
+            if (day.IsOver) return CutOutcome.DayOver;
             // A glove save counts only if the glove flipped to used during this cut.
-            if (day.GloveUsed && !gloveUsedBefore) return CutOutcome.SavedByGlove;
-            return CutOutcome.Injured;
+            if (day.GloveUsed && !gloveUsedBefore) return CutOutcome.ForgivenByGlove;
+            return CutOutcome.Bandaged;
         }
 
         public static void AddPassedTest(KnifeState k, SharpnessTestKind kind, bool passed)

@@ -613,7 +613,7 @@ namespace RenewKnife.Game.Workbench
                 if (hold.NearHandCut(ctx, view, HandTip, dt, HandCutRadius, true))
                 {
                     var outcome = StageCommon.RegisterCut(ctx);
-                    if (outcome != CutOutcome.Inert && CutHappened != null) CutHappened(outcome);
+                    if (outcome != CutOutcome.None && CutHappened != null) CutHappened(outcome);
                 }
             }
         }
@@ -820,7 +820,7 @@ namespace RenewKnife.Game.Workbench
                 var r = center + new Vector3(UnityEngine.Random.Range(-Radius, Radius) * 0.8f, hullY * UnityEngine.Random.Range(0.1f, 0.8f), side * 0.004f);
                 var v = new Vector3(UnityEngine.Random.Range(-0.12f, 0.12f), UnityEngine.Random.Range(0.02f, 0.18f), side * UnityEngine.Random.Range(0.05f, 0.2f));
                 float k = UnityEngine.Random.Range(0.0018f, 0.0035f);
-                fx.Spawn(dropMesh, juiceMat, r, v, new Vector3(k, k, k), drag: 30f, gravity: 9.8f, stick: DullResistance, floor: boardTop + 0.0003f);
+                fx.Spawn(dropMesh, juiceMat, r, v, new Vector3(k, k, k), drag: 30f, gravity: 9.8f, life: 1.5f, stick: true, floorY: boardTop + 0.0003f);
             }
         }
 

@@ -464,24 +464,24 @@ namespace RenewKnife.Game.Workbench
         public void ShowTools(ToolSet tools)
         {
             shownTools = tools;
-            bool hasFine = tools != null && tools.Has(ShopItemId.FineStone);
-            bool hasStrop = tools != null && tools.Has(ShopItemId.LeatherStrop);
+            bool hasFine = tools != null && tools.Has(ShopItemId.DoubleStone);
+            bool hasStrop = tools != null && tools.Has(ShopItemId.Strop);
             SetToolVisible(riverStoneGo, true);
             SetToolVisible(doubleStoneGo, hasFine);
             SetToolVisible(stropGo, hasStrop);
             SetToolVisible(steelWoolGo, tools != null && tools.Has(ShopItemId.SteelWool));
             SetToolVisible(sandpaperGo, tools != null && tools.Has(ShopItemId.Sandpaper));
-            SetToolVisible(gloveGo, tools != null && tools.Has(ShopItemId.CutSafetyGlove));
+            SetToolVisible(gloveGo, tools != null && tools.Has(ShopItemId.LeatherGlove));
             SetToolVisible(ragGo, true);
             SetToolVisible(bowlGo, true);
             SetToolVisible(sandGo, true);
             // Hide owned tool-zone tools while they are in use elsewhere.
-            SetToolVisible(oilCanGo, ShowOwned(tools, ShopItemId.OilCan));
-            SetToolVisible(hammerGo, ShowOwned(tools, ShopItemId.RawhideMallet));
-            SetToolVisible(spiritGo, ShowOwned(tools, ShopItemId.SpiritStock));
+            SetToolVisible(oilCanGo, ShowOwned(tools, ShopItemId.Oil));
+            SetToolVisible(hammerGo, ShowOwned(tools, ShopItemId.Hammer));
+            SetToolVisible(spiritGo, ShowOwned(tools, ShopItemId.Spirit));
             SetToolVisible(rivetKitGo, ShowOwned(tools, ShopItemId.RivetKit));
-            SetToolVisible(filesGo, ShowOwned(tools, ShopItemId.FileSet));
-            if (hand != null) hand.SetGlove(tools != null && tools.Has(ShopItemId.CutSafetyGlove));
+            SetToolVisible(filesGo, ShowOwned(tools, ShopItemId.File));
+            if (hand != null) hand.SetGlove(tools != null && tools.Has(ShopItemId.LeatherGlove));
         }
 
         private bool ShowOwned(ToolSet tools, ShopItemId id)
@@ -557,9 +557,9 @@ namespace RenewKnife.Game.Workbench
         {
             switch (kind)
             {
-                case StoneKind.River: return riverPad;
-                case StoneKind.Coarse: return coarsePad;
-                case StoneKind.Fine: return finePad;
+                case StoneKind.RiverStone: return riverPad;
+                case StoneKind.Coarse240: return coarsePad;
+                case StoneKind.Fine800: return finePad;
                 case StoneKind.Strop: return stropPad;
                 default: return null;
             }
@@ -658,7 +658,7 @@ namespace RenewKnife.Game.Workbench
             {
                 // This runs every frame and overrides what ShowTools set for the glove. The prop
                 // shows when owned, unless the visible hand is wearing it.
-                bool gloveVisible = shownTools != null && shownTools.Has(ShopItemId.CutSafetyGlove)
+                bool gloveVisible = shownTools != null && shownTools.Has(ShopItemId.LeatherGlove)
                     && (!hand.Visible || !hand.Gloved);
                 if (gloveGo.activeSelf != gloveVisible) gloveGo.SetActive(gloveVisible);
             }
@@ -727,14 +727,14 @@ namespace RenewKnife.Game.Workbench
                 Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f));
             ProcMesh.Obj("Drop", drop.transform,
                 ProcMesh.Droplet(UnityEngine.Random.Range(0.0035f, 0.0055f), 0.0014f, seed),
-                bloodMat, Vector3.zero, Quaternion.identity, markExposed: false);
+                bloodMat, Vector3.zero, Quaternion.identity, castShadows: false);
             int satellites = UnityEngine.Random.Range(0, 3);
             for (int s = 0; s < satellites; s++)
             {
                 var off = UnityEngine.Random.insideUnitCircle.normalized * UnityEngine.Random.Range(0.007f, 0.014f);
                 ProcMesh.Obj("Spatter", drop.transform,
                     ProcMesh.Droplet(UnityEngine.Random.Range(0.0009f, 0.0016f), 0.0006f, seed + s + 1),
-                    bloodMat, new Vector3(off.x, 0f, off.y), Quaternion.identity, markExposed: false);
+                    bloodMat, new Vector3(off.x, 0f, off.y), Quaternion.identity, castShadows: false);
             }
             bloodDrops.Add(drop);
             // At most 9 drops are kept; the oldest are destroyed first.
@@ -759,6 +759,4 @@ namespace RenewKnife.Game.Workbench
             return knifeRest.position + new Vector3(-0.12f, 0f, 0.04f);
         }
     }
-
-    public enum BenchFocus { Overview, Stone, Paper, Tomato }
 }
