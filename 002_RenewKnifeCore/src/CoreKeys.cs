@@ -223,9 +223,9 @@ namespace RenewKnife.Core
             }
             foreach (ShopItemId id in System.Enum.GetValues(typeof(ShopItemId)))
             { keys.Add(ShopName(id)); keys.Add(ShopDesc(id)); }
-            // NotMeasured is left out of the export. Every other outcome gets a "cut." key.
+            // None is left out of the export. Every other outcome gets a "cut." key.
             foreach (CutOutcome o in System.Enum.GetValues(typeof(CutOutcome)))
-                if (o != CutOutcome.NotMeasured) keys.Add(CutOutcomeKey(o));
+                if (o != CutOutcome.None) keys.Add(CutOutcomeKey(o));
 
             keys.Add(AuctionChefSymmetry); keys.Add(AuctionChefSharp); keys.Add(AuctionChefKitchen);
             keys.Add(AuctionChefDull); keys.Add(AuctionChefNotKitchen);

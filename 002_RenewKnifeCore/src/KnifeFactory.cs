@@ -45,8 +45,8 @@ namespace RenewKnife.Core
             if (def == null) def = KnifeCatalog.All[0];
             var rnd = new System.Random(seed);
             float scale = SeverityScale(severity);
-            // Maps severity to 0..1: Light 0, Medium (0.65 - 0.35) / 0.6 = 0.5, Severe 1.
-            float tS = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Severe) - SeverityScale(Severity.Light));
+            // Maps severity to 0..1: Light 0, Medium (0.65 - 0.35) / 0.6 = 0.5, Heavy 1.
+            float tS = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Heavy) - SeverityScale(Severity.Light));
             var k = new KnifeState { DefinitionId = def.Id, Severity = severity, Seed = seed };
 
             // --- Грязь и коррозия ---
@@ -66,11 +66,11 @@ namespace RenewKnife.Core
 
             // --- Кромка ---
             float chips = def.ChipBias * scale;
-            // Light gives 32, Medium 19 and Severe 6, before per-segment noise and chips.
+            // Light gives 32, Medium 19 and Heavy 6, before per-segment noise and chips.
             float baseSharpness = Lerp(32f, 6f, tS);
             for (int i = 0; i < KnifeState.SegmentCount; i++)
                 k.Edge[i].ChipDepth = chips * Lerp(0.25f, 0.75f, (float)rnd.NextDouble());
-            // At least one chip is always placed. Example: cleaver at Severe gives 0.95 * 0.95 * 5
+            // At least one chip is always placed. Example: cleaver at Heavy gives 0.95 * 0.95 * 5
             // = 4.51, which rounds to 5, so 6 chips.
             int chipCount = 1 + (int)Mathf.Round(def.ChipBias * scale * 5f);
             for (int c = 0; c < chipCount; c++)
@@ -121,7 +121,7 @@ namespace RenewKnife.Core
             // unchecked context.
             var rnd = new System.Random(seed * 486187739 + 1013904223);
             float scale = SeverityScale(severity);
-            float t = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Severe) - SeverityScale(Severity.Light));
+            float t = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Heavy) - SeverityScale(Severity.Light));
             bool level1 = def.Level <= 1;
             float grime = Mathf.Clamp01(def.GrimeBias * scale * Lerp(0.75f, 1.2f, (float)rnd.NextDouble()));
             if (grime < 0.04f) grime = 0f;
@@ -131,7 +131,7 @@ namespace RenewKnife.Core
             if (def.Parts != null) for (int i = 0; i < def.Parts.Count; i++)
                 k.Parts.Add(new PartState { Kind = def.Parts[i] });
             k.RivetLooseness = new float[Mathf.Max(0, def.RivetCount)];
-            // Light gives chance 0.45 and signature floor 0.6, while Severe gives 1 for both.
+            // Light gives chance 0.45 and signature floor 0.6, while Heavy gives 1 for both.
             float chance = 0.45f + 0.55f * t, sign = 0.6f + 0.4f * t;
             var found = new System.Collections.Generic.List<Problem>();
             if (def.Folding && def.StiffBias > 0) Roll(found, rnd, def, DamageKind.StiffMechanism, KnifePartKind.None, def.StiffBias * chance, sign);
