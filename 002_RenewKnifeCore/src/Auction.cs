@@ -101,57 +101,57 @@ namespace RenewKnife.Core
             switch (kind)
             {
                 case BidderKind.Chef: // cooks with it
-                    if (dirty) { interest = 0.8f; return CoreKeys.AuctionChefDirty; }
-                    if (repair.Unrepaired) { interest = 0.6f; return CoreKeys.AuctionChefUnrepaired; }
-                    if (def.Category != KnifeCategory.Kitchen) { interest = 0.6f; return CoreKeys.AuctionChefNotKitchen; }
-                    if (rating.Sharpness < DullBelow) { interest = 0.6f; return CoreKeys.AuctionChefDull; }
-                    if (rating.Symmetry < CrookedBelow) { interest = 0.85f; return CoreKeys.AuctionChefSymmetry; }
-                    if (rating.Sharpness >= SharpFrom) { interest = 1.3f; return CoreKeys.AuctionChefSharp; }
-                    interest = 1f; return CoreKeys.AuctionChefKitchen;
+                    if (dirty) { interest = 0.9f; return CoreKeys.AuctionChefDirty; }
+                    if (repair.Unrepaired) { interest = 0.75f; return CoreKeys.AuctionChefUnrepaired; }
+                    if (def.Category != KnifeCategory.Kitchen) { interest = 0.8f; return CoreKeys.AuctionChefNotKitchen; }
+                    if (rating.Sharpness < DullBelow) { interest = 0.75f; return CoreKeys.AuctionChefDull; }
+                    if (rating.Symmetry < CrookedBelow) { interest = 0.9f; return CoreKeys.AuctionChefSymmetry; }
+                    if (rating.Sharpness >= SharpFrom) { interest = 1.2f; return CoreKeys.AuctionChefSharp; }
+                    interest = 1.05f; return CoreKeys.AuctionChefKitchen;
                 case BidderKind.Butcher: // works with it
-                    if (knife.RustRemaining > Rating.DirtyRust) { interest = 0.6f; return CoreKeys.AuctionButcherRust; }
-                    if (dirty) { interest = 0.7f; return CoreKeys.AuctionButcherDirty; }
-                    if (loose) { interest = 0.6f; return CoreKeys.AuctionButcherLoose; }
-                    if (rating.RustTraces >= MarkedFrom) { interest = 0.8f; return CoreKeys.AuctionButcherTraces; }
-                    if (def.Category == KnifeCategory.Work) { interest = 1.25f; return CoreKeys.AuctionButcherWork; }
-                    if (rating.Cleanliness >= FineFrom) { interest = 0.9f; return CoreKeys.AuctionButcherClean; }
-                    interest = 0.8f; return CoreKeys.AuctionButcherMeh;
+                    if (knife.RustRemaining > Rating.DirtyRust) { interest = 0.8f; return CoreKeys.AuctionButcherRust; }
+                    if (dirty) { interest = 0.9f; return CoreKeys.AuctionButcherDirty; }
+                    if (loose) { interest = 0.8f; return CoreKeys.AuctionButcherLoose; }
+                    if (rating.RustTraces >= MarkedFrom) { interest = 0.9f; return CoreKeys.AuctionButcherTraces; }
+                    if (def.Category == KnifeCategory.Work) { interest = 1.2f; return CoreKeys.AuctionButcherWork; }
+                    if (rating.Cleanliness >= FineFrom) { interest = 1f; return CoreKeys.AuctionButcherClean; }
+                    interest = 0.9f; return CoreKeys.AuctionButcherMeh;
                 case BidderKind.Reseller: // wants a margin, so he stays below the value
-                    if (dirty) { interest = 0.8f; return CoreKeys.AuctionResellerDirty; }
-                    if (damaged) { interest = 0.5f; return CoreKeys.AuctionResellerDamaged; }
-                    if (startingPrice > value) { interest = 0.75f; return CoreKeys.AuctionResellerTooHigh; }
-                    if (startingPrice <= 0.6f * value) { interest = 0.9f; return CoreKeys.AuctionResellerBargain; }
-                    interest = 0.8f; return CoreKeys.AuctionResellerMeh;
+                    if (dirty) { interest = 0.85f; return CoreKeys.AuctionResellerDirty; }
+                    if (damaged) { interest = 0.7f; return CoreKeys.AuctionResellerDamaged; }
+                    if (startingPrice > value) { interest = 0.8f; return CoreKeys.AuctionResellerTooHigh; }
+                    if (startingPrice <= 0.6f * value) { interest = 0.95f; return CoreKeys.AuctionResellerBargain; }
+                    interest = 0.85f; return CoreKeys.AuctionResellerMeh;
                 case BidderKind.Adamec: // collects, looks only
-                    if (dirty) { interest = 0.5f; return CoreKeys.AuctionAdamecDirty; }
-                    if (repair.MissingParts > 0) { interest = 0.4f; return CoreKeys.AuctionAdamecMissing; }
-                    if (repair.Snapped) { interest = 0.45f; return CoreKeys.AuctionAdamecBrokenTip; }
-                    if (repair.CrackCost > 0f) { interest = 0.6f; return CoreKeys.AuctionAdamecCracked; }
-                    if (repair.Unrepaired) { interest = 0.6f; return CoreKeys.AuctionAdamecUnrepaired; }
-                    if (repair.NonOriginalParts > 0) { interest = 0.7f; return CoreKeys.AuctionAdamecNotOriginal; }
-                    if (knife.MaterialLoss >= WornFrom) { interest = 0.75f; return CoreKeys.AuctionAdamecWorn; }
-                    if (rating.RustTraces >= MarkedFrom) { interest = 0.8f; return CoreKeys.AuctionAdamecTraces; }
-                    if (rating.Scratches >= MarkedFrom) { interest = 0.8f; return CoreKeys.AuctionAdamecScratches; }
-                    if (rating.Cleanliness >= FineFrom && rating.Symmetry >= FineFrom) { interest = 1.4f; return CoreKeys.AuctionAdamecBeauty; }
+                    if (dirty) { interest = 0.8f; return CoreKeys.AuctionAdamecDirty; }
+                    if (repair.MissingParts > 0) { interest = 0.6f; return CoreKeys.AuctionAdamecMissing; }
+                    if (repair.Snapped) { interest = 0.65f; return CoreKeys.AuctionAdamecBrokenTip; }
+                    if (repair.CrackCost > 0f) { interest = 0.75f; return CoreKeys.AuctionAdamecCracked; }
+                    if (repair.Unrepaired) { interest = 0.75f; return CoreKeys.AuctionAdamecUnrepaired; }
+                    if (repair.NonOriginalParts > 0) { interest = 0.85f; return CoreKeys.AuctionAdamecNotOriginal; }
+                    if (knife.MaterialLoss >= WornFrom) { interest = 0.85f; return CoreKeys.AuctionAdamecWorn; }
+                    if (rating.RustTraces >= MarkedFrom) { interest = 0.9f; return CoreKeys.AuctionAdamecTraces; }
+                    if (rating.Scratches >= MarkedFrom) { interest = 0.9f; return CoreKeys.AuctionAdamecScratches; }
+                    if (rating.Cleanliness >= FineFrom && rating.Symmetry >= FineFrom) { interest = 1.25f; return CoreKeys.AuctionAdamecBeauty; }
                     interest = 1f; return CoreKeys.AuctionAdamecMeh;
                 case BidderKind.Svoboda: // collects folders and gadgets
-                    if (dirty) { interest = 0.5f; return CoreKeys.AuctionSvobodaDirty; }
-                    if (repair.MissingParts > 0) { interest = 0.4f; return CoreKeys.AuctionSvobodaMissing; }
-                    if (repair.Snapped || repair.CrackCost > 0f || repair.Bend > RepairModel.StraightLimit) { interest = 0.5f; return CoreKeys.AuctionSvobodaDamaged; }
-                    if (repair.Stiffness > RepairModel.StiffFreeLimit) { interest = 0.6f; return CoreKeys.AuctionSvobodaStiff; }
-                    if (repair.NonOriginalParts > 0) { interest = 0.7f; return CoreKeys.AuctionSvobodaNotOriginal; }
-                    if (!def.Folding) { interest = 0.4f; return CoreKeys.AuctionSvobodaPlain; }
-                    if (def.Automatic) { interest = 1.5f; return CoreKeys.AuctionSvobodaAutomatic; }
-                    if (rating.Cleanliness >= FineFrom && rating.Symmetry >= FineFrom) { interest = 1.2f; return CoreKeys.AuctionSvobodaStylish; }
-                    interest = 0.95f; return CoreKeys.AuctionSvobodaPocket;
+                    if (dirty) { interest = 0.8f; return CoreKeys.AuctionSvobodaDirty; }
+                    if (repair.MissingParts > 0) { interest = 0.6f; return CoreKeys.AuctionSvobodaMissing; }
+                    if (repair.Snapped || repair.CrackCost > 0f || repair.Bend > RepairModel.StraightLimit) { interest = 0.7f; return CoreKeys.AuctionSvobodaDamaged; }
+                    if (repair.Stiffness > RepairModel.StiffFreeLimit) { interest = 0.75f; return CoreKeys.AuctionSvobodaStiff; }
+                    if (repair.NonOriginalParts > 0) { interest = 0.85f; return CoreKeys.AuctionSvobodaNotOriginal; }
+                    if (!def.Folding) { interest = 0.6f; return CoreKeys.AuctionSvobodaPlain; }
+                    if (def.Automatic) { interest = 1.4f; return CoreKeys.AuctionSvobodaAutomatic; }
+                    if (rating.Cleanliness >= FineFrom && rating.Symmetry >= FineFrom) { interest = 1.15f; return CoreKeys.AuctionSvobodaStylish; }
+                    interest = 1f; return CoreKeys.AuctionSvobodaPocket;
                 default: // Danek, the forester
-                    if (dirty) { interest = 0.6f; return CoreKeys.AuctionDanekDirty; }
-                    if (loose || repair.CrackCost > 0f) { interest = 0.5f; return CoreKeys.AuctionDanekLoose; }
-                    if (repair.Unrepaired) { interest = 0.5f; return CoreKeys.AuctionDanekUnrepaired; }
-                    if (def.Folding || def.Category == KnifeCategory.Pocket) { interest = 0.4f; return CoreKeys.AuctionDanekToy; }
-                    if (def.TargetAngleDeg <= FragileAngle || knife.AverageChipDepth() > 0.05f) { interest = 0.7f; return CoreKeys.AuctionDanekFragile; }
-                    if (def.Outdoor) { interest = 1.4f; return CoreKeys.AuctionDanekDelight; }
-                    interest = 0.85f; return CoreKeys.AuctionDanekMeh;
+                    if (dirty) { interest = 0.9f; return CoreKeys.AuctionDanekDirty; }
+                    if (loose || repair.CrackCost > 0f) { interest = 0.7f; return CoreKeys.AuctionDanekLoose; }
+                    if (repair.Unrepaired) { interest = 0.75f; return CoreKeys.AuctionDanekUnrepaired; }
+                    if (def.Folding || def.Category == KnifeCategory.Pocket) { interest = 0.6f; return CoreKeys.AuctionDanekToy; }
+                    if (def.TargetAngleDeg <= FragileAngle || knife.AverageChipDepth() > 0.05f) { interest = 0.85f; return CoreKeys.AuctionDanekFragile; }
+                    if (def.Outdoor) { interest = 1.3f; return CoreKeys.AuctionDanekDelight; }
+                    interest = 0.95f; return CoreKeys.AuctionDanekMeh;
             }
         }
 
@@ -214,6 +214,8 @@ namespace RenewKnife.Core
 
             var b = rivals[rng.Next(rivals.Count)];
             int next = HasBids ? CurrentBid + step : Mathf.Max(1, startingPrice);
+            // Far below his limit, a bidder jumps three steps at once.
+            if (HasBids && b.Limit >= 1.5f * (next + 2 * step)) next += 2 * step;
             if (b.Limit >= next)
             {
                 CurrentBid = next;
