@@ -1,0 +1,1 @@
+using Xunit; [CollectionDefinition("Game", DisableParallelization = true)] public class GameCollection { }
