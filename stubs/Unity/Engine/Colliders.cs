@@ -1,0 +1,232 @@
+// A stand-in for Unity's colliders and raycasts, written for this project (not Unity's code): rays are tested for
+// real against the collider's shape in world space (a mesh collider's triangles are hit from their front side only,
+// as Unity's raycasts do by default).
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Vector2 textureCoord { get; set; }
+        public Vector2 textureCoord2 { get; set; }
+        public int triangleIndex { get; set; }
+        public Vector3 barycentricCoordinate { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public abstract class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            if (!RaycastLocal(ray, out hitInfo) || hitInfo.distance > maxDistance) { hitInfo = default; return false; }
+            hitInfo.collider = this;
+            return true;
+        }
+
+        internal abstract bool RaycastLocal(Ray ray, out RaycastHit hit);
+        public abstract Bounds bounds { get; }
+
+        // The world box around a local box.
+        internal Bounds WorldBounds(Bounds local)
+        {
+            var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                var e = local.extents;
+                b.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            }
+            return b;
+        }
+
+        // The ray in local space: a point at world distance t lies at o + d*t here too.
+        internal void LocalRay(Ray ray, out Vector3 o, out Vector3 d)
+        {
+            o = transform.InverseTransformPoint(ray.origin);
+            d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+        }
+
+        internal Vector3 WorldNormal(Vector3 localNormal)
+        {
+            var s = transform.lossyScale;
+            return transform.TransformDirection(new Vector3(localNormal.x / s.x, localNormal.y / s.y, localNormal.z / s.z)).normalized;
+        }
+
+        internal Bounds MeshBounds()
+        {
+            var mf = GetComponent<MeshFilter>();
+            return mf != null && mf.sharedMesh != null ? mf.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+
+        internal override void OnAdded()
+        {
+            var mf = GetComponent<MeshFilter>();
+            if (mf != null) sharedMesh = mf.sharedMesh;
+        }
+
+        public override Bounds bounds => sharedMesh != null ? WorldBounds(sharedMesh.bounds) : default;
+
+        internal override bool RaycastLocal(Ray ray, out RaycastHit hit) => MeshRaycast(this, sharedMesh, ray, out hit);
+
+        // Möller–Trumbore against every triangle, in the collider's local space; the nearest front-facing hit wins.
+        internal static bool MeshRaycast(Collider col, Mesh mesh, Ray ray, out RaycastHit hit)
+        {
+            hit = default;
+            if (mesh == null) return false;
+            col.LocalRay(ray, out var o, out var d);
+            var s = col.transform.lossyScale;
+            bool mirrored = s.x * s.y * s.z < 0f;
+            var verts = mesh.RawVertices;
+            float best = float.PositiveInfinity;
+            int bestTri = -1, triBase = 0;
+            float bu = 0f, bv = 0f;
+            int ia = 0, ib = 0, ic = 0;
+            foreach (var tris in mesh.RawSubMeshes)
+            {
+                for (int i = 0; i + 2 < tris.Length; i += 3)
+                {
+                    Vector3 a = verts[tris[i]], e1 = verts[tris[i + 1]] - a, e2 = verts[tris[i + 2]] - a;
+                    var p = Vector3.Cross(d, e2);
+                    float det = Vector3.Dot(e1, p);
+                    // det = -Dot(d, Cross(e1, e2)): the ray meets the front side only when det > 0.
+                    if (det <= 1e-12f) continue;
+                    float inv = 1f / det;
+                    var tv = o - a;
+                    float u = Vector3.Dot(tv, p) * inv;
+                    if (u < 0f || u > 1f) continue;
+                    var q = Vector3.Cross(tv, e1);
+                    float v = Vector3.Dot(d, q) * inv;
+                    if (v < 0f || u + v > 1f) continue;
+                    float t = Vector3.Dot(e2, q) * inv;
+                    if (t < 0f || t >= best) continue;
+                    best = t; bestTri = (triBase + i) / 3; bu = u; bv = v;
+                    ia = tris[i]; ib = tris[i + 1]; ic = tris[i + 2];
+                }
+                triBase += tris.Length;
+            }
+            if (bestTri < 0) return false;
+            var tr = col.transform;
+            Vector3 wa = tr.TransformPoint(verts[ia]), wb = tr.TransformPoint(verts[ib]), wc = tr.TransformPoint(verts[ic]);
+            var n = Vector3.Cross(wb - wa, wc - wa).normalized;
+            var bary = new Vector3(1f - bu - bv, bu, bv);
+            hit = new RaycastHit
+            {
+                point = ray.origin + ray.direction * best,
+                normal = mirrored ? -n : n,
+                distance = best,
+                triangleIndex = bestTri,
+                barycentricCoordinate = bary,
+                textureCoord = Interpolate(mesh.RawUv(0), ia, ib, ic, bary),
+                textureCoord2 = Interpolate(mesh.RawUv(1), ia, ib, ic, bary),
+            };
+            return true;
+        }
+
+        static Vector2 Interpolate(Vector2[] uv, int a, int b, int c, Vector3 w)
+            => uv.Length > Mathf.Max(a, Mathf.Max(b, c)) ? uv[a] * w.x + uv[b] * w.y + uv[c] * w.z : Vector2.zero;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+
+        internal override void OnAdded() { var b = MeshBounds(); center = b.center; size = b.size; }
+        public override Bounds bounds => WorldBounds(new Bounds(center, size));
+
+        // The slab test in local space; the normal is the face the ray enters by.
+        internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
+        {
+            hit = default;
+            LocalRay(ray, out var o, out var d);
+            Vector3 min = center - size * 0.5f, max = center + size * 0.5f;
+            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
+            var n = Vector3.zero;
+            for (int k = 0; k < 3; k++)
+            {
+                if (Mathf.Abs(d[k]) < 1e-12f) { if (o[k] < min[k] || o[k] > max[k]) return false; continue; }
+                float t1 = (min[k] - o[k]) / d[k], t2 = (max[k] - o[k]) / d[k];
+                var axis = Vector3.zero; axis[k] = d[k] > 0f ? -1f : 1f;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > tNear) { tNear = t1; n = axis; }
+                if (t2 < tFar) tFar = t2;
+            }
+            if (tNear > tFar || tNear < 0f) return false;
+            hit = new RaycastHit { point = ray.origin + ray.direction * tNear, normal = WorldNormal(n), distance = tNear };
+            return true;
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+
+        internal override void OnAdded()
+        {
+            var b = MeshBounds(); center = b.center;
+            radius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z));
+        }
+
+        float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
+
+        internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
+        {
+            hit = default;
+            var c = transform.TransformPoint(center);
+            float r = WorldRadius;
+            var oc = ray.origin - c;
+            float b = Vector3.Dot(oc, ray.direction), k = oc.sqrMagnitude - r * r;
+            float disc = b * b - k;
+            if (disc < 0f || k < 0f) return false; // no hit, or the ray starts inside
+            float t = -b - Mathf.Sqrt(disc);
+            if (t < 0f) return false;
+            var p = ray.origin + ray.direction * t;
+            hit = new RaycastHit { point = p, normal = (p - c).normalized, distance = t };
+            return true;
+        }
+    }
+
+    // Its shape is taken from the object's mesh (the capsule primitive's).
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+
+        public override Bounds bounds => WorldBounds(MeshBounds());
+        internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
+        {
+            var mf = GetComponent<MeshFilter>();
+            return MeshCollider.MeshRaycast(this, mf != null ? mf.sharedMesh : null, ray, out hit);
+        }
+    }
+
+    public static class Physics
+    {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
+        {
+            hitInfo = default;
+            bool any = false;
+            foreach (var c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
+            {
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (c.Raycast(ray, out var h, maxDistance) && (!any || h.distance < hitInfo.distance)) { hitInfo = h; any = true; }
+            }
+            return any;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// A stand-in for Unity's Object, written for this project (not Unity's code), from how the project calls it.
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsInactive { Exclude, Include }
+
+    public class Object
+    {
+        static int s_NextId;
+        readonly int m_Id = ++s_NextId;
+        internal bool m_Destroyed;
+        string m_Name = "";
+
+        public virtual string name { get => m_Name; set => m_Name = value; }
+        public int GetInstanceID() => m_Id;
+
+        static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            return an || bn ? an && bn : ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !IsNull(o);
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;
+        public override int GetHashCode() => m_Id;
+        public override string ToString() => m_Name + " (" + GetType().Name + ")";
+
+        // Destroyed at the end of the frame (or after t seconds of scaled time).
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Host.ScheduleDestroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
+        public static void DontDestroyOnLoad(Object target) { }
+
+        internal virtual void DestroyNow() { m_Destroyed = true; }
+
+        public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
+        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object
+        {
+            var all = FindObjectsByType<T>(inactive, FindObjectsSortMode.None);
+            return all.Length > 0 ? all[0] : null;
+        }
+        public static T FindFirstObjectByType<T>() where T : Object => FindAnyObjectByType<T>();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object
+            => FindObjectsByType<T>(FindObjectsInactive.Exclude, sort);
+        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sort) where T : Object
+        {
+            var found = new List<T>();
+            foreach (var go in Host.AllObjects())
+            {
+                if (go.m_Destroyed || (inactive == FindObjectsInactive.Exclude && !go.activeInHierarchy)) continue;
+                if (go is T g) { found.Add(g); continue; }
+                foreach (var c in go.m_Components)
+                    if (c is T t && !c.m_Destroyed) found.Add(t);
+            }
+            return found.ToArray();
+        }
+    }
+}
