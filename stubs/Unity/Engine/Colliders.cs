@@ -24,7 +24,7 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            if (!RaycastLocal(ray, out hitInfo) || hitInfo.distance > maxDistance) { hitInfo = default; return false; }
+            if (!enabled || !gameObject.activeInHierarchy || !RaycastLocal(ray, out hitInfo) || hitInfo.distance > maxDistance) { hitInfo = default; return false; }
             hitInfo.collider = this;
             return true;
         }
