@@ -1,0 +1,116 @@
+// Stand-in for Unity's RectTransform and its helpers, written for this project from its callers; not Unity's code.
+// The values and Unity's relations between them are kept; no layout is computed and nothing is drawn.
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    [System.Serializable]
+    public class RectOffset
+    {
+        public int left, right, top, bottom;
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+        public int horizontal { get { return left + right; } }
+        public int vertical { get { return top + bottom; } }
+    }
+
+    public class RectTransform : Transform
+    {
+        public enum Axis { Horizontal, Vertical }
+        public enum Edge { Left, Right, Top, Bottom }
+
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        /// <summary>Position of the pivot relative to the anchors' reference point.</summary>
+        public Vector2 anchoredPosition { get; set; }
+        /// <summary>Size minus the distance between the anchors (the size itself when the anchors meet).</summary>
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        /// <summary>Lower left corner relative to the lower left anchor.</summary>
+        public Vector2 offsetMin
+        {
+            get { return new Vector2(anchoredPosition.x - sizeDelta.x * pivot.x, anchoredPosition.y - sizeDelta.y * pivot.y); }
+            set
+            {
+                Vector2 d = value - offsetMin;
+                sizeDelta = sizeDelta - d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * (1f - pivot.x), d.y * (1f - pivot.y));
+            }
+        }
+
+        /// <summary>Upper right corner relative to the upper right anchor.</summary>
+        public Vector2 offsetMax
+        {
+            get { return new Vector2(anchoredPosition.x + sizeDelta.x * (1f - pivot.x), anchoredPosition.y + sizeDelta.y * (1f - pivot.y)); }
+            set
+            {
+                Vector2 d = value - offsetMax;
+                sizeDelta = sizeDelta + d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * pivot.x, d.y * pivot.y);
+            }
+        }
+
+        /// <summary>
+        /// The rectangle in local space around the pivot: sizeDelta plus the anchors' span of the parent's
+        /// rect (parents that are not RectTransforms count as size 0). Layout groups do not change it.
+        /// </summary>
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = sizeDelta + Span(ParentSize());
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        Vector2 ParentSize()
+        {
+            RectTransform p = parent as RectTransform;
+            return p != null ? p.rect.size : Vector2.zero;
+        }
+
+        Vector2 Span(Vector2 parentSize)
+        {
+            return new Vector2((anchorMax.x - anchorMin.x) * parentSize.x, (anchorMax.y - anchorMin.y) * parentSize.y);
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            Vector2 span = Span(ParentSize());
+            Vector2 d = sizeDelta;
+            if (axis == Axis.Horizontal) d.x = size - span.x; else d.y = size - span.y;
+            sizeDelta = d;
+        }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            bool vertical = edge == Edge.Top || edge == Edge.Bottom;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchor = end ? 1f : 0f;
+            Vector2 min = anchorMin, max = anchorMax, sd = sizeDelta, pos = anchoredPosition;
+            float p = vertical ? pivot.y : pivot.x;
+            float at = end ? -inset - size * (1f - p) : inset + size * p;
+            if (vertical) { min.y = anchor; max.y = anchor; sd.y = size; pos.y = at; }
+            else { min.x = anchor; max.x = anchor; sd.x = size; pos.x = at; }
+            anchorMin = min; anchorMax = max; sizeDelta = sd; anchoredPosition = pos;
+        }
+
+        /// <summary>Corners of rect (bottom left, top left, top right, bottom right) through this transform.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+        }
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>No layout is computed, so no rect has a place on the screen: always false.</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) { return false; }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return false; }
+    }
+}
