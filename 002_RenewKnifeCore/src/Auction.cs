@@ -73,7 +73,7 @@ namespace RenewKnife.Core
             if (rating.PriceCapped) value = Mathf.Min(value, def.BasePrice);
             SuggestedPrice = Mathf.RoundToInt(value);
 
-            // Raises snap to 10, or to 50 from a value of 1000: value 500 raises by 30.
+            // Raises snap to 10, or to 50 from a value of 1000: value 600 raises by 30.
             int unit = value >= 1000f ? 50 : 10;
             step = Mathf.Max(unit, Mathf.RoundToInt(value * BidStepShare / unit) * unit);
 
