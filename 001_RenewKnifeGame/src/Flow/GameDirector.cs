@@ -1048,7 +1048,7 @@ namespace RenewKnife.Game.Flow
         private void ShowOpen(bool immediate)
         {
             if (CurrentView == null || CurrentKnife == null) return;
-            try { CurrentView.SetOpen(RepairModel.Open01(CurrentKnife), immediate); }
+            try { CurrentView.SetOpen(RepairModel.Open01(CurrentKnife), !immediate); }
             catch (Exception ex) { Debug.LogException(ex); }
         }
 
