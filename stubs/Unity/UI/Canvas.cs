@@ -1,4 +1,4 @@
-// Stand-in for Unity's Canvas, CanvasGroup and Sprite, written for this project from its callers; not Unity's code.
+// Stand-in for Unity's Canvas and Sprite, written for this project from its callers; not Unity's code.
 // Their values are kept; nothing is drawn.
 namespace UnityEngine
 {
@@ -9,19 +9,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public enum SpriteMeshType { FullRect, Tight }

@@ -21,7 +21,6 @@ namespace UnityEngine.Events
         protected Delegate[] Calls() { return m_Calls.ToArray(); }
 
         public void RemoveAllListeners() { m_Calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         public bool childControlHeight { get; set; } = true;
         public bool childScaleWidth { get; set; }
         public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -29,12 +28,8 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }
         public Constraint constraint { get; set; }
@@ -51,7 +46,6 @@ namespace UnityEngine.UI
         public float preferredHeight { get; set; } = -1f;
         public float flexibleWidth { get; set; } = -1f;
         public float flexibleHeight { get; set; } = -1f;
-        public int layoutPriority { get; set; } = 1;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -80,12 +74,8 @@ namespace UnityEngine.UI
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
     }
 
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : UIBehaviour
-    {
-        public bool ignoreReversedGraphics { get; set; } = true;
-    }
+    public class GraphicRaycaster : UIBehaviour { }
 }

@@ -10,14 +10,11 @@ namespace UnityEngine
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -82,35 +79,11 @@ namespace UnityEngine
             if (axis == Axis.Horizontal) d.x = size - span.x; else d.y = size - span.y;
             sizeDelta = d;
         }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 min = anchorMin, max = anchorMax, sd = sizeDelta, pos = anchoredPosition;
-            float p = vertical ? pivot.y : pivot.x;
-            float at = end ? -inset - size * (1f - p) : inset + size * p;
-            if (vertical) { min.y = anchor; max.y = anchor; sd.y = size; pos.y = at; }
-            else { min.x = anchor; max.x = anchor; sd.x = size; pos.x = at; }
-            anchorMin = min; anchorMax = max; sizeDelta = sd; anchoredPosition = pos;
-        }
-
-        /// <summary>Corners of rect (bottom left, top left, top right, bottom right) through this transform.</summary>
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-        }
     }
 
     public static class RectTransformUtility
     {
         /// <summary>No layout is computed, so no rect has a place on the screen: always false.</summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) { return false; }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return false; }
     }
 }

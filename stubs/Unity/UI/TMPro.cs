@@ -34,7 +34,6 @@ namespace TMPro
         string m_Text = "";
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public void SetText(string sourceText) { text = sourceText; }
 
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
@@ -96,7 +95,6 @@ namespace TMPro
         }
 
         public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
