@@ -49,12 +49,6 @@ namespace TMPro
         public float lineSpacing { get; set; }
         public float characterSpacing { get; set; }
 
-        public bool enableWordWrapping
-        {
-            get { return textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace; }
-            set { textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; }
-        }
-
         public float alpha
         {
             get { return color.a; }
@@ -80,7 +74,8 @@ namespace TMPro
             float charWidth = fontSize * 0.5f + characterSpacing;
             float lineHeight = fontSize * 1.2f + lineSpacing;
             float usable = width - margin.x - margin.z;
-            bool wrap = enableWordWrapping && width > 0f && usable > 0f;
+            bool wrap = (textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace)
+                && width > 0f && usable > 0f;
             float widest = 0f;
             int lines = 0;
             foreach (string line in plain.Split('\n'))
