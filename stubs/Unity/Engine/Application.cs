@@ -19,8 +19,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
         public static void Quit() => StandIn.Host.QuitRequested = true;
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        float[] m_Data;
         public int samples { get; private set; }
         public int channels { get; private set; }
         public int frequency { get; private set; }
@@ -12,17 +11,7 @@ namespace UnityEngine
 
         AudioClip() { }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, m_Data = new float[lengthSamples * channels] };
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            System.Array.Copy(data, 0, m_Data, offsetSamples * channels, System.Math.Min(data.Length, m_Data.Length - offsetSamples * channels));
-            return true;
-        }
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            System.Array.Copy(m_Data, offsetSamples * channels, data, 0, System.Math.Min(data.Length, m_Data.Length - offsetSamples * channels));
-            return true;
-        }
+            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
     }
 
     public class AudioSource : Behaviour
@@ -38,7 +27,6 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
-        public float panStereo { get; set; }
 
         // Audio runs in real time, whatever Time.timeScale says.
         float Played => (Time.unscaledTime - m_Start) * Mathf.Abs(pitch);
@@ -58,15 +46,9 @@ namespace UnityEngine
 
         public void Play() { if (m_Playing && !isPlaying) m_Offset = 0f; m_Playing = true; m_Start = Time.unscaledTime; }
         public void Stop() { m_Playing = false; m_Offset = 0f; }
-        public void Pause() { m_Offset = time; m_Playing = false; }
-        public void UnPause() { m_Playing = true; m_Start = Time.unscaledTime; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
+    public class AudioListener : Behaviour { }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = -1f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask { get; set; } = -1;
@@ -27,9 +26,9 @@ namespace UnityEngine
         {
             get
             {
-                var all = FindObjectsByType<Camera>(FindObjectsSortMode.None);
+                var all = FindAll<Camera>();
                 foreach (var c in all) if (c.enabled && c.CompareTag("MainCamera")) return c;
-                return all.Length > 0 ? all[0] : null;
+                return all.Count > 0 ? all[0] : null;
             }
         }
 
@@ -37,35 +36,23 @@ namespace UnityEngine
 
         // Camera space: x right, y up, z forward (distance in front of the camera).
         Vector3 ToCamera(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
-        Vector3 ViewportToCameraDir(float vx, float vy)
-            => new Vector3((vx * 2f - 1f) * TanHalf * aspect, (vy * 2f - 1f) * TanHalf, 1f);
+        Vector3 ScreenToCameraDir(Vector3 s)
+            => new Vector3((s.x / pixelWidth * 2f - 1f) * TanHalf * aspect, (s.y / pixelHeight * 2f - 1f) * TanHalf, 1f);
 
-        public Vector3 WorldToViewportPoint(Vector3 position)
+        public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var c = ToCamera(position);
             float x = c.x / (c.z * TanHalf * aspect), y = c.y / (c.z * TanHalf);
-            return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, c.z);
+            return new Vector3((x + 1f) * 0.5f * pixelWidth, (y + 1f) * 0.5f * pixelHeight, c.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-            => transform.position + transform.rotation * (ViewportToCameraDir(position.x, position.y) * position.z);
         public Vector3 ScreenToWorldPoint(Vector3 position)
-            => ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+            => transform.position + transform.rotation * (ScreenToCameraDir(position) * position.z);
 
         // The ray starts on the near plane, as Unity's does.
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            var d = ViewportToCameraDir(position.x, position.y);
-            var origin = transform.position + transform.rotation * (d * nearClipPlane);
-            return new Ray(origin, transform.rotation * d);
-        }
         public Ray ScreenPointToRay(Vector3 position)
-            => ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, 0f));
+        {
+            var d = ScreenToCameraDir(position);
+            return new Ray(transform.position + transform.rotation * (d * nearClipPlane), transform.rotation * d);
+        }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Vector2 textureCoord { get; set; }
-        public Vector2 textureCoord2 { get; set; }
         public int triangleIndex { get; set; }
         public Vector3 barycentricCoordinate { get; set; }
         public Collider collider { get; set; }
@@ -19,7 +18,6 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -128,7 +126,6 @@ namespace UnityEngine
                 triangleIndex = bestTri,
                 barycentricCoordinate = bary,
                 textureCoord = Interpolate(mesh.RawUv(0), ia, ib, ic, bary),
-                textureCoord2 = Interpolate(mesh.RawUv(1), ia, ib, ic, bary),
             };
             return true;
         }
@@ -215,18 +212,4 @@ namespace UnityEngine
         }
     }
 
-    public static class Physics
-    {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
-        {
-            hitInfo = default;
-            bool any = false;
-            foreach (var c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-            {
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (c.Raycast(ray, out var h, maxDistance) && (!any || h.distance < hitInfo.distance)) { hitInfo = h; any = true; }
-            }
-            return any;
-        }
-    }
 }

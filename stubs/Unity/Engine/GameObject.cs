@@ -75,9 +75,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) l.Add(t); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -97,11 +95,6 @@ namespace UnityEngine
             Collect(l, includeInactive);
             return l.ToArray();
         }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            Collect(results, includeInactive);
-        }
         void Collect<T>(List<T> into, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return;
@@ -118,20 +111,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.GetComponents<T>());
-            return l.ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Host.AllObjects())
-                if (!go.m_Destroyed && go.activeInHierarchy && go.name == name) return go;
-            return null;
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

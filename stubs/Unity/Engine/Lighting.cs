@@ -18,8 +18,6 @@ namespace UnityEngine
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
         public float shadowNearPlane { get; set; } = 0.2f;
-        public float shadowBias { get; set; } = 0.05f;
-        public float shadowNormalBias { get; set; } = 0.4f;
     }
 
     public class ReflectionProbe : Behaviour
@@ -41,7 +39,6 @@ namespace UnityEngine
         public static Color ambientSkyColor { get; set; }
         public static Color ambientEquatorColor { get; set; }
         public static Color ambientGroundColor { get; set; }
-        public static Color ambientLight { get; set; }
         public static bool fog { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace UnityEngine
         Vector3[] m_Normals = new Vector3[0];
         Vector4[] m_Tangents = new Vector4[0];
         Color[] m_Colors = new Color[0];
-        readonly Vector2[][] m_Uvs = { new Vector2[0], new Vector2[0], new Vector2[0], new Vector2[0] };
+        readonly Vector2[][] m_Uvs = { new Vector2[0], new Vector2[0] };
         readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
 
         public Mesh() { name = ""; }
@@ -19,21 +19,13 @@ namespace UnityEngine
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Bounds bounds { get; set; }
         public int vertexCount => m_Vertices.Length;
-        public bool isReadable => true;
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = Copy(value); }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = Copy(value); }
         public Vector4[] tangents { get => (Vector4[])m_Tangents.Clone(); set => m_Tangents = Copy(value); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = Copy(value); }
-        public Color32[] colors32
-        {
-            get { var c = new Color32[m_Colors.Length]; for (int i = 0; i < c.Length; i++) c[i] = m_Colors[i]; return c; }
-            set { m_Colors = new Color[value?.Length ?? 0]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-        }
         public Vector2[] uv { get => (Vector2[])m_Uvs[0].Clone(); set => m_Uvs[0] = Copy(value); }
         public Vector2[] uv2 { get => (Vector2[])m_Uvs[1].Clone(); set => m_Uvs[1] = Copy(value); }
-        public Vector2[] uv3 { get => (Vector2[])m_Uvs[2].Clone(); set => m_Uvs[2] = Copy(value); }
-        public Vector2[] uv4 { get => (Vector2[])m_Uvs[3].Clone(); set => m_Uvs[3] = Copy(value); }
 
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
@@ -55,7 +47,6 @@ namespace UnityEngine
         }
 
         public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
             if (submesh >= m_SubMeshes.Count) subMeshCount = submesh + 1;
@@ -68,17 +59,9 @@ namespace UnityEngine
             => SetTriangles(triangles.ToArray(), submesh, calculateBounds, baseVertex);
 
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => m_Vertices = Copy(inVertices);
         public void SetNormals(List<Vector3> inNormals) => m_Normals = inNormals.ToArray();
-        public void SetNormals(Vector3[] inNormals) => m_Normals = Copy(inNormals);
-        public void SetTangents(List<Vector4> inTangents) => m_Tangents = inTangents.ToArray();
         public void SetColors(List<Color> inColors) => m_Colors = inColors.ToArray();
-        public void SetColors(Color[] inColors) => m_Colors = Copy(inColors);
         public void SetUVs(int channel, List<Vector2> uvs) => m_Uvs[channel] = uvs.ToArray();
-        public void SetUVs(int channel, Vector2[] uvs) => m_Uvs[channel] = Copy(uvs);
-        public void GetVertices(List<Vector3> into) { into.Clear(); into.AddRange(m_Vertices); }
-        public void GetNormals(List<Vector3> into) { into.Clear(); into.AddRange(m_Normals); }
-        public void GetUVs(int channel, List<Vector2> into) { into.Clear(); into.AddRange(m_Uvs[channel]); }
         internal Vector3[] RawVertices => m_Vertices;
         internal Vector2[] RawUv(int channel) => m_Uvs[channel];
         internal List<int[]> RawSubMeshes => m_SubMeshes;
@@ -93,7 +76,6 @@ namespace UnityEngine
         }
 
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
 
         public void RecalculateBounds()
         {

@@ -5,9 +5,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
-
     public class Object
     {
         static int s_NextId;
@@ -30,34 +27,30 @@ namespace UnityEngine
         public override int GetHashCode() => m_Id;
         public override string ToString() => m_Name + " (" + GetType().Name + ")";
 
-        // Destroyed at the end of the frame (or after t seconds of scaled time).
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Host.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
+        // Destroyed at the end of the frame.
+        public static void Destroy(Object obj) { if (!IsNull(obj)) Host.ScheduleDestroy(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void DestroyNow() { m_Destroyed = true; }
 
-        public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object
+        public static T FindAnyObjectByType<T>() where T : Object
         {
-            var all = FindObjectsByType<T>(inactive, FindObjectsSortMode.None);
-            return all.Length > 0 ? all[0] : null;
+            var all = FindAll<T>();
+            return all.Count > 0 ? all[0] : null;
         }
-        public static T FindFirstObjectByType<T>() where T : Object => FindAnyObjectByType<T>();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object
-            => FindObjectsByType<T>(FindObjectsInactive.Exclude, sort);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sort) where T : Object
+
+        // Every live T on an active object, in creation order.
+        internal static List<T> FindAll<T>() where T : Object
         {
             var found = new List<T>();
             foreach (var go in Host.AllObjects())
             {
-                if (go.m_Destroyed || (inactive == FindObjectsInactive.Exclude && !go.activeInHierarchy)) continue;
+                if (go.m_Destroyed || !go.activeInHierarchy) continue;
                 if (go is T g) { found.Add(g); continue; }
                 foreach (var c in go.m_Components)
                     if (c is T t && !c.m_Destroyed) found.Add(t);
             }
-            return found.ToArray();
+            return found;
         }
     }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
@@ -15,19 +14,13 @@ namespace UnityEngine
         public ShapeModule shape { get; } = new ShapeModule();
         public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
         public bool isPlaying { get; private set; }
-        public int particleCount => 0;
 
-        public void Play() => Play(true);
-        public void Play(bool withChildren) => isPlaying = true;
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) => isPlaying = false;
-        public void Clear() { }
-        public void Emit(int count) { }
+        public void Play() => isPlaying = true;
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => isPlaying = false;
         public void Emit(EmitParams emitParams, int count) { }
 
         public sealed class MainModule
         {
-            public float duration { get; set; } = 5f;
             public bool loop { get; set; } = true;
             public bool playOnAwake { get; set; } = true;
             public MinMaxCurve startLifetime { get; set; } = 5f;
@@ -42,14 +35,11 @@ namespace UnityEngine
         public sealed class EmissionModule
         {
             public bool enabled { get; set; } = true;
-            public MinMaxCurve rateOverTime { get; set; } = 10f;
         }
 
         public sealed class ShapeModule
         {
             public bool enabled { get; set; } = true;
-            public float radius { get; set; } = 1f;
-            public float angle { get; set; } = 25f;
         }
 
         public sealed class SizeOverLifetimeModule
@@ -65,24 +55,16 @@ namespace UnityEngine
             public float startSize { get; set; }
             public float startLifetime { get; set; }
             public float rotation { get; set; }
-            public Color32 startColor { get; set; }
         }
 
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode { get; set; }
             public float constant { get; set; }
-            public float constantMin { get; set; }
-            public float constantMax { get; set; }
             public float curveMultiplier { get; set; }
             public AnimationCurve curve { get; set; }
 
-            public MinMaxCurve(float constant) : this() { this.constant = constant; constantMax = constant; }
-            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this()
-            {
-                mode = ParticleSystemCurveMode.Curve; curveMultiplier = multiplier; this.curve = curve;
-            }
+            public MinMaxCurve(float constant) : this() { this.constant = constant; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

@@ -14,8 +14,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial
         {
@@ -62,7 +60,6 @@ namespace UnityEngine
             }
             set => m_Bounds = value;
         }
-        public void ResetBounds() => m_Bounds = null;
     }
 
     public class MeshRenderer : Renderer { }
@@ -93,7 +90,6 @@ namespace UnityEngine
             if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader(name);
             return s;
         }
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -101,7 +97,6 @@ namespace UnityEngine
         readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         readonly HashSet<string> m_Keywords = new HashSet<string>();
 
         public Shader shader { get; set; }
@@ -114,7 +109,6 @@ namespace UnityEngine
             foreach (var p in source.m_Colors) m_Colors[p.Key] = p.Value;
             foreach (var p in source.m_Floats) m_Floats[p.Key] = p.Value;
             foreach (var p in source.m_Textures) m_Textures[p.Key] = p.Value;
-            foreach (var p in source.m_Vectors) m_Vectors[p.Key] = p.Value;
             m_Keywords.UnionWith(source.m_Keywords);
         }
 
@@ -127,17 +121,13 @@ namespace UnityEngine
 
         public bool HasProperty(string name)
             => HasShaderProperty(name) || m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name)
-               || m_Textures.ContainsKey(name) || m_Vectors.ContainsKey(name);
+               || m_Textures.ContainsKey(name);
 
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         public Color GetColor(string name)
             => m_Colors.TryGetValue(name, out var c) ? c : name == "_Color" || name == "_BaseColor" ? Color.white : new Color(0f, 0f, 0f, 0f);
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out var f) ? f : 0f;
-        public void SetInt(string name, int value) => m_Floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
-        public void SetVector(string name, Vector4 value) => m_Vectors[name] = value;
-        public Vector4 GetVector(string name) => m_Vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var t) ? t : null;
 

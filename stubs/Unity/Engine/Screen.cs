@@ -21,7 +21,6 @@ namespace UnityEngine
             get => fullScreenMode != FullScreenMode.Windowed;
             set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
         }
-        public static float dpi => 96f;
 
         public static Resolution[] resolutions => new[]
         {

@@ -19,15 +19,12 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] m_Pixels;
-        public TextureFormat format { get; }
-        public int mipmapCount { get; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            base.width = width; base.height = height; format = textureFormat; name = "";
-            mipmapCount = mipChain ? 1 + (int)System.Math.Log2(System.Math.Max(1, System.Math.Max(width, height))) : 1;
+            base.width = width; base.height = height; name = "";
             m_Pixels = new Color[width * height];
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Color.white;
         }
@@ -61,19 +58,7 @@ namespace UnityEngine
         }
 
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_Pixels[(y + j) * width + x + i];
-            return r;
-        }
         public void SetPixels(Color[] colors) => System.Array.Copy(colors, m_Pixels, m_Pixels.Length);
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) m_Pixels[(y + j) * width + x + i] = colors[j * blockWidth + i];
-        }
         public Color32[] GetPixels32()
         {
             var r = new Color32[m_Pixels.Length];

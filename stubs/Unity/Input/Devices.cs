@@ -65,15 +65,8 @@ namespace UnityEngine.InputSystem
         public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl backspaceKey => this[Key.Backspace];
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl digit0Key => this[Key.Digit0];
         public KeyControl digit1Key => this[Key.Digit1];
         public KeyControl digit2Key => this[Key.Digit2];
         public KeyControl digit3Key => this[Key.Digit3];
@@ -84,7 +77,6 @@ namespace UnityEngine.InputSystem
         public KeyControl digit8Key => this[Key.Digit8];
         public KeyControl digit9Key => this[Key.Digit9];
         public KeyControl numpadEnterKey => this[Key.NumpadEnter];
-        public KeyControl numpad0Key => this[Key.Numpad0];
         public KeyControl numpad1Key => this[Key.Numpad1];
         public KeyControl numpad2Key => this[Key.Numpad2];
         public KeyControl numpad3Key => this[Key.Numpad3];

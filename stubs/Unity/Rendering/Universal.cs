@@ -9,9 +9,7 @@ namespace UnityEngine.Rendering
     {
         public bool isGlobal { get; set; } = true;
         public float priority { get; set; }
-        public float weight { get; set; } = 1f;
         public VolumeProfile sharedProfile;
-        public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
 
     public class VolumeProfile : ScriptableObject
@@ -24,11 +22,6 @@ namespace UnityEngine.Rendering
             c.active = true;
             components.Add(c);
             return c;
-        }
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            component = (T)components.Find(c => c is T);
-            return component != null;
         }
     }
 

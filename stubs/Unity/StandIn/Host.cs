@@ -14,12 +14,12 @@ namespace UnityEngine.StandIn
         static readonly List<GameObject> s_Objects = new List<GameObject>();
         static readonly List<GameObject> s_Roots = new List<GameObject>();
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-        static readonly List<(Object obj, float due)> s_Destroys = new List<(Object, float)>();
+        static readonly List<Object> s_Destroys = new List<Object>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_Methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static int s_Order;
 
-        sealed class PendingInvoke { public MonoBehaviour Mb; public string Name; public float Due, Repeat; }
+        sealed class PendingInvoke { public MonoBehaviour Mb; public string Name; public float Due; }
         static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
 
         public static event Action Resetting;
@@ -83,14 +83,13 @@ namespace UnityEngine.StandIn
         }
         internal static int RootIndex(GameObject go) => s_Roots.IndexOf(go);
 
-        internal static void ScheduleDestroy(Object obj, float t)
-            => s_Destroys.Add((obj, t > 0f ? Time.time + t : float.NegativeInfinity));
+        internal static void ScheduleDestroy(Object obj) => s_Destroys.Add(obj);
 
         static void RunDestroys()
         {
-            var due = s_Destroys.FindAll(d => d.due <= Time.time);
-            s_Destroys.RemoveAll(d => d.due <= Time.time);
-            foreach (var d in due) if (!d.obj.m_Destroyed) d.obj.DestroyNow();
+            var due = s_Destroys.ToArray();
+            s_Destroys.Clear();
+            foreach (var obj in due) if (!obj.m_Destroyed) obj.DestroyNow();
         }
 
         // --- lifecycle
@@ -110,7 +109,7 @@ namespace UnityEngine.StandIn
             bool on = active && mb.enabled;
             if (on == mb.m_On) return;
             mb.m_On = on;
-            if (!active) StopCoroutines(mb, null);
+            if (!active) StopCoroutines(mb);
             Call(mb, on ? "OnEnable" : "OnDisable");
         }
 
@@ -127,7 +126,7 @@ namespace UnityEngine.StandIn
 
         internal static void Destroyed(MonoBehaviour mb)
         {
-            StopCoroutines(mb, null);
+            StopCoroutines(mb);
             s_Invokes.RemoveAll(i => i.Mb == mb);
             s_Behaviours.Remove(mb);
             if (mb.m_Awoken) Call(mb, "OnDestroy");
@@ -157,8 +156,8 @@ namespace UnityEngine.StandIn
         }
 
         // --- Invoke (scaled time)
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat)
-            => s_Invokes.Add(new PendingInvoke { Mb = mb, Name = name, Due = Time.time + time, Repeat = repeat });
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time)
+            => s_Invokes.Add(new PendingInvoke { Mb = mb, Name = name, Due = Time.time + time });
         internal static void CancelInvoke(MonoBehaviour mb, string name)
             => s_Invokes.RemoveAll(i => i.Mb == mb && (name == null || i.Name == name));
         internal static bool IsInvoking(MonoBehaviour mb, string name)
@@ -168,8 +167,7 @@ namespace UnityEngine.StandIn
         {
             foreach (var inv in s_Invokes.ToArray())
             {
-                if (inv.Due > Time.time || !s_Invokes.Contains(inv)) continue;
-                if (inv.Repeat > 0f) inv.Due += inv.Repeat; else s_Invokes.Remove(inv);
+                if (inv.Due > Time.time || !s_Invokes.Remove(inv)) continue;
                 if (inv.Mb.m_Destroyed || !inv.Mb.gameObject.activeInHierarchy) continue;
                 Call(inv.Mb, inv.Name);
             }
@@ -185,10 +183,9 @@ namespace UnityEngine.StandIn
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
-            foreach (var co in s_Coroutines)
-                if (co.m_Owner == mb && (routine == null || co.m_Stack.Contains(routine))) co.m_Done = true;
+            foreach (var co in s_Coroutines) if (co.m_Owner == mb) co.m_Done = true;
         }
 
         static void RunCoroutines()
