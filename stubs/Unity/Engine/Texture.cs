@@ -86,6 +86,7 @@ namespace UnityEngine
         }
 
         public void Apply() { }
+        public void ReadPixels(Rect source, int destX, int destY) { } // nothing is drawn here, so nothing is read
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
@@ -93,5 +94,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; name = ""; }
+        public static RenderTexture active { get; set; }
     }
 }
