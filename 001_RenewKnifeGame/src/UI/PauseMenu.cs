@@ -15,8 +15,7 @@ namespace RenewKnife.Game.UI
             var director = Director;
             if (director == null) return;
 
-            // The shade takes the clicks, so the HUD behind cannot be used while paused.
-            UIKit.FullScreenShade(transform, 0.6f).raycastTarget = true;
+            UIKit.FullScreenShade(transform, 0.6f);
 
             var panel = UIKit.Card(transform, "Pause", 40, 16f);
             UIKit.Place(panel, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(640f, 0f));

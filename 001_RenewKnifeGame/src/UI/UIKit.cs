@@ -132,25 +132,15 @@ namespace RenewKnife.Game.UI
         /// <summary>
         /// Preferred and flexible size for the layout; -1 leaves a value as it is. flexGrow grows
         /// along the parent's layout (height in a vertical stack, width otherwise); flexHeight is
-        /// always the flexible height. A given width or height also sizes the rect itself, for
-        /// parents without a layout.
+        /// always the flexible height.
         /// </summary>
         public static void Size(Component target, float width = -1, float height = -1, float flexGrow = -1, float flexHeight = -1)
         {
             GameObject go = target.gameObject;
             LayoutElement le = go.GetComponent<LayoutElement>();
             if (le == null) le = go.AddComponent<LayoutElement>();
-            RectTransform rt = go.GetComponent<RectTransform>();
-            if (width >= 0f)
-            {
-                le.preferredWidth = width;
-                if (rt != null) rt.sizeDelta = new Vector2(width, rt.sizeDelta.y);
-            }
-            if (height >= 0f)
-            {
-                le.preferredHeight = height;
-                if (rt != null) rt.sizeDelta = new Vector2(rt.sizeDelta.x, height);
-            }
+            if (width >= 0f) le.preferredWidth = width;
+            if (height >= 0f) le.preferredHeight = height;
             if (flexGrow >= 0f)
             {
                 bool vertical = go.transform.parent != null && go.transform.parent.GetComponent<VerticalLayoutGroup>() != null;
@@ -192,11 +182,10 @@ namespace RenewKnife.Game.UI
             return img.rectTransform;
         }
 
-        /// <summary>A dark veil over the whole parent; it lets clicks through unless the caller sets raycastTarget.</summary>
+        /// <summary>A dark veil over the whole parent, taking the clicks meant for what lies under it.</summary>
         public static Image FullScreenShade(Transform parent, float alpha)
         {
             Image img = Panel(parent, "Shade", new Color(0f, 0f, 0f, alpha), false);
-            img.raycastTarget = false;
             Stretch(img.rectTransform);
             return img;
         }
