@@ -34,7 +34,6 @@ namespace TMPro
         string m_Text = "";
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public void SetText(string sourceText) { text = sourceText; }
 
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
@@ -49,12 +48,6 @@ namespace TMPro
         public Vector4 margin { get; set; }
         public float lineSpacing { get; set; }
         public float characterSpacing { get; set; }
-
-        public bool enableWordWrapping
-        {
-            get { return textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace; }
-            set { textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; }
-        }
 
         public float alpha
         {
@@ -81,7 +74,8 @@ namespace TMPro
             float charWidth = fontSize * 0.5f + characterSpacing;
             float lineHeight = fontSize * 1.2f + lineSpacing;
             float usable = width - margin.x - margin.z;
-            bool wrap = enableWordWrapping && width > 0f && usable > 0f;
+            bool wrap = (textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace)
+                && width > 0f && usable > 0f;
             float widest = 0f;
             int lines = 0;
             foreach (string line in plain.Split('\n'))
@@ -96,7 +90,6 @@ namespace TMPro
         }
 
         public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
