@@ -45,8 +45,8 @@ namespace RenewKnife.Core
             if (def == null) def = KnifeCatalog.All[0];
             var rnd = new System.Random(seed);
             float scale = SeverityScale(severity);
-            // Maps severity to 0..1: Light 0, Medium (0.65 - 0.35) / 0.6 = 0.5, Severe 1.
-            float tS = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Severe) - SeverityScale(Severity.Light));
+            // Maps severity to 0..1: Light 0, Medium (0.65 - 0.35) / 0.6 = 0.5, Heavy 1.
+            float tS = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Heavy) - SeverityScale(Severity.Light));
             var k = new KnifeState { DefinitionId = def.Id, Severity = severity, Seed = seed };
 
             // --- Грязь и коррозия ---
@@ -121,7 +121,7 @@ namespace RenewKnife.Core
             // unchecked context.
             var rnd = new System.Random(seed * 486187739 + 1013904223);
             float scale = SeverityScale(severity);
-            float t = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Severe) - SeverityScale(Severity.Light));
+            float t = (scale - SeverityScale(Severity.Light)) / (SeverityScale(Severity.Heavy) - SeverityScale(Severity.Light));
             bool level1 = def.Level <= 1;
             float grime = Mathf.Clamp01(def.GrimeBias * scale * Lerp(0.75f, 1.2f, (float)rnd.NextDouble()));
             if (grime < 0.04f) grime = 0f;
