@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using RenewKnife.Core;
 using RenewKnife.Game.Flow;
 using RenewKnife.Game.Workbench;
@@ -118,6 +120,143 @@ namespace RenewKnife.Tests
             Host.RunFrame();
             GameJob.Press(Key.Space);
             Assert.Equal(GamePhase.Sharpening, D.Phase);
+        }
+
+        /// <summary>Oils the pivot when it runs dry and swings the blade by its middle between closed and as far as it goes, until it opens fully.</summary>
+        static void FreeTheMechanism(KnifeState k)
+        {
+            var g = View.Geometry;
+            for (int swing = 0; swing < 12 && !RepairModel.OpensFully(k); swing++)
+            {
+                if (k.PivotOil < 0.3f) { Aim(View.PivotWorld); Hold(4.2f); }
+                float r = 0.5f * View.BladeLength, th = View.BladeAngleDeg;
+                Vector3 At(float deg) => View.transform.TransformPoint(g.PivotPoint + r * new Vector3(Mathf.Cos(deg * Mathf.Deg2Rad), Mathf.Sin(deg * Mathf.Deg2Rad), 0f));
+                float lo = g.ClosedAngleDeg + 2f, hi = g.ClosedAngleDeg + View.MechanismOpenLimit * (g.OpenAngleDeg - g.ClosedAngleDeg) - 3f;
+                Aim(At(th));
+                HostInput.SetMouseButton(0, true);
+                for (int f = 0, dir = -1; f < 600; f++)
+                {
+                    th += dir * 0.5f;
+                    if (th < lo) dir = 1; else if (th > hi) dir = -1;
+                    HostInput.SetMouse(S(At(th))); Host.RunFrame();
+                }
+                Button(0, false);
+            }
+        }
+
+        /// <summary>The screen points over the crack in the handle, in order along it (from a scan of the screen as the eye would find it).</summary>
+        static List<Vector2> CrackPath()
+        {
+            var found = new List<(float along, Vector2 at)>();
+            for (int x = 0; x < 1920; x += 8)
+                for (int y = 0; y < 1080; y += 8)
+                    if (View.TryGetHandleUV(Camera.main.ScreenPointToRay(new Vector3(x, y, 0f)), out Vector2 uv, out _, out _))
+                    {
+                        float along = View.CrackAlongAt(uv, out float d);
+                        if (d < 0.002f) found.Add((along, new Vector2(x, y)));
+                    }
+            var path = new List<Vector2>();
+            for (int i = 0; i <= 20 && found.Count > 0; i++)
+                path.Add(found.OrderBy(p => Mathf.Abs(p.along - i / 20f)).First().at);
+            return path;
+        }
+
+        [Fact]
+        public void EachRepairTaskIsDoneWithItsToolAndABlockerKeepsTheKnifeFromTheStoneUntilThen()
+        {
+            KnifeState k = Bench("twistlock", Severity.Heavy, 10);
+            GameJob.Press(Key.Space);
+            Host.RunFor(1.5f);
+            Assert.Equal(GamePhase.Repair, D.Phase);
+            Assert.Equal(RepairKind.ReplacePart, D.Repair.ActiveKind);
+
+            // The missing lock ring and the stiff joint keep the knife from the stone, and the message says why.
+            GameJob.Press(Key.Space);
+            Assert.Equal(GamePhase.Repair, D.Phase);
+            Assert.Contains(Loc.Get("repair.block.part") + "\n" + Loc.Get("repair.block.mechanism"), GameJob.Screen());
+
+            // Without oil the pivot says so, and the list offers the shop.
+            GameJob.Press(Key.Digit2);
+            Host.RunFor(1.5f);
+            Assert.Equal(RepairKind.FreeMechanism, D.Repair.ActiveKind);
+            Aim(View.PivotWorld); Hold(0.5f);
+            Assert.True(GameJob.Shows("repair.msg.needoil"));
+            GameJob.Click("ui.repair.toshop");
+            GameJob.Click("ui.common.yes");
+            Assert.Equal(GamePhase.Shop, D.Phase);
+            Assert.True(D.BuyShopItem(ShopItemId.Oil) && D.BuyShopItem(ShopItemId.RivetKit));
+            D.StartWorkOn(k);
+            Host.RunFrame();
+            GameJob.Press(Key.Space);
+            GameJob.Press(Key.Digit2);
+            Host.RunFor(1.5f);
+
+            FreeTheMechanism(k);
+            Assert.True(RepairModel.OpensFully(k));
+
+            // The crack is on the other face: right-click turns the knife, then glue is worked along it.
+            GameJob.Press(Key.Digit3);
+            HostInput.SetMouse(new Vector2(960f, 900f));
+            RightClick();
+            List<Vector2> crack = CrackPath();
+            HostInput.SetMouse(crack[0]);
+            HostInput.SetMouseButton(0, true);
+            for (int i = 0; i < 4 * 20 * crack.Count; i++)
+            {
+                int j = i / 20 % (2 * crack.Count);
+                HostInput.SetMouse(crack[j < crack.Count ? j : 2 * crack.Count - 1 - j]); Host.RunFrame();
+            }
+            Button(0, false);
+            Assert.True(k.CrackGlued >= RepairModel.CrackGlueDone);
+
+            // The original part is bought, taken from the tray and dropped on its seat.
+            Assert.True(HostUi.Click(Loc.Get("ui.repair.buypart").Split('{')[0]));
+            Host.RunFor(1.5f);
+            Transform item = Host.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(true)).First(t => t.name == "TrayPart_LockRing");
+            Aim(item.TransformPoint(View.Geometry.FindPart(KnifePartKind.LockRing, 0).Center));
+            Button(0, true);
+            Assert.True(D.Repair.IsHoldingPart);
+            Vector2 from = S(item.position), to = S(View.PartCenterWorld(KnifePartKind.LockRing, 0));
+            for (int i = 1; i <= 60; i++) { HostInput.SetMouse(Vector2.Lerp(from, to, i / 60f)); Host.RunFrame(); }
+            Button(0, false);
+            Assert.False(k.IsPartMissing(KnifePartKind.LockRing));
+            Assert.True(RepairModel.CanSharpen(k));
+
+            // Clean again takes the knife back to the rag for the handle; then Next passes repair on to the stone.
+            GameJob.Click("ui.hud.back.clean");
+            Assert.Equal(GamePhase.Cleaning, D.Phase);
+            Host.RunFor(1.5f);
+            GameJob.Press(Key.Digit2);
+            float grime = k.HandleGrimeRemaining;
+            Scrub(4f, Circles(4f, t => Handle(Mathf.Lerp(0.05f, 0.95f, t))));
+            Assert.True(k.HandleGrimeRemaining < grime - 0.05f);
+            GameJob.Press(Key.Space);
+            Assert.Equal(GamePhase.Repair, D.Phase);
+            GameJob.Press(Key.Space);
+            Assert.Equal(GamePhase.Sharpening, D.Phase);
+
+            // Rivets and a bent tip take the hammer: light taps on each loose rivet, then on the tip's right face.
+            k = Bench("paring", Severity.Heavy, 19, ShopItemId.Hammer);
+            GameJob.Press(Key.Space);
+            Host.RunFor(1.5f);
+            Assert.Equal(RepairKind.TightenRivets, D.Repair.ActiveKind);
+            for (int tap = 0; tap < 12 && k.MaxRivetLooseness() > RepairModel.TightLimit; tap++)
+            {
+                Aim(View.RivetHeadWorld(Array.FindIndex(k.RivetLooseness, l => l > RepairModel.TightLimit), D.Repair.FaceUp));
+                Hold(0.54f);
+            }
+            Assert.True(k.MaxRivetLooseness() <= RepairModel.TightLimit);
+            GameJob.Press(Key.Digit2);
+            Host.RunFor(1.5f);
+            Assert.Equal(BladeSide.Right, D.Repair.FaceUp);
+            for (int tap = 0; tap < 12 && Mathf.Abs(k.TipBend) > RepairModel.StraightLimit; tap++)
+            {
+                Aim(Blade(0.9f, 0.45f));
+                Hold(1.2f * Mathf.Min(RepairModel.IdealTipForce, RepairModel.IdealTipForce * Mathf.Abs(k.TipBend) / RepairModel.StraightenPerTap));
+                Host.RunFor(0.5f);
+            }
+            Assert.True(Mathf.Abs(k.TipBend) <= RepairModel.StraightLimit && !k.TipSnapped);
+            Assert.True(RepairModel.Tasks(k).TrueForAll(t => t.Done || t.Kind == RepairKind.CleanHandle));
         }
     }
 }
