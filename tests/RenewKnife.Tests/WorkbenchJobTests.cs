@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RenewKnife.Core;
 using RenewKnife.Game.Flow;
+using RenewKnife.Game.UI;
 using RenewKnife.Game.Workbench;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -257,6 +258,52 @@ namespace RenewKnife.Tests
             }
             Assert.True(Mathf.Abs(k.TipBend) <= RepairModel.StraightLimit && !k.TipSnapped);
             Assert.True(RepairModel.Tasks(k).TrueForAll(t => t.Done || t.Kind == RepairKind.CleanHandle));
+        }
+
+        static string[] GuideLines()
+        {
+            List<string> lines = GameJob.Screen();
+            int at = lines.FindIndex(l => l.StartsWith(Loc.Get("ui.guide.title")));
+            return at < 0 ? new string[0] : new[] { lines[at], lines[at + 1] };
+        }
+
+        [Fact]
+        public void TheQuestionMarkOpensTheHintGotItClosesItAndTheGuideMovesOnAsEachStepIsDone()
+        {
+            KnifeState k = Bench("rybicka", Severity.Light, 3);
+            // The running guide walks the cleaning, so its hint waits for the "?".
+            Assert.Equal(new[] { Loc.Format("ui.guide.title.step", "1", "4"), Loc.Get("ui.guide.clean.mud") }, GuideLines());
+            Assert.False(GameJob.Shows("ui.hint.cleaning"));
+            Assert.True(HostUi.Click("?"));
+            Host.RunFrame();
+            Assert.True(GameJob.Shows("ui.hint.cleaning"));
+            GameJob.Click("ui.hint.ok");
+            Assert.False(GameJob.Shows("ui.hint.cleaning"));
+            Assert.True(Hints.Seen("cleaning"));
+
+            // Washing the mud off both faces moves the guide on to the rust.
+            for (int side = 0; side < 2; side++)
+            {
+                for (int pass = 0; pass < 4 && k.MudRemaining > 0.02f; pass++)
+                    Scrub(5f, Circles(5f, u => Blade(Mathf.Lerp(0.05f, 0.95f, u), pass % 2 == 0 ? 0.35f : 0.65f)));
+                if (side == 0) { HostInput.SetMouse(new Vector2(960f, 1000f)); RightClick(); }
+            }
+            Host.RunFrame();
+            Assert.True(k.MudRemaining <= 0.02f);
+            Assert.Equal(new[] { Loc.Format("ui.guide.title.step", "2", "4"), Loc.Get("ui.guide.clean.rust") }, GuideLines());
+
+            // In repair the guide has its step; once the general hint is read, the chosen task's hint opens by itself.
+            GameJob.Press(Key.Space);
+            Host.RunFrame();
+            Assert.Equal(Loc.Get("ui.guide.repair"), GuideLines()[1]);
+            Assert.True(HostUi.Click("?"));
+            Host.RunFrame();
+            Assert.True(GameJob.Shows("ui.hint.repair"));
+            GameJob.Click("ui.hint.ok");
+            Assert.True(GameJob.Shows("ui.hint.repair_freemechanism"));
+            GameJob.Click("ui.hint.ok");
+            Assert.False(GameJob.Shows("ui.hint.repair_freemechanism"));
+            Assert.True(Hints.Seen("repair_freemechanism"));
         }
     }
 }
