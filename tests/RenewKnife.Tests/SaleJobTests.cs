@@ -93,6 +93,8 @@ namespace RenewKnife.Tests
             Host.RunFor(3f);
             Assert.True(GameJob.Shows("ui.auction.bidders"));
             Assert.True(ShowsText(UIFormat.Seconds(Auction.AuctionSeconds - 3f)));
+            var clock = System.Array.Find(Object.FindAnyObjectByType<AuctionScreen>().GetComponentsInChildren<RectTransform>(), t => t.name == "Fill");
+            Assert.Equal(1f - 3f / Auction.AuctionSeconds, clock.anchorMax.x, 2); // the clock bar runs down
             GameJob.Click("ui.auction.demo");
             Assert.True(GameJob.Shows("ui.auction.demo.done"));
             Assert.True(GameJob.Shows("ui.auction.demo.used"));
