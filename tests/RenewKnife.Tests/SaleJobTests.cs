@@ -18,7 +18,7 @@ namespace RenewKnife.Tests
         /// A new game, then a chef's knife bought for 100, cleaned, repaired and sharpened evenly
         /// (the paper test passed when asked), taken through the stages to the rating screen.
         /// </summary>
-        static KnifeState AtRating(bool paperPassed)
+        static KnifeState AtRating(bool paperPassed, float mud = 0f)
         {
             GameJob.Start();
             GameJob.Click("ui.menu.newgame");
@@ -26,6 +26,7 @@ namespace RenewKnife.Tests
             var k = KnifeFactory.Create(KnifeCatalog.Get("chef20"), Severity.Light, 3);
             k.MudRemaining = k.RustRemaining = k.BloodStain = k.HandleGrimeRemaining = k.RustTraces = k.CrossScratches = 0f;
             k.TipBend = k.ScaleCrack = 0f;
+            k.MudRemaining = mud;
             for (int i = 0; i < k.RivetLooseness.Length; i++) k.RivetLooseness[i] = 0f;
             foreach (var p in k.Parts) p.Missing = false;
             foreach (var e in k.Edge) { e.Sharpness = 58f; e.ChipDepth = e.BurrLeft = e.BurrRight = e.AngleError = e.Scratch = 0f; }
@@ -73,6 +74,20 @@ namespace RenewKnife.Tests
             Assert.Equal(GamePhase.Rating, GameJob.Director.Phase);
             GameJob.Press(Key.Space);
             Assert.Equal(GamePhase.Auction, GameJob.Director.Phase);
+        }
+
+        [Fact]
+        public void MuddyKnife_RatingNamesOnlyTheMud_AndTheVerdictFallsBelowTheOverallScore()
+        {
+            AtRating(false, 0.2f);
+            var r = GameJob.Director.LastRating;
+
+            Assert.True(r.PriceCapped);
+            Assert.True(r.Overall >= 65f);
+            Assert.True(GameJob.Shows(Rating.NoteMud));
+            Assert.False(GameJob.Shows("rating.pricecapped")); // the condition note takes its place
+            Assert.True(GameJob.Shows("ui.rating.verdict.1"));
+            Assert.True(GameJob.Shows("ui.test.none"));
         }
 
         [Fact]
