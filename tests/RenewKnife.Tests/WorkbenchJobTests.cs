@@ -285,7 +285,7 @@ namespace RenewKnife.Tests
             for (int side = 0; side < 2; side++)
             {
                 for (int pass = 0; pass < 4 && k.MudRemaining > 0.02f; pass++)
-                    Scrub(5f, Circles(5f, u => Blade(Mathf.Lerp(0.05f, 0.95f, u), pass % 2 == 0 ? 0.35f : 0.65f)));
+                    Scrub(5f, Circles(5f, u => Blade(Mathf.Lerp(0.05f, 0.95f, u), pass % 2 == 0 ? 0.45f : 0.65f)));
                 if (side == 0) { HostInput.SetMouse(new Vector2(960f, 1000f)); RightClick(); }
             }
             Host.RunFrame();
