@@ -59,7 +59,8 @@ static class Play
                 break;
             case "down":
             case "up":
-                HostInput.SetMouseButton(a[1] == "right" ? 1 : 0, a[0] == "down");
+                if (a[1] == "left" || a[1] == "right") HostInput.SetMouseButton(a[1] == "right" ? 1 : 0, a[0] == "down");
+                else HostInput.SetKey((Key)Enum.Parse(typeof(Key), a[1], true), a[0] == "down");   // a held key, e.g. LeftShift
                 Host.RunFrame();
                 break;
             case "drag":
