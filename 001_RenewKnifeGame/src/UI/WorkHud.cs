@@ -610,7 +610,10 @@ namespace RenewKnife.Game.UI
                 {
                     int snags = r.SnagPositions != null ? r.SnagPositions.Length : 0;
                     if (snags > 0) body.Append('\n').Append(Loc.Format("ui.test.snags", snags.ToString()));
-                    body.Append('\n').Append(Loc.Get(dir.LastTestKind == SharpnessTestKind.Tomato ? "ui.test.fail.tomato" : "ui.test.fail.paper"));
+                    // A jerky cut or too much pressure is named by the result's own reason; otherwise
+                    // the advice for a dull edge.
+                    bool misuse = r.LabelKey == CoreKeys.PaperJerky || r.LabelKey == CoreKeys.TomatoPressure;
+                    body.Append('\n').Append(Loc.Get(misuse ? r.LabelKey : dir.LastTestKind == SharpnessTestKind.Tomato ? "ui.test.fail.tomato" : "ui.test.fail.paper"));
                 }
                 TMP_Text res = UIKit.Label(panel, body.ToString(), 24f, r.Passed ? UIKit.InkGood : UIKit.InkBad);
                 res.alignment = TextAlignmentOptions.TopLeft;
