@@ -212,13 +212,15 @@ namespace RenewKnife.Tests
         }
 
         [Fact]
-        public void FromTestingBackToTheStoneAndNextToTheRating()
+        public void FromTestingBackToTheStoneKeepingTheAngleAndNextToTheRating()
         {
             Begin();
             var d = GameJob.Director;
+            HostInput.Scroll(8); Host.RunFrame();
             GameJob.Click("ui.hud.next.test");
             GameJob.Click("ui.hud.back.stone");
             Assert.Equal(GamePhase.Sharpening, d.Phase);
+            Assert.Equal(20f, d.Sharpening.AimedAngleDeg);          // the same knife keeps its angle
             GameJob.Press(Key.Space);
             Assert.Equal(GamePhase.Testing, d.Phase);
             GameJob.Click("ui.hud.next.rating");

@@ -28,7 +28,7 @@ namespace RenewKnife.Game.Workbench
         private const int ContactSamples = 41;
 
         private StageContext ctx;
-        private float angle = StartAngleDeg;
+        private static float angle = StartAngleDeg;
         private float effAngle = StartAngleDeg;
         private float hover = HoverHeight;
         private bool active;
@@ -175,7 +175,7 @@ namespace RenewKnife.Game.Workbench
             UpdatePose(0f, true);
         }
 
-        [NonSerialized] private KnifeState lastKnife;
+        [NonSerialized] private static KnifeState lastKnife;
 
         public void End()
         {
