@@ -30,15 +30,15 @@ namespace UnityEngine.StandIn
             return sliders;
         }
 
-        /// <summary>The first active, interactable Button whose label contains the text (ordinal, any case); null if none.</summary>
+        /// <summary>
+        /// The first active, interactable Button whose label contains the text (ordinal, any case); null if none. A
+        /// full-screen graphic that takes raycasts (a modal's shade) hides the buttons drawn before it from the pointer.
+        /// </summary>
         public static Button FindButton(string labelContains)
         {
-            foreach (GameObject root in Roots())
-            {
-                Button b = Find(root.transform, labelContains ?? "");
-                if (b != null) return b;
-            }
-            return null;
+            var found = new List<Button>();
+            foreach (GameObject root in Roots()) Find(root.transform, labelContains ?? "", found);
+            return found.Count > 0 ? found[0] : null;
         }
 
         /// <summary>
@@ -88,17 +88,27 @@ namespace UnityEngine.StandIn
             for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), inButton, lines, sliders);
         }
 
-        static Button Find(Transform t, string labelContains)
+        static void Find(Transform t, string labelContains, List<Button> found)
         {
-            if (!t.gameObject.activeSelf) return null;
+            if (!t.gameObject.activeSelf) return;
+            if (CoversScreen(t)) found.Clear();
             Button b = t.GetComponent<Button>();
-            if (IsShownButton(b) && Label(b).IndexOf(labelContains, StringComparison.OrdinalIgnoreCase) >= 0) return b;
-            for (int i = 0; i < t.childCount; i++)
+            if (IsShownButton(b) && Label(b).IndexOf(labelContains, StringComparison.OrdinalIgnoreCase) >= 0) found.Add(b);
+            for (int i = 0; i < t.childCount; i++) Find(t.GetChild(i), labelContains, found);
+        }
+
+        /// <summary>An enabled raycast-target Graphic stretched over the whole screen (it and every parent fill their parent).</summary>
+        static bool CoversScreen(Transform t)
+        {
+            Graphic g = t.GetComponent<Graphic>();
+            if (g == null || !g.enabled || !g.raycastTarget || t.GetComponent<Button>() != null) return false;
+            for (; t != null; t = t.parent)
             {
-                Button found = Find(t.GetChild(i), labelContains);
-                if (found != null) return found;
+                var rt = t as RectTransform;
+                if (rt == null || t.GetComponent<Canvas>() != null) return rt != null;
+                if (rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.one || rt.offsetMin != Vector2.zero || rt.offsetMax != Vector2.zero) return false;
             }
-            return null;
+            return false;
         }
 
         /// <summary>The shown text of an enabled TMP_Text on the object, or "".</summary>
