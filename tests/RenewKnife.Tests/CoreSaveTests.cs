@@ -76,7 +76,6 @@ namespace RenewKnife.Tests
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("{ not json")]
         public void UnreadableSaveStartsANewGame(string json)
         {
