@@ -1,5 +1,5 @@
 // A stand-in for Unity's Random, written for this project from its callers; not Unity's code.
-// One shared generator; InitState(seed) makes the sequence repeatable (tests).
+// One shared generator.
 using System;
 
 namespace UnityEngine
@@ -7,8 +7,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random rng = new System.Random();
-
-        public static void InitState(int seed) { rng = new System.Random(seed); }
 
         // 0..1, both ends included.
         public static float value => rng.Next(0x1000001) / (float)0x1000000;
@@ -48,19 +46,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 p = insideUnitSphere;
-                    float sq = p.sqrMagnitude;
-                    if (sq > 1E-06f) return p / (float)Math.Sqrt(sq);
-                }
-            }
-        }
-
         // A uniformly distributed rotation.
         public static Quaternion rotation
         {
@@ -71,7 +56,5 @@ namespace UnityEngine
                 return new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3));
             }
         }
-
-        public static Quaternion rotationUniform => rotation;
     }
 }

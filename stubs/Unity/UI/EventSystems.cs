@@ -5,10 +5,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() { return isActiveAndEnabled; }
-    }
+    public abstract class UIBehaviour : MonoBehaviour { }
 
     public abstract class BaseInputModule : UIBehaviour { }
 
@@ -29,13 +26,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-
         protected virtual void OnEnable() { s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
         protected virtual void OnDestroy() { s_Systems.Remove(this); }
-
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
         /// <summary>No layout is computed, so no screen point lies over a UI object: always false.</summary>
         public bool IsPointerOverGameObject() { return false; }

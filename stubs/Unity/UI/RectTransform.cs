@@ -14,8 +14,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
@@ -46,38 +44,6 @@ namespace UnityEngine
                 sizeDelta = sizeDelta + d;
                 anchoredPosition = anchoredPosition + new Vector2(d.x * pivot.x, d.y * pivot.y);
             }
-        }
-
-        /// <summary>
-        /// The rectangle in local space around the pivot: sizeDelta plus the anchors' span of the parent's
-        /// rect (parents that are not RectTransforms count as size 0). Layout groups do not change it.
-        /// </summary>
-        public Rect rect
-        {
-            get
-            {
-                Vector2 size = sizeDelta + Span(ParentSize());
-                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-            }
-        }
-
-        Vector2 ParentSize()
-        {
-            RectTransform p = parent as RectTransform;
-            return p != null ? p.rect.size : Vector2.zero;
-        }
-
-        Vector2 Span(Vector2 parentSize)
-        {
-            return new Vector2((anchorMax.x - anchorMin.x) * parentSize.x, (anchorMax.y - anchorMin.y) * parentSize.y);
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 span = Span(ParentSize());
-            Vector2 d = sizeDelta;
-            if (axis == Axis.Horizontal) d.x = size - span.x; else d.y = size - span.y;
-            sizeDelta = d;
         }
     }
 

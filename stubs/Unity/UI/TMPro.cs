@@ -27,15 +27,12 @@ namespace TMPro
 
     public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
-    public class TMP_FontAsset : ScriptableObject { }
-
     public abstract class TMP_Text : MaskableGraphic
     {
         string m_Text = "";
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 
-        public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
@@ -54,13 +51,6 @@ namespace TMPro
             get { return color.a; }
             set { Color c = color; c.a = value; color = c; }
         }
-
-        public float preferredWidth { get { return GetPreferredValues().x; } }
-        public float preferredHeight { get { return GetPreferredValues().y; } }
-
-        public Vector2 GetPreferredValues() { return GetPreferredValues(m_Text, 0f, 0f); }
-        public Vector2 GetPreferredValues(string text) { return GetPreferredValues(text, 0f, 0f); }
-        public Vector2 GetPreferredValues(float width, float height) { return GetPreferredValues(m_Text, width, height); }
 
         /// <summary>
         /// Estimate, no font metrics: each character (rich-text tags left out) is half the font size wide plus
@@ -88,8 +78,6 @@ namespace TMPro
             }
             return new Vector2(widest + margin.x + margin.z, lines * lineHeight + margin.y + margin.w);
         }
-
-        public void ForceMeshUpdate() { }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
