@@ -45,7 +45,12 @@ namespace RenewKnife.Tests
             Host.RunFrame();
         }
 
-        public static bool Shows(string key) => Screen().Exists(l => l.Contains(Loc.Get(key)));
+        public static bool Shows(string key) => ShowsText(Loc.Get(key));
+
+        public static bool ShowsText(string text) => Screen().Exists(l => l.Contains(text));
+
+        /// <summary>Where the main camera shows a world point, in screen pixels.</summary>
+        public static Vector2 OnScreen(Vector3 world) { Vector3 p = Camera.main.WorldToScreenPoint(world); return new Vector2(p.x, p.y); }
 
         public static List<string> Screen() => HostUi.ScreenLines();
 

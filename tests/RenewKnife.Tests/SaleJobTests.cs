@@ -41,7 +41,6 @@ namespace RenewKnife.Tests
             return k;
         }
 
-        static bool ShowsText(string text) => GameJob.Screen().Exists(l => l.Contains(text));
 
         /// <summary>Sets the start price slider to its lowest or highest step and starts the bidding.</summary>
         static void StartBidding(bool lowest)
@@ -60,8 +59,8 @@ namespace RenewKnife.Tests
             foreach (var key in new[] { "ui.rating.cleanliness", "ui.rating.repair", "ui.rating.sharpness", "ui.rating.symmetry", "ui.rating.overall", "ui.rating.before", "ui.rating.after", "ui.test.labels", "ui.label.paper" })
                 Assert.True(GameJob.Shows(key), key);
             Assert.False(GameJob.Shows("ui.rating.nosnapshot")); // both pictures were taken (blank here)
-            Assert.True(ShowsText(UIFormat.Score(r.Overall)));
-            Assert.True(ShowsText(UIFormat.Score(r.Sharpness)));
+            Assert.True(GameJob.ShowsText(UIFormat.Score(r.Overall)));
+            Assert.True(GameJob.ShowsText(UIFormat.Score(r.Sharpness)));
             Assert.True(GameJob.Shows("ui.rating.verdict.4")); // overall 90, nothing wrong with the knife
             Assert.Null(Rating.ConditionNoteKey(k, GameJob.Director.Profile.Tools));
 
@@ -97,8 +96,8 @@ namespace RenewKnife.Tests
             var d = GameJob.Director;
             int suggested = d.GetSuggestedPrice();
             GameJob.Click("ui.rating.toauction");
-            Assert.True(ShowsText(Loc.Format("ui.auction.suggested", UIFormat.Money(suggested))));
-            Assert.True(ShowsText(Loc.Format("ui.auction.startprice", UIFormat.Money(Mathf.RoundToInt(suggested * 0.9f / 10f) * 10))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.auction.suggested", UIFormat.Money(suggested))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.auction.startprice", UIFormat.Money(Mathf.RoundToInt(suggested * 0.9f / 10f) * 10))));
             GameJob.Click("ui.auction.back");
             Assert.Equal(GamePhase.Rating, d.Phase);
             GameJob.Click("ui.rating.toauction");
@@ -107,7 +106,7 @@ namespace RenewKnife.Tests
             StartBidding(true);
             Host.RunFor(3f);
             Assert.True(GameJob.Shows("ui.auction.bidders"));
-            Assert.True(ShowsText(UIFormat.Seconds(Auction.AuctionSeconds - 3f)));
+            Assert.True(GameJob.ShowsText(UIFormat.Seconds(Auction.AuctionSeconds - 3f)));
             var clock = System.Array.Find(Object.FindAnyObjectByType<AuctionScreen>().GetComponentsInChildren<RectTransform>(), t => t.name == "Fill");
             Assert.Equal(1f - 3f / Auction.AuctionSeconds, clock.anchorMax.x, 2); // the clock bar runs down
             GameJob.Click("ui.auction.demo");
@@ -118,8 +117,8 @@ namespace RenewKnife.Tests
 
             int price = d.Profile.Money - money;
             Assert.True(price > 0);
-            Assert.True(ShowsText(Loc.Format("ui.auction.result.sold", UIFormat.Money(price))));
-            Assert.True(ShowsText(Loc.Format("ui.auction.profit", UIFormat.Money(price - Paid))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.auction.result.sold", UIFormat.Money(price))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.auction.profit", UIFormat.Money(price - Paid))));
             Assert.DoesNotContain(k, d.Profile.Inventory);
             Assert.Equal(1, d.SoldToday);
             Assert.Equal(price, d.EarnedToday);

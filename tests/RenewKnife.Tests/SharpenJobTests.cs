@@ -39,7 +39,6 @@ namespace RenewKnife.Tests
             return k;
         }
 
-        static Vector2 S(Vector3 w) { var p = Camera.main.WorldToScreenPoint(w); return new Vector2(p.x, p.y); }
 
         static void Move(Vector2 from, Vector2 to, float seconds)
         {
@@ -51,7 +50,7 @@ namespace RenewKnife.Tests
         static void Stroke(float hold)
         {
             Vector3 c = GameJob.Director.Bench.ActiveStone.CenterWorld;
-            Vector2 a = S(c + new Vector3(0.065f, 0f, 0f)), b = S(c - new Vector3(0.065f, 0f, 0f));
+            Vector2 a = GameJob.OnScreen(c + new Vector3(0.065f, 0f, 0f)), b = GameJob.OnScreen(c - new Vector3(0.065f, 0f, 0f));
             HostInput.SetMouse(a); Host.RunFor(0.2f);
             HostInput.SetMouseButton(0, true); Host.RunFor(hold);
             Move(a, b, 0.6f);
@@ -65,11 +64,11 @@ namespace RenewKnife.Tests
         {
             var d = GameJob.Director;
             Host.RunFor(1.5f);
-            HostInput.SetMouse(S(grab)); Host.RunFrame();
+            HostInput.SetMouse(GameJob.OnScreen(grab)); Host.RunFrame();
             HostInput.SetMouseButton(0, true);
             for (float t = 0f; d.LastTestResult == null && t < 12f; t += Host.FrameStep)
             {
-                HostInput.SetMouse(S(grab + displacement(t)));
+                HostInput.SetMouse(GameJob.OnScreen(grab + displacement(t)));
                 Host.RunFrame();
             }
             HostInput.SetMouseButton(0, false);
@@ -91,7 +90,6 @@ namespace RenewKnife.Tests
             new Vector3(t < 1.4f ? 0f : 0.01f * Mathf.Sin(2f * Mathf.PI * (t - 1.4f)),
                 -(Mathf.Min(t, 1.4f) * 0.03f + Mathf.Max(0f, t - 1.4f) * push), 0f));
 
-        static bool ShowsText(string text) => GameJob.Screen().Exists(l => l.Contains(text));
 
         [Fact]
         public void StrokesOnTheStoneSharpenTheWorkedFaceCountedPerSideWithWheelFlipStonesAndBothPressureModes()
@@ -113,12 +111,12 @@ namespace RenewKnife.Tests
             Assert.Equal(12, k.StrokesRight);
             Assert.True(k.AverageSharpness(100f) > before + 1f);
             Assert.True(k.Edge.Max(e => e.BurrLeft) > 0f);       // the burr rises on the far face
-            Assert.True(ShowsText(Loc.Format("ui.hud.strokes", "0", "12")));
-            Assert.True(ShowsText(Loc.Format("ui.hud.burr", UIFormat.Percent01(ss.BurrProgress))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.hud.strokes", "0", "12")));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.hud.burr", UIFormat.Percent01(ss.BurrProgress))));
 
             Click(1); Host.RunFor(0.5f);
             Assert.Equal(BladeSide.Left, ss.Side);
-            Assert.True(ShowsText(Loc.Format("ui.hud.side", Loc.Get("ui.side.left"))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.hud.side", Loc.Get("ui.side.left"))));
             GameSettings.SetPressureMode(PressureMode.Stroke);    // Stroke: pressure comes from leading the knife
             for (int i = 0; i < 6; i++) Stroke(0f);
             Assert.Equal(6, k.StrokesLeft);
@@ -150,11 +148,11 @@ namespace RenewKnife.Tests
             var r = Paper();
             Assert.True(r.Passed);
             Assert.Contains(SharpnessTestKind.Paper, k.PassedTests);
-            Assert.True(ShowsText(Loc.Format("ui.test.earned", Loc.Get(r.LabelKey))));
+            Assert.True(GameJob.ShowsText(Loc.Format("ui.test.earned", Loc.Get(r.LabelKey))));
 
             GameJob.Click("ui.test.again");
             Host.RunFor(1.5f);
-            HostInput.SetMouse(S(new Vector3(0f, 1.125f, -0.13f))); Host.RunFrame();
+            HostInput.SetMouse(GameJob.OnScreen(new Vector3(0f, 1.125f, -0.13f))); Host.RunFrame();
             HostInput.SetMouseButton(0, true); Host.RunFrame();
             GameJob.Click("ui.hud.test.cancel");
             HostInput.SetMouseButton(0, false);

@@ -33,8 +33,7 @@ namespace RenewKnife.Tests
             return k;
         }
 
-        static Vector2 S(Vector3 world) { Vector3 s = Camera.main.WorldToScreenPoint(world); return new Vector2(s.x, s.y); }
-        static void Aim(Vector3 world) { HostInput.SetMouse(S(world)); Host.RunFor(0.1f); }
+        static void Aim(Vector3 world) { HostInput.SetMouse(GameJob.OnScreen(world)); Host.RunFor(0.1f); }
         static void Button(int button, bool down) { HostInput.SetMouseButton(button, down); Host.RunFrame(); }
         static void Hold(float seconds) { Button(0, true); Host.RunFor(seconds); Button(0, false); }
         static void RightClick() { Button(1, true); Button(1, false); Host.RunFor(1.5f); }
@@ -51,7 +50,7 @@ namespace RenewKnife.Tests
             Aim(path(0f));
             HostInput.SetMouseButton(0, true);
             int frames = Mathf.RoundToInt(seconds / Host.FrameStep);
-            for (int f = 1; f <= frames; f++) { HostInput.SetMouse(S(path(f / (float)frames))); Host.RunFrame(); }
+            for (int f = 1; f <= frames; f++) { HostInput.SetMouse(GameJob.OnScreen(path(f / (float)frames))); Host.RunFrame(); }
             Button(0, false);
         }
 
@@ -139,7 +138,7 @@ namespace RenewKnife.Tests
                 {
                     th += dir * 0.5f;
                     if (th < lo) dir = 1; else if (th > hi) dir = -1;
-                    HostInput.SetMouse(S(At(th))); Host.RunFrame();
+                    HostInput.SetMouse(GameJob.OnScreen(At(th))); Host.RunFrame();
                 }
                 Button(0, false);
             }
@@ -217,7 +216,7 @@ namespace RenewKnife.Tests
             Aim(item.TransformPoint(View.Geometry.FindPart(KnifePartKind.LockRing, 0).Center));
             Button(0, true);
             Assert.True(D.Repair.IsHoldingPart);
-            Vector2 from = S(item.position), to = S(View.PartCenterWorld(KnifePartKind.LockRing, 0));
+            Vector2 from = GameJob.OnScreen(item.position), to = GameJob.OnScreen(View.PartCenterWorld(KnifePartKind.LockRing, 0));
             for (int i = 1; i <= 60; i++) { HostInput.SetMouse(Vector2.Lerp(from, to, i / 60f)); Host.RunFrame(); }
             Button(0, false);
             Assert.False(k.IsPartMissing(KnifePartKind.LockRing));
