@@ -41,7 +41,9 @@ static class Play
                 break;
             case "click":
                 string text = line.Substring(5).Trim();
-                Console.WriteLine(HostUi.Click(text) ? "clicked " + text : "no button '" + text + "'");
+                int hash = text.LastIndexOf(" #"), nth = 1;
+                bool numbered = hash > 0 && int.TryParse(text.Substring(hash + 2), out nth);
+                Console.WriteLine(HostUi.Click(numbered ? text.Substring(0, hash) : text, numbered ? nth : 1) ? "clicked " + text : "no button '" + text + "'");
                 Host.RunFrame();
                 break;
             case "slide":

@@ -31,23 +31,24 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// The first active, interactable Button whose label contains the text (ordinal, any case); null if none. A
-        /// full-screen graphic that takes raycasts (a modal's shade) hides the buttons drawn before it from the pointer.
+        /// The nth (from 1) active, interactable Button whose label contains the text (ordinal, any case), in the order of
+        /// ScreenLines; null if none. A full-screen graphic that takes raycasts (a modal's shade) hides the buttons drawn
+        /// before it from the pointer.
         /// </summary>
-        public static Button FindButton(string labelContains)
+        public static Button FindButton(string labelContains, int nth = 1)
         {
             var found = new List<Button>();
             foreach (GameObject root in Roots()) Find(root.transform, labelContains ?? "", found);
-            return found.Count > 0 ? found[0] : null;
+            return nth >= 1 && found.Count >= nth ? found[nth - 1] : null;
         }
 
         /// <summary>
         /// Clicks the button FindButton gives, as the event system would: onClick runs, and an exception from a listener
         /// is logged, not thrown. False when there is no such button.
         /// </summary>
-        public static bool Click(string labelContains)
+        public static bool Click(string labelContains, int nth = 1)
         {
-            Button b = FindButton(labelContains);
+            Button b = FindButton(labelContains, nth);
             if (b == null) return false;
             try { b.onClick.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
