@@ -73,9 +73,10 @@ namespace RenewKnife.Tests
         }
 
         [Fact]
-        public void CutRiskNeedsContactAndGrowsWithSharpnessJerkAndDirection()
+        public void CutRiskIsSmallAwayFromTheEdgeAndGrowsWithSharpnessJerkAndDirection()
         {
-            Assert.Equal(0f, CutRisk.PerSecond(1f, 1f, true, false));
+            float stone = CutRisk.PerSecond(1f, 1f, true, false);
+            Assert.True(0f < stone && stone < CutRisk.PerSecond(1f, 1f, true, true));
             float dull = CutRisk.PerSecond(0f, 0f, false, true);
             float sharp = CutRisk.PerSecond(1f, 0f, false, true);
             float jerky = CutRisk.PerSecond(1f, 1f, false, true);
