@@ -214,8 +214,6 @@ namespace RenewKnife.Core
 
             var b = rivals[rng.Next(rivals.Count)];
             int next = HasBids ? CurrentBid + step : Mathf.Max(1, startingPrice);
-            // Far below his limit, a bidder jumps three steps at once.
-            if (HasBids && b.Limit >= 1.5f * (next + 2 * step)) next += 2 * step;
             if (b.Limit >= next)
             {
                 CurrentBid = next;

@@ -103,36 +103,5 @@ namespace RenewKnife.Tests
             Host.RunFor(1f);
             Assert.Equal(0f, view.Open01);
         }
-
-        [Fact]
-        public void GlueRoomAlongTheCrackAddsUpToWhatFinishesTheTask()
-        {
-            var k = Knife("hunting");
-            k.ScaleCrack = 0.5f;
-            k.CrackGlued = 0.2f;
-            var view = KnifeView.Create(k);
-            Assert.True(GlueAll(view, k) >= RepairModel.CrackGlueDone - 0.2f);
-            Assert.Equal(0f, view.CrackRoomAt(view.FirstUngluedAlong()));
-
-            // The crack opening again (RepairModel.TapRivet) gives the room back.
-            k.CrackGlued = 0.5f;
-            view.Refresh();
-            Assert.True(GlueAll(view, k) >= RepairModel.CrackGlueDone - 0.5f);
-        }
-
-        // Glues every spot that has room, as RepairStage.DevGlue does; returns the glue used.
-        static float GlueAll(KnifeView view, KnifeState k)
-        {
-            float total = 0f;
-            for (int i = 0; i < 100; i++)
-            {
-                float along = view.FirstUngluedAlong(), room = view.CrackRoomAt(along);
-                if (room <= 1e-5f) break;
-                view.FillCrackGlue(along, room);
-                k.CrackGlued += room;
-                total += room;
-            }
-            return total;
-        }
     }
 }

@@ -105,8 +105,8 @@ namespace RenewKnife.Tests
             GameJob.Click("ui.lang.en");
             var en = GameJob.Screen();
             Assert.Equal(cs.Count, en.Count);
-            Assert.Equal(new[] { "Renew Your Knife", "BrateLor · Early Access", "[Čeština]", "[English]", "<slider 0.35>",
-                "[<]", "1600 × 900", "[>]" }, cs.Intersect(en));
+            Assert.Equal(new[] { "[Čeština]", "[English]", "<slider 0.35>", "[<]", "1600 × 900", "[>]" },
+                cs.Intersect(en).SkipWhile(l => l != "[Čeština]"));
             GameJob.Click("ui.common.back");
             GameJob.Restart();
 

@@ -293,7 +293,7 @@ namespace RenewKnife.Game.Flow
                 case GamePhase.DaySummary:
                     DestroyView();
                     CurrentKnife = null;
-                    // Summary reason : broken > early > day full
+                    // Summary reason : Cuts > Early > TimeUp
                     LastDayEndReason =
                         Profile.Day != null && Profile.Day.Cuts >= 3 ? DayEndReason.Cuts :
                         m_EndedEarly ? DayEndReason.Early : DayEndReason.TimeUp;
@@ -706,14 +706,14 @@ namespace RenewKnife.Game.Flow
         }
 
         /// <summary>
-        /// Plays the cut feedback; a broken outcome ends the day
+        /// Plays the cut feedback; a DayOver outcome ends the day
         /// </summary>
         private void OnStageCut(CutOutcome outcome)
         {
             if (outcome == CutOutcome.None) return;
             try { CutFeedback.Play(Bench, outcome); } catch (Exception ex) { Debug.LogException(ex); }
             CutOccurred?.Invoke(outcome);
-            // A broken outcome is not acted on here. Update moves to the summary on its next frame
+            // A DayOver outcome is not acted on here. Update moves to the summary on its next frame
             // while a work phase is current.
             if (outcome == CutOutcome.DayOver) m_PendingDayEnd = true;
         }

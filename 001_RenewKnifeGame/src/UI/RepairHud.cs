@@ -663,7 +663,7 @@ namespace RenewKnife.Game.UI
                 howTo = Loc.Get("ui.repair.pick");
             SetText(m_HowTo, howTo);
 
-            // The force gauge is shown only for Pivot, Rivets and Tip.
+            // The force gauge is shown only for FreeMechanism, TightenRivets and StraightenTip.
             bool showGauge = kind.HasValue && (kind.Value == RepairKind.FreeMechanism || kind.Value == RepairKind.TightenRivets || kind.Value == RepairKind.StraightenTip);
             if (m_GaugeRow.gameObject.activeSelf != showGauge)
                 m_GaugeRow.gameObject.SetActive(showGauge);

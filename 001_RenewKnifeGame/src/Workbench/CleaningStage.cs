@@ -180,7 +180,7 @@ namespace RenewKnife.Game.Workbench
             ctx.View.SetOpen(1f, false);
             face = BladeSide.Left;
             flipTimer = 0f;
-            // Every attempt starts flat, showing face One.
+            // Every attempt starts flat, showing face Left.
             roll = yaw = rollTarget = yawTarget = 0f;
             tilting = false;
             prevOnBlade = false;
@@ -340,7 +340,7 @@ namespace RenewKnife.Game.Workbench
             var fwd = viewPose.rotation * Vector3.forward;
             var n1 = view.FaceNormalWorld(BladeSide.Left);
             // Whichever face points at the camera is the one scrubbed. Edge-on (dot of 0) counts
-            // as face One.
+            // as face Left.
             face = Vector3.Dot(n1, -fwd) >= 0f ? BladeSide.Left : BladeSide.Right;
         }
 

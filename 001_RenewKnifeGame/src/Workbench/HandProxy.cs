@@ -415,7 +415,7 @@ namespace RenewKnife.Game.Workbench
             get
             {
                 PoseDef p = Poses[(int)HandPose.Pinch];
-                // Uses the Hold table entry, not the live joints, so the pinch point stays fixed
+                // Uses the Pinch table entry, not the live joints, so the pinch point stays fixed
                 // while angles blend.
                 return ToRoot((ThumbTipGeo(p.T) + FingerTipGeo(0, p.F)) * 0.5f);
             }

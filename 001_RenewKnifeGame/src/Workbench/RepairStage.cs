@@ -183,7 +183,7 @@ namespace RenewKnife.Game.Workbench
         {
             CancelGestures();
             activeKind = kind;
-            // Rivet work always addresses the Pin part, whatever part was passed.
+            // Rivet work always addresses the Rivet part, whatever part was passed.
             activePart = kind == RepairKind.TightenRivets ? KnifePartKind.Rivet : part;
             // do not pop the discovery bark for a knife already mended before arrival
             glueDoneShown = Knife != null && Knife.CrackGlued >= 0.95f;
