@@ -70,12 +70,6 @@ namespace UnityEngine
 
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
-
         // Shortest difference between two angles in degrees, in -180..180.
         public static float DeltaAngle(float current, float target)
         {

@@ -58,7 +58,7 @@ namespace RenewKnife.Tests
         static Func<float, Vector3> Circles(float seconds, Func<float, Vector3> line) => t =>
         {
             float a = t * seconds * 1.5f * 2f * Mathf.PI;
-            return line(Mathf.PingPong(t * 2f, 1f)) + View.transform.TransformDirection(new Vector3(Mathf.Cos(a), Mathf.Sin(a), 0f) * 0.005f);
+            return line(1f - Mathf.Abs(t * 2f % 2f - 1f)) + View.transform.TransformDirection(new Vector3(Mathf.Cos(a), Mathf.Sin(a), 0f) * 0.005f);
         };
 
         static string Line(string key) => GameJob.Screen().Find(l => l.StartsWith(Loc.Get(key).Split('{')[0]));

@@ -13,7 +13,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public TextAsset(string text) { this.text = text; name = ""; }
     }
 
     public class ScriptableObject : Object
@@ -30,7 +29,6 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        public Keyframe[] keys { get; set; }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
+        public AnimationCurve(params Keyframe[] keys) { }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public float aspect { get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; set => m_Aspect = value; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -45,8 +44,6 @@ namespace UnityEngine
             float x = c.x / (c.z * TanHalf * aspect), y = c.y / (c.z * TanHalf);
             return new Vector3((x + 1f) * 0.5f * pixelWidth, (y + 1f) * 0.5f * pixelHeight, c.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-            => transform.position + transform.rotation * (ScreenToCameraDir(position) * position.z);
 
         // The ray starts on the near plane, as Unity's does.
         public Ray ScreenPointToRay(Vector3 position)

@@ -49,12 +49,6 @@ namespace UnityEngine
             d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
         }
 
-        internal Vector3 WorldNormal(Vector3 localNormal)
-        {
-            var s = transform.lossyScale;
-            return transform.TransformDirection(new Vector3(localNormal.x / s.x, localNormal.y / s.y, localNormal.z / s.z)).normalized;
-        }
-
         internal Bounds MeshBounds()
         {
             var mf = GetComponent<MeshFilter>();
@@ -65,7 +59,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         internal override void OnAdded()
         {
@@ -134,76 +127,9 @@ namespace UnityEngine
             => uv.Length > Mathf.Max(a, Mathf.Max(b, c)) ? uv[a] * w.x + uv[b] * w.y + uv[c] * w.z : Vector2.zero;
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-
-        internal override void OnAdded() { var b = MeshBounds(); center = b.center; size = b.size; }
-        public override Bounds bounds => WorldBounds(new Bounds(center, size));
-
-        // The slab test in local space; the normal is the face the ray enters by.
-        internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
-        {
-            hit = default;
-            LocalRay(ray, out var o, out var d);
-            Vector3 min = center - size * 0.5f, max = center + size * 0.5f;
-            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            var n = Vector3.zero;
-            for (int k = 0; k < 3; k++)
-            {
-                if (Mathf.Abs(d[k]) < 1e-12f) { if (o[k] < min[k] || o[k] > max[k]) return false; continue; }
-                float t1 = (min[k] - o[k]) / d[k], t2 = (max[k] - o[k]) / d[k];
-                var axis = Vector3.zero; axis[k] = d[k] > 0f ? -1f : 1f;
-                if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tNear) { tNear = t1; n = axis; }
-                if (t2 < tFar) tFar = t2;
-            }
-            if (tNear > tFar || tNear < 0f) return false;
-            hit = new RaycastHit { point = ray.origin + ray.direction * tNear, normal = WorldNormal(n), distance = tNear };
-            return true;
-        }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        internal override void OnAdded()
-        {
-            var b = MeshBounds(); center = b.center;
-            radius = Mathf.Max(b.extents.x, Mathf.Max(b.extents.y, b.extents.z));
-        }
-
-        float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
-
-        internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
-        {
-            hit = default;
-            var c = transform.TransformPoint(center);
-            float r = WorldRadius;
-            var oc = ray.origin - c;
-            float b = Vector3.Dot(oc, ray.direction), k = oc.sqrMagnitude - r * r;
-            float disc = b * b - k;
-            if (disc < 0f || k < 0f) return false; // no hit, or the ray starts inside
-            float t = -b - Mathf.Sqrt(disc);
-            if (t < 0f) return false;
-            var p = ray.origin + ray.direction * t;
-            hit = new RaycastHit { point = p, normal = (p - c).normalized, distance = t };
-            return true;
-        }
-    }
-
     // Its shape is taken from the object's mesh (the capsule primitive's).
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
         public override Bounds bounds => WorldBounds(MeshBounds());
         internal override bool RaycastLocal(Ray ray, out RaycastHit hit)
         {

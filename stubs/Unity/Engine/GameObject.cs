@@ -121,9 +121,7 @@ namespace UnityEngine
             go.AddComponent<MeshRenderer>();
             switch (type)
             {
-                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
                 case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
                 default: go.AddComponent<MeshCollider>().sharedMesh = mesh; break;
             }
             return go;

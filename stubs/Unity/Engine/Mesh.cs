@@ -18,14 +18,12 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Bounds bounds { get; set; }
-        public int vertexCount => m_Vertices.Length;
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = Copy(value); }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = Copy(value); }
         public Vector4[] tangents { get => (Vector4[])m_Tangents.Clone(); set => m_Tangents = Copy(value); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = Copy(value); }
         public Vector2[] uv { get => (Vector2[])m_Uvs[0].Clone(); set => m_Uvs[0] = Copy(value); }
-        public Vector2[] uv2 { get => (Vector2[])m_Uvs[1].Clone(); set => m_Uvs[1] = Copy(value); }
 
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
@@ -60,7 +58,6 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => m_Normals = inNormals.ToArray();
-        public void SetColors(List<Color> inColors) => m_Colors = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) => m_Uvs[channel] = uvs.ToArray();
         internal Vector3[] RawVertices => m_Vertices;
         internal Vector2[] RawUv(int channel) => m_Uvs[channel];

@@ -13,7 +13,6 @@ namespace UnityEngine
         string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value; }
-        public int GetInstanceID() => m_Id;
 
         static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
         public static bool operator ==(Object a, Object b)

@@ -60,11 +60,10 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public float constant { get; set; }
-            public float curveMultiplier { get; set; }
             public AnimationCurve curve { get; set; }
 
             public MinMaxCurve(float constant) : this() { this.constant = constant; }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { this.curve = curve; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

@@ -41,8 +41,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) => Data.Floats.TryGetValue(key, out var v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.Strings.TryGetValue(key, out var v) ? v : defaultValue;
         public static bool HasKey(string key) => Data.Ints.ContainsKey(key) || Data.Floats.ContainsKey(key) || Data.Strings.ContainsKey(key);
-        public static void DeleteKey(string key) => Remove(key);
-        public static void DeleteAll() { Data.Ints.Clear(); Data.Floats.Clear(); Data.Strings.Clear(); }
 
         public static void Save()
             => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true }));

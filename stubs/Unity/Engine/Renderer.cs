@@ -113,11 +113,9 @@ namespace UnityEngine
         }
 
         string MainColor => HasShaderProperty("_BaseColor") ? "_BaseColor" : "_Color";
-        string MainTex => HasShaderProperty("_BaseMap") ? "_BaseMap" : "_MainTex";
         bool HasShaderProperty(string n) => shader != null && shader.m_Properties.Contains(n);
 
         public Color color { get => GetColor(MainColor); set => SetColor(MainColor, value); }
-        public Texture mainTexture { get => GetTexture(MainTex); set => SetTexture(MainTex, value); }
 
         public bool HasProperty(string name)
             => HasShaderProperty(name) || m_Colors.ContainsKey(name) || m_Floats.ContainsKey(name)
@@ -132,8 +130,6 @@ namespace UnityEngine
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var t) ? t : null;
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 }
 

@@ -28,7 +28,6 @@ namespace UnityEngine
             new Resolution { width = 1600, height = 900 }, new Resolution { width = 1920, height = 1080 },
             new Resolution { width = 2560, height = 1440 },
         };
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
 
         public static void SetResolution(int width, int height, FullScreenMode mode)
         {
@@ -41,13 +40,11 @@ namespace UnityEngine
     }
 
     public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
         internal static void Reset() { lockState = CursorLockMode.None; visible = true; }
     }
 }

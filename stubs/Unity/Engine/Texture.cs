@@ -41,10 +41,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => m_Pixels[Wrap(y, height) * width + Wrap(x, width)];
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color;
-        }
 
         // Bilinear between the four nearest texel centres; u, v in 0..1 across the texture.
         public Color GetPixelBilinear(float u, float v)
@@ -57,14 +53,6 @@ namespace UnityEngine
             return Color.Lerp(bottom, top, fy);
         }
 
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public void SetPixels(Color[] colors) => System.Array.Copy(colors, m_Pixels, m_Pixels.Length);
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[m_Pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
-            return r;
-        }
         public void SetPixels32(Color32[] colors)
         {
             for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = colors[i];

@@ -96,7 +96,6 @@ namespace UnityEngine.InputSystem.Controls
         internal bool m_Now, m_Before;
         public bool isPressed => m_Now;
         public bool wasPressedThisFrame => m_Now && !m_Before;
-        public bool wasReleasedThisFrame => !m_Now && m_Before;
         public override float ReadValue() => m_Now ? 1f : 0f;
         internal void Latch(bool down) { m_Before = m_Now; m_Now = down; }
     }

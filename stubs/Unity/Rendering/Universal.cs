@@ -82,7 +82,6 @@ namespace UnityEngine.Rendering.Universal
 
     public sealed class Vignette : VolumeComponent
     {
-        public ColorParameter color = new ColorParameter(Color.black);
         public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
         public ClampedFloatParameter smoothness = new ClampedFloatParameter(0.2f, 0.01f, 1f);
     }
@@ -91,14 +90,6 @@ namespace UnityEngine.Rendering.Universal
     {
         public ClampedFloatParameter temperature = new ClampedFloatParameter(0f, -100f, 100f);
         public ClampedFloatParameter tint = new ClampedFloatParameter(0f, -100f, 100f);
-    }
-
-    public sealed class ColorAdjustments : VolumeComponent
-    {
-        public VolumeParameter<float> postExposure = new VolumeParameter<float>();
-        public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
-        public ColorParameter colorFilter = new ColorParameter(Color.white);
-        public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
     }
 
     public class UniversalAdditionalCameraData : Behaviour
