@@ -62,6 +62,12 @@ namespace RenewKnife.Game.Workbench
             // Transparent surface with additive blending (URP's _Blend 2).
             m.SetFloat("_Surface", 1f);
             m.SetFloat("_Blend", 2f);
+            // Made in code, the material takes nothing from those two: blend factors, ZWrite, keyword and queue too.
+            m.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
+            m.SetFloat("_DstBlend", (float)UnityEngine.Rendering.BlendMode.One);
+            m.SetFloat("_ZWrite", 0f);
+            m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
+            m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             return m;
         }
     }

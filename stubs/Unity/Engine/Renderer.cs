@@ -136,4 +136,6 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum BlendMode { One = 1, SrcAlpha = 5 }
+    public enum RenderQueue { Transparent = 3000 }
 }
