@@ -253,8 +253,8 @@ namespace RenewKnife.Game.UI
               "Nůž je čistý. Pokračuj tlačítkem vpravo dole nebo mezerníkem.",
               "The knife is clean. Go on with the button at the bottom right or press Space.");
             R("ui.guide.repair",
-              "Tenhle nůž potřebuje opravu. Vyber vlevo v seznamu, co opravit, a řiď se nápovědou nahoře.",
-              "This knife needs repairs. Pick a job from the list on the left and follow the hint at the top.");
+              "Tenhle nůž potřebuje opravu. Vyber vpravo v seznamu, co opravit, a řiď se nápovědou nahoře.",
+              "This knife needs repairs. Pick a job from the list on the right and follow the hint at the top.");
             R("ui.guide.sharpen.lay",
               "Najeď myší nad kámen a podrž levé tlačítko. Čepel si lehne na kámen.",
               "Move the mouse over the stone and hold the left button. The blade lies down on the stone.");

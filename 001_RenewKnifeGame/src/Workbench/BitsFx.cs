@@ -142,11 +142,12 @@ namespace RenewKnife.Game.Workbench
                         }
                         else
                         {
-                            // A bit that does not stick loses its vertical speed and 70% of its
-                            // horizontal speed. It then slides along the floor, clamped there each
-                            // frame.
-                            b.Vel = new Vector3(b.Vel.x * 0.3f, 0f, b.Vel.z * 0.3f);
-                            b.Spin *= 0.2f;
+                            // A bit that does not stick loses its vertical speed, and on first
+                            // touch 70% of its horizontal speed. It then slides along the floor,
+                            // clamped there each frame.
+                            float keep = tr.position.y > b.FloorY ? 0.3f : 1f;
+                            b.Vel = new Vector3(b.Vel.x * keep, 0f, b.Vel.z * keep);
+                            if (keep < 1f) b.Spin *= 0.2f;
                         }
                     }
                     tr.position = pos;

@@ -715,9 +715,9 @@ namespace RenewKnife.Game.Workbench
                     && -(bodyV - prevV) * view.HeightAt(Mathf.Clamp01(bodyU)) / dt > EdgeCrossSpeed)
                 {
                     float edgeS = StageCommon.SharpnessAt(knife, bodyU, StageCommon.ToolCap(ctx));
-                    // Steel carries the full risk. Every other tool is scaled by 0.45.
+                    // The rag carries the full risk. Every other tool is scaled by 0.45.
                     float risk = CutRisk.PerSecond(edgeS, jerk, false, true)
-                        * (tool == CleaningTool.SteelWool ? 1f : NonRagCutFactor);
+                        * (tool == CleaningTool.Rag ? 1f : NonRagCutFactor);
                     if (StageCommon.RollCut(ctx, risk, dt))
                     {
                         var outcome = StageCommon.RegisterCut(ctx);

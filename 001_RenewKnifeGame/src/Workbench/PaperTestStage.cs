@@ -960,18 +960,16 @@ namespace RenewKnife.Game.Workbench
                     for (int k = 0; k < contactLog.Count; k++)
                     {
                         float dy = Mathf.Abs(contactLog[k].y - sy);
-                        if (dy < width)
+                        // The tear goes at the depth cut by the nearest part of the edge within
+                        // reach of the snag.
+                        if (dy < width && dy < bestDist)
                         {
                             near = true;
-                            break;
-                        }
-                        if (dy < bestDist)
-                        {
                             bestDist = dy;
                             nearestH = contactLog[k].x;
                         }
                     }
-                    if (near || nearestH < 0f) { continue; }
+                    if (!near) { continue; }
                     bool already = false;
                     for (int k = 0; k < tears.Count; k++)
                     {
@@ -1441,6 +1439,12 @@ namespace RenewKnife.Game.Workbench
         void OnDestroy()
         {
             if (root != null) { UnityEngine.Object.Destroy(root); }
+            // The meshes and the material made by BuildScene are not freed with the objects
+            // that use them. The stage is destroyed each time it ends.
+            foreach (var made in new UnityEngine.Object[] { heldMesh, freeMesh, fibreMesh, paperMat })
+            {
+                if (made != null) { UnityEngine.Object.Destroy(made); }
+            }
             if (offHand != null)
             {
                 UnityEngine.Object.Destroy(offHand.gameObject);

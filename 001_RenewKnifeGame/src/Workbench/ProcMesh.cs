@@ -547,7 +547,9 @@ namespace RenewKnife.Game.Workbench
             for (int b = 0; b < ring - 1; b++)
             {
                 float phi = (b / (float)(ring - 1)) * Mathf.PI * 2f;
-                verts.Add(new Vector3(r * Mathf.Cos(phi), r * Mathf.Sin(phi) * ySquash, 0f));
+                // The rim carries the shell's lobes at theta 0, so the two edges meet.
+                float bulg = 1f + 0.035f * Mathf.Cos(phi * 5f);
+                verts.Add(new Vector3(r * bulg * Mathf.Cos(phi), r * bulg * Mathf.Sin(phi) * ySquash, 0f));
                 uvs.Add(new Vector2(Mathf.Cos(phi) * 0.5f + 0.5f, Mathf.Sin(phi) * 0.5f + 0.5f));
             }
             for (int b = 0; b < ring - 1; b++)

@@ -45,6 +45,13 @@ namespace RenewKnife.Game.Workbench
             return Mathf.Clamp01((r - 0.5f) * 1.35f + 0.5f);
         }
 
+        // Blends four taps one period apart, as TileFbm does, so any noise field wraps at the edges.
+        static float Tiled(System.Func<float, float, float> f, float fx, float fy)
+        {
+            return Mathf.Lerp(Mathf.Lerp(f(fx, fy), f(fx - 1f, fy), fx),
+                Mathf.Lerp(f(fx, fy - 1f), f(fx - 1f, fy - 1f), fx), fy);
+        }
+
         public static float Hash01(int x, int y, int seed)
         {
             unchecked
@@ -190,13 +197,15 @@ namespace RenewKnife.Game.Workbench
                 for (int x = 0; x < w; x++)
                 {
                     float fx = x / (float)w;
-                    float warp = Fbm(fx * 3f, fy * 5f, 3);
+                    // Every noise is tiled, and 28 rings fit the height, so the texture repeats
+                    // without seams.
+                    float warp = Tiled((u, v) => Fbm(u * 3f, v * 5f, 3), fx, fy);
                     float rings = Mathf.Abs(Mathf.Sin((fy * 28f + warp * 5.5f
-                        + Mathf.PerlinNoise(fx * 1.3f + 4f, fy * 2.1f) * 3.0f) * Mathf.PI));
+                        + Tiled((u, v) => Mathf.PerlinNoise(u * 1.3f + 4f, v * 2.1f), fx, fy) * 3.0f) * Mathf.PI));
                     rings = rings * rings * rings;
-                    float fine = Mathf.PerlinNoise(fx * 6f, fy * 330f) * 0.6f
-                               + Mathf.PerlinNoise(fx * 25f + 7f, fy * 900f) * 0.4f;
-                    float patch = Mathf.PerlinNoise(fx * 2.5f + 11f, fy * 2.5f + 5f);
+                    float fine = Tiled((u, v) => Mathf.PerlinNoise(u * 6f, v * 330f) * 0.6f
+                               + Mathf.PerlinNoise(u * 25f + 7f, v * 900f) * 0.4f, fx, fy);
+                    float patch = Tiled((u, v) => Mathf.PerlinNoise(u * 2.5f + 11f, v * 2.5f + 5f), fx, fy);
                     float v = Mathf.Clamp01(rings * 0.45f + fine * 0.35f + (patch - 0.5f) * 0.45f + 0.08f);
                     Color c = Color.Lerp(pale, dark, v);
                     int idx = y * w + x;

@@ -690,8 +690,13 @@ namespace RenewKnife.Game.Workbench
 
             if (pressFingers != null)
             {
-                bool show = false;
+                bool show = pressing && contact;
                 if (pressFingers.activeSelf != show) pressFingers.SetActive(show);
+                // The fingertips press the blade midway between edge and spine over the contact,
+                // pointing toward the edge.
+                if (show) pressFingers.transform.SetPositionAndRotation(
+                    view.transform.TransformPoint(Vector3.Lerp(view.EdgeLocal(edgePos), view.SpineLocal(edgePos), 0.5f)),
+                    Quaternion.LookRotation(Vector3.Cross(edgeDir, Vector3.up)));
             }
         }
 

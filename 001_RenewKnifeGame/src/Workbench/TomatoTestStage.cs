@@ -90,11 +90,11 @@ namespace RenewKnife.Game.Workbench
 
         GameObject root, body, cutFace, backHalf, frontHalf, juice;
         Transform topT;
-        Mesh bodyMesh, faceMesh;
+        Mesh bodyMesh, faceMesh, boardMesh;
         Vector3[] baseV, defV;
         Vector3[] faceV = new Vector3[20];
         Vector2[] faceUv = new Vector2[20];
-        Material skinMat, fleshMat, juiceMat, seedMat;
+        Material skinMat, fleshMat, juiceMat, seedMat, boardMat, leafMat;
         Mesh dropMesh;
         BitsFx fx;
 
@@ -170,7 +170,10 @@ namespace RenewKnife.Game.Workbench
             active = false;
             hold.ForceRelease();
             // The off hand is parented to the bench, not root, so it outlives this and is hidden
-            // and reused by BuildScene.
+            // and reused by BuildScene. The halves and the juice take their meshes with them.
+            DestroyWithMesh(backHalf);
+            DestroyWithMesh(frontHalf);
+            DestroyWithMesh(juice);
             if (root != null) Destroy(root);
             root = null;
             if (offHand != null) offHand.Visible = false;
@@ -202,9 +205,9 @@ namespace RenewKnife.Game.Workbench
 
             // Without a scene only the numbers are reset.
             if (root == null) return;
-            if (backHalf != null) Destroy(backHalf);
-            if (frontHalf != null) Destroy(frontHalf);
-            if (juice != null) Destroy(juice);
+            DestroyWithMesh(backHalf);
+            DestroyWithMesh(frontHalf);
+            DestroyWithMesh(juice);
             backHalf = frontHalf = juice = null;
             if (fx != null) fx.Clear();
             body.SetActive(true);
@@ -227,10 +230,10 @@ namespace RenewKnife.Game.Workbench
             root = new GameObject("TomatoTest");
             root.transform.SetParent(ctx.Bench.transform, false);
 
-            var boardMat = BenchMaterials.Lit(new Color(1f, 0.95f, 0.88f), ProcTex.WoodAlbedo(), 0.3f, 0f);
+            boardMat = BenchMaterials.Lit(new Color(1f, 0.95f, 0.88f), ProcTex.WoodAlbedo(), 0.3f, 0f);
             BenchMaterials.SetNormalMap(boardMat, ProcTex.WoodNormal(), 0.4f);
             ProcMesh.Obj("Board", root.transform,
-                ProcMesh.Box(new Vector3(0.25f, 0.014f, 0.17f), false, ProcTex.WoodUvPerMetre * 1.5f, new Vector2(0.3f, 0.2f)),
+                boardMesh = ProcMesh.Box(new Vector3(0.25f, 0.014f, 0.17f), false, ProcTex.WoodUvPerMetre * 1.5f, new Vector2(0.3f, 0.2f)),
                 boardMat, area.position + Vector3.up * 0.007f, Quaternion.Euler(0f, 4f, 0f), true);
 
             boardTop = 0.794f;
@@ -245,7 +248,7 @@ namespace RenewKnife.Game.Workbench
             fleshMat = BenchMaterials.Lit(Color.white, ProcTex.TomatoFlesh(), 0.7f, 0f);
             juiceMat = BenchMaterials.Lit(new Color(0.62f, 0.08f, 0.05f), null, 0.92f, 0f);
             seedMat = BenchMaterials.Lit(new Color(0.92f, 0.82f, 0.5f), null, 0.6f, 0f);
-            var leafMat = BenchMaterials.Lit(new Color(0.22f, 0.42f, 0.16f), null, 0.4f, 0f);
+            leafMat = BenchMaterials.Lit(new Color(0.22f, 0.42f, 0.16f), null, 0.4f, 0f);
 
             BuildBodyMesh();
             body = ProcMesh.Obj("Tomato", root.transform, bodyMesh, skinMat, center);
@@ -863,8 +866,21 @@ namespace RenewKnife.Game.Workbench
         void OnDestroy()
         {
             if (root != null) Destroy(root);
+            // The meshes and materials made by BuildScene are not freed with the objects that use
+            // them. The stage is destroyed each time it ends.
+            foreach (var made in new UnityEngine.Object[] { bodyMesh, faceMesh, boardMesh, dropMesh,
+                         skinMat, fleshMat, juiceMat, seedMat, boardMat, leafMat })
+                if (made != null) Destroy(made);
             // The off hand is not under root, so it is destroyed separately.
             if (offHand != null) Destroy(offHand.gameObject);
+        }
+
+        // A half or the juice is made with a mesh of its own, which Destroy alone leaves behind.
+        static void DestroyWithMesh(GameObject go)
+        {
+            if (go == null) return;
+            Destroy(go.GetComponent<MeshFilter>().sharedMesh);
+            Destroy(go);
         }
     }
 }
