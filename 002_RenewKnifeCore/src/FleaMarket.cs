@@ -117,8 +117,9 @@ namespace RenewKnife.Core
         public static bool Buy(PlayerProfile p, MarketOffer offer)
         {
             if (p == null || offer == null || offer.Knife == null) return false;
-            // A failed purchase leaves money and inventory untouched.
-            if (p.Money < offer.Price) return false;
+            // A failed purchase leaves money and inventory untouched. So does an offer already
+            // bought, which is not paid for twice.
+            if (p.Money < offer.Price || (p.Inventory != null && p.Inventory.Contains(offer.Knife))) return false;
             p.Money -= offer.Price;
             p.TotalSpent += offer.Price;
             offer.Knife.PurchasePrice = offer.Price;

@@ -328,7 +328,9 @@ namespace RenewKnife.Core
             // it.
             k.TipFatigue += f * f * FatiguePerTap + (r.Overshot ? 0.05f : 0f);
 
-            System.Random sr = Rng(rng, k, 307);
+            // Fatigue grows with every tap that can snap, so each such tap draws a different seeded
+            // sequence.
+            System.Random sr = Rng(rng, k, 307 + System.BitConverter.SingleToInt32Bits(k.TipFatigue));
             // Snap chance ramps from 0 at force 0.7 to certain at 0.95. Once fatigue exceeds 1 it
             // is at least half the force, so a 0.4 tap snaps 20% of the time.
             double fail = Mathf.Clamp01((f - SnapForce) / SnapRamp);

@@ -108,10 +108,10 @@ namespace RenewKnife.Tests
 
             p.Money = offer.Price * 2;
             Assert.True(FleaMarket.Buy(p, offer));
-            Assert.True(FleaMarket.Buy(p, offer));
+            Assert.False(FleaMarket.Buy(p, offer));     // bought already: not paid for twice
             Assert.Single(p.Inventory);
-            Assert.Equal(0, p.Money);
-            Assert.Equal(offer.Price * 2, p.TotalSpent);
+            Assert.Equal(offer.Price, p.Money);
+            Assert.Equal(offer.Price, p.TotalSpent);
         }
 
         [Fact]

@@ -153,6 +153,16 @@ namespace RenewKnife.Tests
             Assert.Equal(0f, k.TipBend);
             Assert.InRange(k.TipLost, 0.08f, 0.12f);
             Assert.True(RepairModel.TapTip(k, Tools(), BladeSide.Left, 0.3f, null).NoTool);
+
+            // Without a caller's random source each tap still draws anew, so even odds snap every tip soon.
+            for (int seed = 1; seed <= 4; seed++)
+            {
+                var t = Clean("boning");
+                t.Seed = seed;
+                for (int i = 0; i < 12 && !t.TipSnapped; i++)
+                    RepairModel.TapTip(t, hammer, i % 2 == 0 ? BladeSide.Left : BladeSide.Right, RepairModel.SnapForce + RepairModel.SnapRamp / 2f, null);
+                Assert.True(t.TipSnapped);
+            }
         }
 
         [Fact]
