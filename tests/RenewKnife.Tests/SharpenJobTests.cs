@@ -78,8 +78,11 @@ namespace RenewKnife.Tests
         }
 
         // The paper's ready pose puts the edge at (0, 1.125, -0.13); down 4 cm/s, then 3.7 cm/s drifting 1.2 cm/s toward the handle.
-        static TestResult Paper(bool jerky = false) => Cut(new Vector3(0f, 1.125f, -0.13f), t =>
+        // Each dip first lowers the edge 3 mm into the sheet, rests 1 s and pulls it back out.
+        static TestResult Paper(bool jerky = false, int dips = 0) => Cut(new Vector3(0f, 1.125f, -0.13f), t =>
         {
+            if (t < 1.8f * dips) return new Vector3(0f, -0.08f * Mathf.Min(t % 1.8f, 0.6f) * Mathf.Clamp01((1.8f - t % 1.8f) / 0.15f), 0f);
+            t -= 1.8f * dips;
             float down = Mathf.Min(t, 1.25f) * 0.04f + Mathf.Max(0f, t - 1.25f) * 0.037f;
             if (jerky) down += 0.012f * Mathf.Sin(t * 9f);
             return new Vector3(Mathf.Max(0f, t - 1.25f) * 0.012f, -down, 0f);
@@ -160,6 +163,15 @@ namespace RenewKnife.Tests
             Assert.Null(d.CurrentStage);
             Assert.Null(d.LastTestResult);
             Assert.True(GameJob.Shows("ui.test.try") || GameJob.Shows("ui.test.again"));
+        }
+
+        [Fact]
+        public void AShallowDipLiftedBackOutDoesNotCountAgainstTheCutThatFollows()
+        {
+            Begin(sharpness: 55f);
+            GameJob.Click("ui.hud.next.test");
+            GameJob.Click("ui.test.try");
+            Assert.True(Paper(dips: 2).Passed);
         }
 
         [Theory]

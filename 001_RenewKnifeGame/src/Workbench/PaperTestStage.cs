@@ -643,6 +643,11 @@ namespace RenewKnife.Game.Workbench
             inDull = false;
             dullRun = 0f;
             statValid = false;
+            // The stroke is judged on this cut alone, not on a shallow one abandoned before it.
+            speedSum = speedSqSum = jerkSum = 0f;
+            pauseTime = upward = releasedTime = 0f;
+            speedN = 0;
+            contactLog.Clear();
             statusKey = null;
         }
 
