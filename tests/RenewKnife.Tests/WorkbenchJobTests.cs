@@ -162,6 +162,18 @@ namespace RenewKnife.Tests
         }
 
         [Fact]
+        public void StrokesWithTheRagBelowTheKnifeNeverCut()
+        {
+            KnifeState k = Bench("chef20", Severity.Light, 1);
+            foreach (var e in k.Edge) e.Sharpness = 60f;
+            GameJob.Press(Key.Digit2);
+            // Each stroke runs from one to three blade heights past the edge, off the knife.
+            Vector3 edge = Blade(0.5f, 0f), away = edge - Blade(0.5f, 1f);
+            for (int i = 0; i < 150; i++) Scrub(0.3f, t => edge + away * Mathf.Lerp(1f, 3f, t));
+            Assert.Equal(0, D.Profile.Day.Cuts);
+        }
+
+        [Fact]
         public void EachRepairTaskIsDoneWithItsToolAndABlockerKeepsTheKnifeFromTheStoneUntilThen()
         {
             KnifeState k = Bench("twistlock", Severity.Heavy, 10);

@@ -708,10 +708,11 @@ namespace RenewKnife.Game.Workbench
             // Crossing the edge strip quickly while pressing can cut.
             if (pressing && overBody && knife != null && !overHandleNearer)
             {
-                // A cut is rolled only while inside the edge strip, within 0.03 past either end of
-                // the blade, and moving toward the edge. Example: height 0.03 and a drop in v of
-                // 0.02 over 1/60 s give 0.036, which is over 0.03.
-                if (bodyV < EdgeBand && bodyU > -0.03f && bodyU < 1.03f && prevVValid
+                // A cut is rolled only while the frame's move runs from the blade (v above 0) into
+                // the edge strip, within 0.03 past either end of the blade, toward the edge fast
+                // enough. Example: height 0.03 and a drop in v of 0.02 over 1/60 s give 0.036,
+                // which is over 0.03.
+                if (bodyV < EdgeBand && prevV > 0f && bodyU > -0.03f && bodyU < 1.03f && prevVValid
                     && -(bodyV - prevV) * view.HeightAt(Mathf.Clamp01(bodyU)) / dt > EdgeCrossSpeed)
                 {
                     float edgeS = StageCommon.SharpnessAt(knife, bodyU, StageCommon.ToolCap(ctx));
