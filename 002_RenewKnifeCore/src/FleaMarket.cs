@@ -113,7 +113,8 @@ namespace RenewKnife.Core
             return false;
         }
 
-        /// <summary>Moves the knife to the player's inventory; false if they can't afford it.</summary>
+        /// <summary>Moves the knife to the player's inventory; false if they can't afford it or
+        /// already have it.</summary>
         public static bool Buy(PlayerProfile p, MarketOffer offer)
         {
             if (p == null || offer == null || offer.Knife == null) return false;
@@ -124,8 +125,7 @@ namespace RenewKnife.Core
             p.TotalSpent += offer.Price;
             offer.Knife.PurchasePrice = offer.Price;
             if (p.Inventory == null) p.Inventory = new List<KnifeState>();
-            // The knife is listed only once, even if the same offer is bought again.
-            if (!p.Inventory.Contains(offer.Knife)) p.Inventory.Add(offer.Knife);
+            p.Inventory.Add(offer.Knife);
             return true;
         }
 
