@@ -77,7 +77,7 @@ namespace RenewKnife.Core
             var list = new System.Collections.Generic.List<float>();
             // Walks 24 segments, so Edge must hold at least 24 entries. Snags are reported as
             // positions along the edge.
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < KnifeState.SegmentCount; i++)
                 if (k.SegmentEffectiveSharpness(i, cap) < below || k.Edge[i].ChipDepth > chip) list.Add(KnifeState.SegmentT(i));
             return list;
         }
@@ -204,7 +204,7 @@ namespace RenewKnife.Core
                          + 50f * k.AverageScratch()
                          + 40f * Mathf.Clamp01(k.BackBevelDamage);
             float handle = RepairStiffPoints * repair.Stiffness
-                           + Mathf.Min(18f, 6f * repair.ForcedCount)
+                           + Mathf.Min(RepairModel.ForcedRepairPenaltyMax, RepairModel.ForcedRepairPenalty * repair.ForcedCount)
                            + RepairLoosePoints * repair.AverageLoose
                            + RepairCrackPoints * repair.CrackCost
                            + RepairBendPoints * repair.Bend
@@ -291,12 +291,12 @@ namespace RenewKnife.Core
             // an uneven edge scores below its average
             float avg = k.EffectiveSharpness(cap);
             float sumSq = 0f;
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < KnifeState.SegmentCount; i++)
             {
                 float d = k.SegmentEffectiveSharpness(i, cap) - avg;
                 sumSq += d * d;
             }
-            float spread = Mathf.Sqrt(sumSq / 24f);
+            float spread = Mathf.Sqrt(sumSq / KnifeState.SegmentCount);
             r.Sharpness = Mathf.Clamp(avg - 0.5f * spread, 0f, 100f);
 
             // The first 1.5 of angle error is free, then each unit costs 3: an error of 3.5 costs

@@ -12,7 +12,7 @@ namespace RenewKnife.Core
             // A null profile is saved as a fresh game. SaveVersion is stamped on the profile
             // passed in.
             if (p == null) p = PlayerProfile.NewGame();
-            p.SaveVersion = 1;
+            p.SaveVersion = PlayerProfile.CurrentSaveVersion;
             return JsonUtility.ToJson(p, true);
         }
 

@@ -117,7 +117,7 @@ namespace RenewKnife.Core
         /// Reports the burr on the face opposite the one being worked, since that is where grinding
         /// raises it.
         /// </summary>
-        public float BurrProgress => Knife.BurrFraction(Side == BladeSide.Right ? BladeSide.Left : BladeSide.Right, 0.5f);
+        public float BurrProgress => Knife.BurrFraction(Side == BladeSide.Right ? BladeSide.Left : BladeSide.Right, BurrThreshold);
         public float IdealPressure => spec.IdealPressure;
 
         /// <summary>The angle this face is ground at. The left face of a single-bevel knife is its flat back,
