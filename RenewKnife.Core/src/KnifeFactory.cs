@@ -66,11 +66,11 @@ namespace RenewKnife.Core
 
             // --- Кромка ---
             float chips = def.ChipBias * scale;
-            // Light gives 32, Medium 19 and Severe 6, before per-segment noise and chips.
+            // Light gives 32, Medium 19 and Heavy 6, before per-segment noise and chips.
             float baseSharpness = Lerp(32f, 6f, tS);
             for (int i = 0; i < KnifeState.SegmentCount; i++)
                 k.Edge[i].ChipDepth = chips * Lerp(0.25f, 0.75f, (float)rnd.NextDouble());
-            // At least one chip is always placed. Example: cleaver at Severe gives 0.95 * 0.95 * 5
+            // At least one chip is always placed. Example: cleaver at Heavy gives 0.95 * 0.95 * 5
             // = 4.51, which rounds to 5, so 6 chips.
             int chipCount = 1 + (int)Mathf.Round(def.ChipBias * scale * 5f);
             for (int c = 0; c < chipCount; c++)
@@ -131,7 +131,7 @@ namespace RenewKnife.Core
             if (def.Parts != null) for (int i = 0; i < def.Parts.Count; i++)
                 k.Parts.Add(new PartState { Kind = def.Parts[i] });
             k.RivetLooseness = new float[Mathf.Max(0, def.RivetCount)];
-            // Light gives chance 0.45 and signature floor 0.6, while Severe gives 1 for both.
+            // Light gives chance 0.45 and signature floor 0.6, while Heavy gives 1 for both.
             float chance = 0.45f + 0.55f * t, sign = 0.6f + 0.4f * t;
             var found = new System.Collections.Generic.List<Problem>();
             if (def.Folding && def.StiffBias > 0) Roll(found, rnd, def, DamageKind.StiffMechanism, KnifePartKind.None, def.StiffBias * chance, sign);
@@ -156,7 +156,7 @@ namespace RenewKnife.Core
                         k.MechanismStiffness = Mathf.Clamp(stiffness, 0.30f, 1f);
                         break;
                     case DamageKind.LooseHandle:
-                        float looseness = Lerp(Level1MaxTipBend, 0.95f, t);
+                        float looseness = Lerp(0.3f, 0.95f, t);
                         if (level1) looseness = Mathf.Min(looseness, Level1MaxLooseness);
                         // RivetLooseness is non-empty here, because LooseHandle is only rolled for
                         // definitions with rivets. The main rivet is always loose by at least 0.2,

@@ -150,8 +150,8 @@ namespace RenewKnife.Core
                 System.Random fr = Rng(rng, k, 101 + k.ForcedCount);
                 // Damage chance grows with overforce, reaching full weight at 0.5 over, and with
                 // stiffness. 0.5 over at stiffness 0.5 gives 1 × 0.7 = 0.7.
-                double row = Mathf.Clamp01(over * 2f) * (0.4f + LooseBlockLimit * stiff);
-                if (fr.NextDouble() < row)
+                double chance = Mathf.Clamp01(over * 2f) * (0.4f + 0.6f * stiff);
+                if (fr.NextDouble() < chance)
                 {
                     // A damaging roll snaps the tip 30% of the time and otherwise chips the edge.
                     // An already snapped tip always chips.
@@ -255,8 +255,8 @@ namespace RenewKnife.Core
                 System.Random cr = Rng(rng, k, 211 + rivet);
                 // Crack chance ramps from 0 at the safe force to certain at 0.15 above it. Wood
                 // (0.6) tapped at 0.675 cracks half the time.
-                double row = Mathf.Clamp01((f - safe) / CrackRamp);
-                if (cr.NextDouble() < row)
+                double chance = Mathf.Clamp01((f - safe) / CrackRamp);
+                if (cr.NextDouble() < chance)
                 {
                     // The 0.05 floor keeps the divisor away from zero when the safe force is near
                     // 1.
