@@ -222,17 +222,17 @@ namespace RenewKnife.Core
 	        R("auction.nobids", "Nikdo nepřihodil. Nůž zůstává u tebe.", "No bids. The knife stays with you.");
 
 	        // --- Bidder speech lines (keys built by CoreKeys.LineKey) ---
-	        foreach (string persona in BidderLines.Reactions())
+	        foreach (string reaction in BidderLines.Reactions())
 	        {
-	            // When a persona's count is 0 the inner loop does not run and that persona
+	            // When a reaction's count is 0 the inner loop does not run and that reaction
 	            // registers no lines.
-	            int count = BidderLines.Count(persona);
+	            int count = BidderLines.Count(reaction);
 	            for (int i = 1; i <= count; i++)
 	            {
 	                // The key comes from CoreKeys.LineKey, so any lookup must build it with the
 	                // same call and the same 1-based index. The two texts are fetched separately
 	                // with the language codes "cs" and "en".
-	                R(CoreKeys.LineKey(persona, i), BidderLines.Text(persona, i, "cs"), BidderLines.Text(persona, i, "en"));
+	                R(CoreKeys.LineKey(reaction, i), BidderLines.Text(reaction, i, "cs"), BidderLines.Text(reaction, i, "en"));
 	            }
 	        }
 

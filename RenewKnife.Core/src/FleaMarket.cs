@@ -142,11 +142,11 @@ namespace RenewKnife.Core
         /// rust or mud.</summary>
         public static string HintKeyFor(KnifeState k)
         {
-            float lift = k.InitialMud, rust = k.InitialRust;
+            float mud = k.InitialMud, rust = k.InitialRust;
             // Chip depth is doubled so it weighs against the coverage values. Ties go to edge
             // first, then rust ahead of mud.
             float edgeDamage = k.AverageChipDepth() * 2f;
-            string symptom = edgeDamage >= lift && edgeDamage >= rust ? "edge" : rust >= lift ? "rust" : "mud";
+            string symptom = edgeDamage >= mud && edgeDamage >= rust ? "edge" : rust >= mud ? "rust" : "mud";
 
             return CoreKeys.MarketHint(k.Severity, symptom);
         }
