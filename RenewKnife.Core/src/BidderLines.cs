@@ -30,8 +30,7 @@ namespace RenewKnife.Core
             // 1 to Count therefore still ask Text for variant 1, and Text returns null for it.
             // Integer division turns 10 lines into 5 variants and the 4-line buyer reactions into
             // 2. An odd line left over is dropped.
-            var v = reaction != null && table.TryGetValue(reaction, out var a) ? a.Length / 2 : 1;
-            return v;
+            return reaction != null && table.TryGetValue(reaction, out var a) ? a.Length / 2 : 1;
         }
 
         /// <summary>Every reaction key, in table order.</summary>
@@ -56,8 +55,7 @@ namespace RenewKnife.Core
             // An index outside the array gives null rather than throwing. That covers n = 0 (i =
             // -2 or -1) and n past the last variant. On an array of odd length, the final Czech
             // line can still be fetched here, even though Count does not include it.
-            var r = i >= 0 && i < a.Length ? a[i] : null;
-            return r;
+            return i >= 0 && i < a.Length ? a[i] : null;
         }
 
         /// <summary>
