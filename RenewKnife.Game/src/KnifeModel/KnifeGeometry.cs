@@ -141,7 +141,7 @@ namespace RenewKnife.Game.KnifeModel
 
         public KnifePartGeometry FindPart(KnifePartKind kind, int index = 0)
         {
-            // 種類で探す。リベット（RivetLine）だけは Index が並び順を表すキーなので、
+            // 種類で探す。リベット（Rivet）だけは Index が並び順を表すキーなので、
             // その場合だけ Index も一致を要求する。
             for (int i = 0; i < Parts.Count; i++)
             {

@@ -10,7 +10,7 @@ namespace RenewKnife.Game.KnifeModel
     {
         public KnifePartKind Kind;
         /// <summary>
-        /// Only RivetLine lookups match on this, as the order key.
+        /// Only Rivet lookups match on this, as the order key.
         /// </summary>
         public int Index;
         public Mesh Mesh;
