@@ -522,8 +522,8 @@ namespace RenewKnife.Game.KnifeModel
             // продольный профиль по длине лезвия
             var edgeY = new float[stations];
             var spineY = new float[stations];
-            var profileY = new float[stations]; // средняя линия по z на обухе
-            var uStation = new float[stations];
+            var edgeZ = new float[stations]; // средняя линия по z на обухе
+            var bendZ = new float[stations];
             // A bend of ±1 moves the tip sideways by at most 0.0525·fullL. For a 10 cm blade that
             // is 5.25 mm. The offset starts at u = 0.75 and grows quadratically. Because it uses
             // the cut u, a shortened blade shows less of the bend.
@@ -539,7 +539,7 @@ namespace RenewKnife.Game.KnifeModel
                 spineY[i] = spine;
                 // изгиб кончика смещает лезвие по z
                 float bentU = Mathf.Clamp01((u - 0.75f) / 0.25f);
-                uStation[i] = gamma * bentU * bentU;
+                bendZ[i] = gamma * bentU * bentU;
             }
 
             // Submesh 0 is the left flank and 1 is the right. Submesh 2 holds the spine and edge
@@ -555,7 +555,7 @@ namespace RenewKnife.Game.KnifeModel
                 {
                     float v = Rows[r];
                     md.Add(new Vector3(u * fullL, Mathf.Lerp(edgeY[i], spineY[i], v),
-                        LeftZ(spec, flat, u, v) + uStation[i]),
+                        LeftZ(spec, flat, u, v) + bendZ[i]),
                         new Vector2(uu, v));
                 }
             }
@@ -568,7 +568,7 @@ namespace RenewKnife.Game.KnifeModel
                 {
                     float v = Rows[r];
                     md.Add(new Vector3(u * fullL, Mathf.Lerp(edgeY[i], spineY[i], v),
-                        RightZ(spec, flat, u, v) + uStation[i]),
+                        RightZ(spec, flat, u, v) + bendZ[i]),
                         new Vector2(uu, v));
                 }
             }
@@ -595,17 +595,17 @@ namespace RenewKnife.Game.KnifeModel
             for (int i = 0; i < stations; i++)
             {
                 float uu = i / (float)segs, u = uu * a;
-                md.Add(new Vector3(u * fullL, spineY[i], LeftZ(spec, flat, u, 1f) + uStation[i]), new Vector2(uu, 1f));
-                md.Add(new Vector3(u * fullL, spineY[i], RightZ(spec, flat, u, 1f) + uStation[i]), new Vector2(uu, 1f));
+                md.Add(new Vector3(u * fullL, spineY[i], LeftZ(spec, flat, u, 1f) + bendZ[i]), new Vector2(uu, 1f));
+                md.Add(new Vector3(u * fullL, spineY[i], RightZ(spec, flat, u, 1f) + bendZ[i]), new Vector2(uu, 1f));
             }
-            int backStart = md.V.Count;
+            int edgeStart = md.V.Count;
             for (int i = 0; i < stations; i++)
             {
                 float uu = i / (float)segs, u = uu * a;
-                float zl = LeftZ(spec, flat, u, 0f) + uStation[i];
-                float zr = RightZ(spec, flat, u, 0f) + uStation[i];
+                float zl = LeftZ(spec, flat, u, 0f) + bendZ[i];
+                float zr = RightZ(spec, flat, u, 0f) + bendZ[i];
                 // The midline is taken at the edge row (v = 0), including the bend offset.
-                profileY[i] = (zl + zr) * 0.5f;
+                edgeZ[i] = (zl + zr) * 0.5f;
                 md.Add(new Vector3(u * fullL, edgeY[i], zl), new Vector2(uu, 0f));
                 md.Add(new Vector3(u * fullL, edgeY[i], zr), new Vector2(uu, 0f));
             }
@@ -614,7 +614,7 @@ namespace RenewKnife.Game.KnifeModel
                 int s0 = sStart + i * 2, s1 = s0 + 1, s2 = s0 + 2, s3 = s0 + 3;
                 strip.Add(s0); strip.Add(s2); strip.Add(s1);
                 strip.Add(s1); strip.Add(s2); strip.Add(s3);
-                int b0 = backStart + i * 2, b1 = b0 + 1, b2 = b0 + 2, b3 = b0 + 3;
+                int b0 = edgeStart + i * 2, b1 = b0 + 1, b2 = b0 + 2, b3 = b0 + 3;
                 strip.Add(b0); strip.Add(b1); strip.Add(b2);
                 strip.Add(b1); strip.Add(b3); strip.Add(b2);
             }
@@ -622,7 +622,7 @@ namespace RenewKnife.Game.KnifeModel
             // торцы лезвия у пятки и у (возможно обломанного) кончика
             AddBladeCap(md, spec, flat, edgeY[0], spineY[0], 0f, 0f, 0f, 0f, Vector3.left);
             AddBladeCap(md, spec, flat, edgeY[stations - 1], spineY[stations - 1],
-                a * fullL, a, 1f, uStation[stations - 1], Vector3.right);
+                a * fullL, a, 1f, bendZ[stations - 1], Vector3.right);
 
             // хвостовик уходит в рукоять
             float bladeHeightHere = spineY[0] - edgeY[0];
@@ -644,7 +644,7 @@ namespace RenewKnife.Game.KnifeModel
                 AddTube(md, 2, 0.002f, -spec.BolsterLength, cy, shw, shd, spec.Exponent, 0.99f);
             }
 
-            g.SetProfile(edgeY, spineY, profileY);
+            g.SetProfile(edgeY, spineY, edgeZ);
             return md.ToMesh("Blade_" + def.Id);
         }
 
