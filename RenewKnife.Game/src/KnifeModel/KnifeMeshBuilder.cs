@@ -723,14 +723,14 @@ namespace RenewKnife.Game.KnifeModel
             g.Parts = parts;
 
             // The combined handle mesh merges the body and every part into a single submesh.
-            var table = new MeshData(1); // рукоять целиком вместе с деталями
-            body.AppendTo(table, 0);
+            var combined = new MeshData(1); // рукоять целиком вместе с деталями
+            body.AppendTo(combined, 0);
             for (int i = 0; i < parts.Count; i++)
             {
-                partData[i].AppendTo(table, 0);
+                partData[i].AppendTo(combined, 0);
             }
             partData.Clear();
-            g.HandleMesh = table.ToMesh("Handle_" + def.Id);
+            g.HandleMesh = combined.ToMesh("Handle_" + def.Id);
         }
 
         private static KnifePartGeometry AddPart(List<KnifePartGeometry> parts, MeshData md,
@@ -973,14 +973,14 @@ namespace RenewKnife.Game.KnifeModel
             float bestPenetration = float.MaxValue;
             // 81 angles are tested from −200° to −160°. A 0.5° step adds up exactly in float, so
             // −160° is always reached.
-            for (float abDeg = -200f; abDeg <= -160f; abDeg += 0.5f)
+            for (float angleDeg = -200f; angleDeg <= -160f; angleDeg += 0.5f)
             {
-                float theta = abDeg * Mathf.Deg2Rad;
+                float theta = angleDeg * Mathf.Deg2Rad;
                 float ct = Mathf.Cos(theta), st = Mathf.Sin(theta);
                 // This is the 0.00001-per-degree penalty. Among angles with equal overlap, the one
                 // nearest −180° wins. Ties after the penalty keep the earliest angle tested,
                 // because the comparison is strict.
-                float penetration = 0.00001f * Mathf.Abs(abDeg + 180f);
+                float penetration = 0.00001f * Mathf.Abs(angleDeg + 180f);
                 // Ring is reused here as a sample count: 25 points along the edge and 25 along the
                 // spine.
                 for (int i = 0; i <= Ring; i++)
@@ -1016,7 +1016,7 @@ namespace RenewKnife.Game.KnifeModel
                 if (penetration < bestPenetration)
                 {
                     bestPenetration = penetration;
-                    bestAngle = abDeg;
+                    bestAngle = angleDeg;
                 }
             }
             return bestAngle;
@@ -1244,12 +1244,12 @@ namespace RenewKnife.Game.KnifeModel
             for (int i = 0; i <= steps; i++)
             {
                 float ang = Mathf.Lerp(a0, a1, i / (float)steps) * Mathf.Deg2Rad;
-                float cos = SignedPow(Mathf.Sin(ang), 2f / n);
+                float siny = SignedPow(Mathf.Sin(ang), 2f / n);
                 float cosz = SignedPow(Mathf.Cos(ang), 2f / n);
-                Vector3 p00 = new Vector3(xa, cy + y1 * cos, z1 * cosz);
-                Vector3 p10 = new Vector3(xb, cy + y1 * cos, z1 * cosz);
-                Vector3 p11 = new Vector3(xb, cy + hy * cos, hz * cosz);
-                Vector3 p01 = new Vector3(xa, cy + hy * cos, hz * cosz);
+                Vector3 p00 = new Vector3(xa, cy + y1 * siny, z1 * cosz);
+                Vector3 p10 = new Vector3(xb, cy + y1 * siny, z1 * cosz);
+                Vector3 p11 = new Vector3(xb, cy + hy * siny, hz * cosz);
+                Vector3 p01 = new Vector3(xa, cy + hy * siny, hz * cosz);
                 Vector2 uv = new Vector2(1f, i / (float)steps);
                 // Five vertices per step trace outer-front, outer-back, inner-back, inner-front
                 // and back to outer-front. This closes the band's cross-section into a loop of
