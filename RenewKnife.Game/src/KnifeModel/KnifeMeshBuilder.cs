@@ -1117,7 +1117,7 @@ namespace RenewKnife.Game.KnifeModel
             float t0, float t1, int sections, float side, float zInner,
             float inflate, float flatOuter)
         {
-            const int arcSegs = 10;
+            const int arcSegs = Arc;
             int vpr = arcSegs + 1;
             float n = fr.S.Exponent;
 
@@ -1261,7 +1261,7 @@ namespace RenewKnife.Game.KnifeModel
             AddGrid(md, sub, start, 29, vpr, 14, 0, Vector3.up);
             for (int end = 0; end < 2; end++)
             {
-                int si = end == 0 ? 0 : 28;
+                int si = end == 0 ? 0 : steps;
                 int c0 = start + si * vpr;
                 int cn = start + (end == 0 ? 1 : 27) * vpr;
                 Vector3 mid0 = (md.V[c0] + md.V[c0 + 2]) * 0.5f;
