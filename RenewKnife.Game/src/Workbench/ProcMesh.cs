@@ -497,9 +497,8 @@ namespace RenewKnife.Game.Workbench
             // The floor avoids dividing by zero when a equals b.
             float len = Mathf.Max(0.00001f, d.magnitude);
             var rot = Quaternion.FromToRotation(Vector3.up, d / len);
-            var go = Prim(PrimitiveType.Cylinder, name, parent, mat, (a + b) * 0.5f, rot,
+            return Prim(PrimitiveType.Cylinder, name, parent, mat, (a + b) * 0.5f, rot,
                 new Vector3(radius * 2f, len * 0.5f, radius * 2f));
-            return go;
         }
 
         /// <summary>
@@ -511,7 +510,7 @@ namespace RenewKnife.Game.Workbench
             var verts = new List<Vector3>();
             var uvs = new List<Vector2>();
             var tris = new List<int>();
-            var shells = new List<int>();
+            var capTris = new List<int>();
 
             for (int a = 0; a <= rings; a++)
             {
@@ -556,7 +555,7 @@ namespace RenewKnife.Game.Workbench
             {
                 int o = rimStart + b, iN = rimStart + (b + 1) % (ring - 1);
                 // The cap is wound to face -z, away from the shell, which lies on +z.
-                shells.Add(capStart); shells.Add(iN); shells.Add(o);
+                capTris.Add(capStart); capTris.Add(iN); capTris.Add(o);
             }
 
             if (front)
@@ -564,7 +563,7 @@ namespace RenewKnife.Game.Workbench
                 // Mirroring z flips handedness, so both index lists are re-wound to keep faces
                 // pointing outward.
                 for (int i = 0; i < verts.Count; i++) verts[i] = new Vector3(verts[i].x, verts[i].y, -verts[i].z);
-                Flip(tris); Flip(shells);
+                Flip(tris); Flip(capTris);
             }
 
             var mesh = new Mesh { name = front ? "TomatoFront" : "TomatoBack" };
@@ -574,7 +573,7 @@ namespace RenewKnife.Game.Workbench
             // draw.
             mesh.subMeshCount = 2;
             mesh.SetTriangles(tris, 0);
-            mesh.SetTriangles(shells, 1);
+            mesh.SetTriangles(capTris, 1);
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
             return mesh;
