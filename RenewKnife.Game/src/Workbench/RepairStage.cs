@@ -122,7 +122,7 @@ namespace RenewKnife.Game.Workbench
                     case RepairKind.TightenRivets:
                         return Mathf.Clamp01(RepairModel.SafeTapForce(k.Definition.HandleMaterial));
                     case RepairKind.StraightenTip:
-                        return 0.7f;
+                        return RepairModel.SnapForce;
                     default:
                         return 1f;
                 }
@@ -186,7 +186,7 @@ namespace RenewKnife.Game.Workbench
             // Rivet work always addresses the Rivet part, whatever part was passed.
             activePart = kind == RepairKind.TightenRivets ? KnifePartKind.Rivet : part;
             // do not pop the discovery bark for a knife already mended before arrival
-            glueDoneShown = Knife != null && Knife.CrackGlued >= 0.95f;
+            glueDoneShown = Knife != null && Knife.CrackGlued >= RepairModel.CrackGlueDone;
             if (!active) return;
             // Tip work needs the blade fully open; it is set at once, without smoothing.
             if (kind == RepairKind.StraightenTip && ctx.View != null && ctx.View.IsFolding)
@@ -367,7 +367,7 @@ namespace RenewKnife.Game.Workbench
                             activePart = t0[i].Kind == RepairKind.TightenRivets ? KnifePartKind.Rivet : t0[i].Part;
                             break;
                         }
-                    glueDoneShown = k0.CrackGlued >= 0.95f;
+                    glueDoneShown = k0.CrackGlued >= RepairModel.CrackGlueDone;
                 }
             }
             if (activeKind == RepairKind.StraightenTip && ctx.View.IsFolding)
@@ -1310,7 +1310,7 @@ namespace RenewKnife.Game.Workbench
             view.FillCrackGlue(along01, used);
             // The "glued" message fires once, when the crack passes 95%. SelectTask and Begin
             // preset the flag, so a knife that was already glued stays quiet.
-            if (!glueDoneShown && k.CrackGlued >= 0.95f)
+            if (!glueDoneShown && k.CrackGlued >= RepairModel.CrackGlueDone)
             {
                 glueDoneShown = true;
                 Status("bench.repair.status.glued");

@@ -83,7 +83,7 @@ namespace RenewKnife.Game.Workbench
         /// <summary>Sharpness cap from the player's current workshop tools.</summary>
         public static float ToolCap(StageContext ctx)
             => ctx == null || ctx.Profile == null || ctx.Profile.Tools == null
-                ? 60f
+                ? ToolSet.CapLevel1
                 : ctx.Profile.Tools.SharpnessCap;
 
         /// <summary>0..1 sharpness at normalized edge position t, capped by the tools.</summary>
