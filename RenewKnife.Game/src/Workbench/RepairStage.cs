@@ -546,21 +546,21 @@ namespace RenewKnife.Game.Workbench
             Pose pose = v.LyingPose(onBoard, up, Vector3.right, faceUp);
             bool tipTask = activeKind == RepairKind.StraightenTip;
             Vector3 focus;
-            Vector3 anim;
+            Vector3 anchor;
             if (tipTask)
             {
                 focus = TipFocusLocal();
-                anim = board.transform.TransformPoint(BenchProps.RepairAnvilCenter);
+                anchor = board.transform.TransformPoint(BenchProps.RepairAnvilCenter);
             }
             else
             {
                 focus = v.LocalBounds.center;
-                anim = board.transform.position + Vector3.right * -0.02f;
+                anchor = board.transform.position + Vector3.right * -0.02f;
             }
             // Slides the pose horizontally so the focus point (tip or bounds centre) lands over
             // the anchor. Height stays as LyingPose set it.
             Vector3 before = pose.position + pose.rotation * focus;
-            Vector3 delta = anim - before;
+            Vector3 delta = anchor - before;
             delta.y = 0f;
             pose.position += delta;
             knifePose = pose;
@@ -860,23 +860,23 @@ namespace RenewKnife.Game.Workbench
             float target = grabOffsetDeg + accMouseDeg;
             float fullRange = g.OpenAngleDeg - g.ClosedAngleDeg;
             if (Mathf.Abs(fullRange) < 1f) return;
-            float sign = Mathf.Abs(fullRange);
+            float rangeDeg = Mathf.Abs(fullRange);
             // Normalised opening the pointer asks for: 0 is the closed angle, 1 is the open angle.
-            // "sign" holds the range's size in degrees, so "over" is in degrees: with limit 0.5, a
+            // "rangeDeg" holds the range's size in degrees, so "over" is in degrees: with limit 0.5, a
             // 180° range and intended 0.6, over is 18° and force01 is 18/35 ≈ 0.51.
             float intended = (target - g.ClosedAngleDeg) / fullRange; // 1 = fully open
             float limit = view.MechanismOpenLimit;
-            float over = Mathf.Max(0f, intended - limit) * sign;
+            float over = Mathf.Max(0f, intended - limit) * rangeDeg;
             force01 = Mathf.Clamp01(over / StrainDegreesFull);
-            float targetUnclamped = Mathf.Clamp(intended, 0f, limit);
+            float targetOpen = Mathf.Clamp(intended, 0f, limit);
             // Oil takes off up to 60% of the stiffness: stiffness 1 with oil 1 gives 0.4. The
             // follow rate then runs from 14/s when free down to 2.5/s when seized.
             float stiff = Mathf.Clamp01(k.MechanismStiffness * (1f - 0.6f * Mathf.Clamp01(k.PivotOil)));
             float follow = Mathf.Lerp(FollowFree, FollowSeized, stiff);
             // Frame-rate independent smoothing. At 60 fps with follow 14 the blade covers about
             // 21% of the remaining gap each frame; at follow 2.5 it covers about 4%.
-            float next = Mathf.Lerp(swingOpen, targetUnclamped, 1f - Mathf.Exp(-dt * follow));
-            float delta = (next - swingOpen) * sign;
+            float next = Mathf.Lerp(swingOpen, targetOpen, 1f - Mathf.Exp(-dt * follow));
+            float delta = (next - swingOpen) * rangeDeg;
             // Moves under 0.05° in a frame set no direction, so jitter at rest never counts as a
             // reversal.
             int dir = delta > 0.05f ? 1 : (delta < -0.05f ? -1 : 0);
@@ -1234,10 +1234,10 @@ namespace RenewKnife.Game.Workbench
 
             // The drawn bend is exaggerated threefold: a 2° bend shows as 6°. A snapped tip draws
             // straight.
-            float degToTmm = 3f;
-            float bendTmm = RepairModel.TipBendDegrees(k) * degToTmm;
-            if (k.TipSnapped) bendTmm = 0f;
-            Vector3 dir = Quaternion.AngleAxis(-bendTmm, Vector3.up) * Vector3.right;
+            float bendExaggeration = 3f;
+            float drawnBendDeg = RepairModel.TipBendDegrees(k) * bendExaggeration;
+            if (k.TipSnapped) drawnBendDeg = 0f;
+            Vector3 dir = Quaternion.AngleAxis(-drawnBendDeg, Vector3.up) * Vector3.right;
             PlaceBar(view, sightTip, from, from + dir * (length * 0.42f), 9e-4f);
             Renderer r = sightTip.GetComponent<Renderer>();
             if (r != null) r.sharedMaterial = RepairModel.IsTipStraight(k) ? sightGoodMat : sightBadMat;
