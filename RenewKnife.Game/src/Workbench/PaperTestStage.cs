@@ -263,10 +263,10 @@ namespace RenewKnife.Game.Workbench
             BuildScene();
             ResetAttempt();
             FrameCamera();
-            HandProxy r = ctx.Bench.Hand;
-            r.SetFollowSpeed(CatchRateSharp);
-            r.SetHandPose(HandPose.GripHandle, true);
-            TestKnifeHold.PlaceKnifeHand(r, ctx.View, KnifeForearmDir);
+            HandProxy hand = ctx.Bench.Hand;
+            hand.SetFollowSpeed(30f);
+            hand.SetHandPose(HandPose.GripHandle, true);
+            TestKnifeHold.PlaceKnifeHand(hand, ctx.View, KnifeForearmDir);
         }
 
         public void End()
@@ -343,10 +343,10 @@ namespace RenewKnife.Game.Workbench
             if (freePivot != null && sheetT != null)
             {
                 freePivot.SetParent(sheetT, false);
-                // Local placement is restored because StartFall moved the pivot to the root. -0.2
-                // equals -SheetH and offsets the strip's own (-KerfS, SheetH) placement, so strip
+                // Local placement is restored because StartFall moved the pivot to the root. -SheetH
+                // offsets the strip's own (-KerfS, SheetH) placement, so strip
                 // vertices use sheet coordinates.
-                freePivot.localPosition = new Vector3(KerfS, -0.2f, 0f);
+                freePivot.localPosition = new Vector3(KerfS, -SheetH, 0f);
                 freePivot.localRotation = Quaternion.identity;
             }
 
@@ -403,7 +403,7 @@ namespace RenewKnife.Game.Workbench
             // The strip hangs from a pivot at the bottom of the kerf so it
             // can be detached and dropped as a whole.
             freePivot = ProcMesh.Empty("StripPivot", sheetT,
-                new Vector3(KerfS, -0.2f, 0f), Quaternion.identity).transform;
+                new Vector3(KerfS, -SheetH, 0f), Quaternion.identity).transform;
             // The strip object sits at (-KerfS, SheetH) under a pivot at (KerfS, -SheetH). The two
             // cancel, so Disp gives the same coordinates for both pieces.
             var stripGo = ProcMesh.Obj("Strip", freePivot, freeMesh,
@@ -436,7 +436,7 @@ namespace RenewKnife.Game.Workbench
                 knifeRot);
             Bounds paper = knife;
             paper.Encapsulate(new Vector3(crossX,
-                topY - SheetH - EdgeTMin, planeZ));
+                topY - SheetH - 0.02f, planeZ));
             paper.Encapsulate(heldCorner + new Vector3(-0.02f, 0f, 0f));
             paper.Encapsulate(heldCorner + sheetRight * SheetW +
                 Vector3.down * SheetH);
@@ -537,9 +537,9 @@ namespace RenewKnife.Game.Workbench
             // depthNow, and the knife pose is taken from the constrained grip.
             hold.Constrain(g);
             hold.EndFrame(dt);
-            Vector3 root2 = TestKnifeHold.RootFor(view, knifeRot,
+            Vector3 knifeRoot = TestKnifeHold.RootFor(view, knifeRot,
                 hold.Grip);
-            view.SetPoseImmediate(root2, knifeRot);
+            view.SetPoseImmediate(knifeRoot, knifeRot);
 
             // --- Cut ------------------------------------------------------
             if (phase == Phase.Cutting)
@@ -570,10 +570,10 @@ namespace RenewKnife.Game.Workbench
             // velocity is updated before the position.
             bowVel += ((spring - bowVis) * freq * freq - bowVel * 2f * zeta * freq) * dt;
             bowVis += bowVel * dt;
-            // The sway spring runs at 7 rad/s with a damping ratio equal to ReadyEdgeT, 0.12. The
+            // The sway spring runs at 7 rad/s with a damping ratio of 0.12. The
             // sway is applied in degrees about the sheet's local z.
             swayVel += (-sway * 7f * 7f - swayVel * 2f *
-                        ReadyEdgeT * 7f) * dt;
+                        0.12f * 7f) * dt;
             sway += swayVel * dt;
             sheetT.rotation = sheetBaseRot * Quaternion.Euler(0f, 0f, sway);
 
@@ -691,7 +691,7 @@ namespace RenewKnife.Game.Workbench
                     {
                         bitten = true;
                         GameAudio.PlayOneShot("paper_cut",
-                            Mathf.Lerp(SliceRelief, SliceCatchBoost, sharp));
+                            Mathf.Lerp(0.45f, 0.8f, sharp));
                         swayVel += 12f;
                     }
                 }
@@ -804,7 +804,7 @@ namespace RenewKnife.Game.Workbench
                 GameAudio.SetLoop("paper_cut_loop", targetLoop,
                     0.85f +
                     0.35f * Mathf.Clamp01(advRate / 0.35f) -
-                    (1f - sharp) * ReadyEdgeT);
+                    (1f - sharp) * 0.12f);
 
                 // One extra cut sound per 0.05 of sharp-weighted advance. A dull edge triggers it
                 // less often.
@@ -824,10 +824,10 @@ namespace RenewKnife.Game.Workbench
                 }
                 else if (depthNow < -ExitHeight)
                 {
-                    // Leaving over the top after more than FreeCurl (0.004 m) of cut ends the test
+                    // Leaving over the top after more than 0.004 m of cut ends the test
                     // as a partial cut. A shallower attempt simply returns to Ready with nothing
                     // recorded.
-                    if (bitten && cutDepth > FreeCurl)
+                    if (bitten && cutDepth > 0.004f)
                     {
                         Finish(false);
                     }
@@ -852,7 +852,7 @@ namespace RenewKnife.Game.Workbench
                 // Cutting.
                 if (prevDepth < 0f)
                 {
-                    if (bitten && cutDepth > FreeCurl)
+                    if (bitten && cutDepth > 0.004f)
                     {
                         Finish(false);
                     }
@@ -889,8 +889,8 @@ namespace RenewKnife.Game.Workbench
                 T = t,
                 Sev = sev,
                 Seed = tearSeed,
-                Len = Mathf.Lerp(0.008f, EdgeTMin, sev),
-                DepthL = Mathf.Lerp(0.0015f, HoldDeflDull, sev) *
+                Len = Mathf.Lerp(0.008f, 0.02f, sev),
+                DepthL = Mathf.Lerp(0.0015f, 0.0055f, sev) *
                          (0.7f + 0.3f * Mathf.PerlinNoise(tearSeed * 0.31f, 0.5f)),
                 DepthR = Mathf.Lerp(0.0012f, 0.0045f, sev) *
                          (0.7f + 0.3f *
@@ -900,7 +900,7 @@ namespace RenewKnife.Game.Workbench
             tears.Add(tear);
 
             if (!live) { return; }
-            GameAudio.PlayOneShot("paper_tear", Mathf.Lerp(SliceRelief,
+            GameAudio.PlayOneShot("paper_tear", Mathf.Lerp(0.45f,
                 0.85f, sev));
             swayVel += 18f * sev;
             Vector3 at = sheetT.TransformPoint(Disp(KerfS, h, false))
@@ -909,15 +909,15 @@ namespace RenewKnife.Game.Workbench
             for (int i = 0; i < n; i++)
             {
                 Vector3 vel = new Vector3(UnityEngine.Random.Range(
-                    -0.09f, 0.09f), UnityEngine.Random.Range(EdgeTMin, SheetW),
+                    -0.09f, 0.09f), UnityEngine.Random.Range(0.02f, 0.14f),
                     UnityEngine.Random.Range(-0.12f, 0.03f));
                 Vector3 size = new Vector3(UnityEngine.Random.Range(0.0012f, 0.0028f),
-                    UnityEngine.Random.Range(0.0004f, WedgeOpen),
+                    UnityEngine.Random.Range(0.0004f, 0.0009f),
                     0.00025f);
                 fx.Spawn(fibreMesh, paperMat,
                     at + UnityEngine.Random.insideUnitSphere * 0.002f,
                     vel, size, UnityEngine.Random.Range(0.9f, 1.5f),
-                    FallSpinDamp, 4f, 0.78f, false);
+                    1.6f, 4f, 0.78f, false);
             }
         }
 
@@ -978,7 +978,7 @@ namespace RenewKnife.Game.Workbench
                     bool already = false;
                     for (int k = 0; k < tears.Count; k++)
                     {
-                        if (Mathf.Abs(tears[k].H - nearestH) < FreeDroop)
+                        if (Mathf.Abs(tears[k].H - nearestH) < 0.01f)
                         {
                             already = true;
                         }
@@ -986,7 +986,7 @@ namespace RenewKnife.Game.Workbench
                     if (already) { continue; }
                     // With eff 0 and chip 0, severity is 0.35 + 1 = 1.35, clamped to 1. The
                     // non-live factor then gives 0.6.
-                    AddTear(Mathf.Max(FreeCurl, nearestH), sy, 0f, 0f, false);
+                    AddTear(Mathf.Max(0.004f, nearestH), sy, 0f, 0f, false);
                 }
             }
 
@@ -1035,7 +1035,7 @@ namespace RenewKnife.Game.Workbench
             // clamp. Released time counts at 30% of pause time. For example, cv 0.5 alone costs
             // 0.3·0.45 = 0.135.
             float quality = 1f
-                - Mathf.Clamp01(cv * 0.6f) * SliceRelief
+                - Mathf.Clamp01(cv * 0.6f) * 0.45f
                 - Mathf.Clamp01((pauseTime + 0.3f * releasedTime) / 0.6f) * 0.25f
                 - Mathf.Clamp01(upward / 0.02f) * 0.2f
                 - Mathf.Clamp01(jerkSum / speedN) * 0.3f;
@@ -1226,7 +1226,7 @@ namespace RenewKnife.Game.Workbench
             float t = Mathf.Sin(s * 900f + sd) *
                           Mathf.Cos(h * 650f + sd * 1.7f) * 0.6f +
                       (Mathf.PerlinNoise(s * 400f + sd * 0.1f, h * 400f) -
-                       0.5f) * SliceCatchBoost;
+                       0.5f) * 0.8f;
             return amount * CrumpleAmp * env * t;
         }
 
@@ -1407,11 +1407,11 @@ namespace RenewKnife.Game.Workbench
         {
             if (offHand == null || sheetT == null) { return; }
             Vector3 approach = -sheetT.forward;
-            Vector3 up = -(-sheetT.right * DullResistance + Vector3.up * 0.55f)
+            Vector3 up = -(-sheetT.right * 0.75f + Vector3.up * 0.55f)
                                         .normalized;
             Vector3 side = Vector3.Cross(up, approach);
             // A slight tremor of the holding hand.
-            float wob = Mathf.Sin(Time.time * ResultHoldTorn) * 0.0006f;
+            float wob = Mathf.Sin(Time.time * 1.1f) * 0.0006f;
             var p = offHand.PinchPose(HandTip + Vector3.up * wob,
                 up, side);
             offHand.Visible = true;
