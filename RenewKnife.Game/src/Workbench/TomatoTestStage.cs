@@ -349,7 +349,7 @@ namespace RenewKnife.Game.Workbench
         }
 
         // Vertical and horizontal scale of the body from squash and pressure.
-        float SquashY { get { return Mathf.Clamp(1f - SquashStart * squash - PushFull * pressureNow, 0.42f, 1f); } }
+        float SquashY { get { return Mathf.Clamp(1f - 0.3f * squash - 0.06f * pressureNow, 0.42f, 1f); } }
         /// <summary>
         /// Worked example: squash 1 at pressure 1 gives 1.19; squash 1.9 at zero pressure gives
         /// about 1.30.
@@ -397,7 +397,7 @@ namespace RenewKnife.Game.Workbench
                     float topW = Mathf.Clamp01(az);
                     topW *= topW;
                     p.y -= dimple * g * topW;
-                    p.z += sign * dimple * DullBruise * g * topW;
+                    p.z += sign * dimple * 0.4f * g * topW;
                 }
 
                 // The kerf opens above the current cut depth.
@@ -481,12 +481,12 @@ namespace RenewKnife.Game.Workbench
 
             var view = ctx.View;
             var cam = ctx.Bench.Camera;
-            bool demo = phase != Phase.Ready;
+            bool anchored = phase != Phase.Ready;
             bool grabOpen = phase == Phase.Ready || phase == Phase.Cutting;
-            hold.UpdateInput(ctx, cam, knifePlane, view, knifeRot, demo, grabOpen, dt);
+            hold.UpdateInput(ctx, cam, knifePlane, view, knifeRot, anchored, grabOpen, dt);
             // A released knife over the fruit is drawn 3 mm down, so it rests on it under its own
             // weight.
-            if (!hold.Holding && demo && body.activeSelf)
+            if (!hold.Holding && anchored && body.activeSelf)
                 hold.Target = hold.Grip + Vector3.down * 0.003f;
 
             // Keep the target within reach of the work: past the fruit on either side,
@@ -495,8 +495,8 @@ namespace RenewKnife.Game.Workbench
             // Worked example of the bounds: x reaches half a blade plus 60 mm either side of the
             // centre; y runs from 30 mm below the board to 140 mm above the top of the fruit.
             hold.ClampTarget(
-                new Vector3(center.x - blade * 0.5f - PushFull, boardTop - 0.030f, center.z),
-                new Vector3(center.x + blade * 0.5f + PushFull, boardTop + height0 + 0.14f, center.z));
+                new Vector3(center.x - blade * 0.5f - 0.06f, boardTop - 0.030f, center.z),
+                new Vector3(center.x + blade * 0.5f + 0.06f, boardTop + height0 + 0.14f, center.z));
             hold.Resistance = resistance;
             Vector3 pre = hold.Grip;
             hold.Integrate(dt);
@@ -563,7 +563,7 @@ namespace RenewKnife.Game.Workbench
             }
             // The dent grows with the square root of pressure. At 0.25 pressure it is 0.006 × 0.5
             // = 3 mm. Once the skin is broken it is scaled down by 0.3.
-            float dimpleTarget = contact ? DimpleMax * Mathf.Sqrt(pressureNow) * (skinIntact ? 1f : SquashStart) : 0f;
+            float dimpleTarget = contact ? DimpleMax * Mathf.Sqrt(pressureNow) * (skinIntact ? 1f : 0.3f) : 0f;
             const float dimpleHz = 40f;
             // Damped spring toward the target dent: natural rate 40, damping ratio 0.5, stepped
             // with explicit Euler.
@@ -640,7 +640,7 @@ namespace RenewKnife.Game.Workbench
             float bite = Mathf.Clamp01((sharpness - DullRef) / (SharpRef - DullRef));
             bite *= 1f - Mathf.Clamp01(chip) * 0.8f;
 
-            bool dull = sharpness < SkinSlideK || chip > 0.15f;
+            bool dull = sharpness < 50f || chip > 0.15f;
             float speed = hold.Holding ? Mathf.Abs(hold.Velocity.x) : 0f;
             // Worked example: bite 0.5 gives sliceNeed 0.35. A bite of 0 never loads the skin, so
             // the skin never breaks.
@@ -719,7 +719,7 @@ namespace RenewKnife.Game.Workbench
             {
                 // Failed: the fruit squashes. The squash sound plays when it was crushed
                 // or badly bruised.
-                Audio.GameAudio.PlayOneShot((squashedNow || squash > DullBruise) ? "tomato_squash" : "tomato", 0.9f);
+                Audio.GameAudio.PlayOneShot((squashedNow || squash > 0.4f) ? "tomato_squash" : "tomato", 0.9f);
                 StartSquash();
                 resultTimer = ResultHoldSquash;
             }
