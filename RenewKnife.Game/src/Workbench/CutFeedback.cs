@@ -5,7 +5,7 @@ using UnityEngine;
 namespace RenewKnife.Game.Workbench
 {
     /// <summary>
-    /// 错切手感：所有结果都播 cut_ouch（OK 音量较轻）；OK 只加轻微镜头震动；
+    /// 错切手感：所有结果都播 cut_ouch（ForgivenByGlove 音量较轻）；ForgivenByGlove 只加轻微镜头震动；
     /// 其余结果加满幅震动、在切点生成血滴并给手缠上绷带。
     /// 抖动是偏移不是平移，由 TremorOffset 按剩余抖动时间给出。
     /// </summary>
