@@ -41,7 +41,7 @@ namespace RenewKnife.Game.Flow
         private MonoBehaviour m_StageBehaviour;   
         private SharpnessTestKind? m_RunningTest;
         private bool m_InputSuspended;
-        private bool m_PendingDayEnd;           // Broken -> day ends in Summary
+        private bool m_PendingDayEnd;           // DayOver -> day ends in Summary
         private bool m_EndedEarly;              // Day was ended early
 
         public IWorkStage CurrentStage => m_Stage;
