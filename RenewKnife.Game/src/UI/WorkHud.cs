@@ -209,7 +209,7 @@ namespace RenewKnife.Game.UI
                         {
                             BuildGauge();
                             m_IdealZone.anchorMin = new Vector2(-0.35f, 0f);
-                            m_IdealZone.anchorMax = new Vector2(1.35f, 0.35f);
+                            m_IdealZone.anchorMax = new Vector2(1.35f, SharpnessTests.TomatoMaxPressure);
                         }
                     }
                     else
@@ -648,7 +648,7 @@ namespace RenewKnife.Game.UI
             UIKit.HLayout(strip.gameObject, 0, 2f, TextAnchor.MiddleCenter, true);
             UIKit.Size(strip, -1f, height, 1f);
 
-            int segments = 24;
+            int segments = KnifeState.SegmentCount;
             // The tolerance is half of a 1/24 step plus a small margin: 0.5/24 + 0.001 ≈ 0.0218.
             // Each snag colours every segment whose SegmentT lies that close.
             float tol = 0.5f / segments + 0.001f;
