@@ -247,7 +247,7 @@ namespace RenewKnife.Game.Workbench
             rollTarget = Mathf.Round((rollTarget + 180f) / 180f) * 180f;
             yawTarget = 0f;
             // While this timer runs, pressing and handle hits are ignored.
-            flipTimer = 0.45f;
+            flipTimer = FlipSeconds;
             // A stroke only continues if it started on this face.
             prevOnBlade = false;
             prevOnHandle = false;
@@ -448,7 +448,7 @@ namespace RenewKnife.Game.Workbench
                 holdTime = 0f;
             }
             // Pressure starts at 0.35 and reaches 1 after 0.5 s of holding (0.65 / 1.3).
-            pressure = pressing ? Mathf.Clamp01(0.35f + holdTime * PressureRampPerSec) : 0f;
+            pressure = pressing ? Mathf.Clamp01(PressureBase + holdTime * PressureRampPerSec) : 0f;
             Vector2 uv;
             BladeSide sideHit;
             Vector3 point;
@@ -499,9 +499,9 @@ namespace RenewKnife.Game.Workbench
             hm.Mirrored = false;
             hm.SetHandPose(HandPose.Pinch);
             Vector3 padHover = toolCursor.transform.TransformPoint(
-                new Vector3(EdgeCrossSpeed, -0.033f, -0.016f));
+                new Vector3(0.03f, -0.033f, -0.016f));
             Vector3 padAim = toolCursor.transform.TransformDirection(
-                new Vector3(-0.5f, 0.84f, EdgeBand));
+                new Vector3(-0.5f, 0.84f, 0.1f));
             var handPose = hm.PinchPose(padHover, padAim, faceN);
             hm.Visible = ShowHandWhileCleaning && !overUI;
             hm.SetPose(handPose.position, handPose.rotation, false);
