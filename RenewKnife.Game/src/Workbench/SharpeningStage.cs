@@ -419,8 +419,8 @@ namespace RenewKnife.Game.Workbench
                 // This is the rate of change of the edge position per second, 0 on the first
                 // sample of a stroke. Falling faster than 0.25 per second counts as moving toward
                 // the hand.
-                float newPos = lastEdgePos >= 0f ? (edgePos - lastEdgePos) / dt : 0f;
-                towardHand = newPos < -0.25f;
+                float edgeRate = lastEdgePos >= 0f ? (edgePos - lastEdgePos) / dt : 0f;
+                towardHand = edgeRate < -0.25f;
                 lastEdgePos = edgePos;
 
                 StrokeSample sample = default;
@@ -498,11 +498,11 @@ namespace RenewKnife.Game.Workbench
         private void UpdatePose(float dt, bool immediate, out Vector3 edgeDir)
         {
             var view = ctx.View;
-            Vector3 sun = Vector3.up;
+            Vector3 up = Vector3.up;
             Vector3 spineDir = Vector3.right;
             // Horizontal direction from spine to edge at mid-blade with the face turned down. It
             // falls back to forward when that direction collapses.
-            Vector3 dir = view.OrientFace(side, -sun, spineDir) * (view.EdgeLocal(0.5f) - view.SpineLocal(0.5f));
+            Vector3 dir = view.OrientFace(side, -up, spineDir) * (view.EdgeLocal(0.5f) - view.SpineLocal(0.5f));
             dir.y = 0f;
             if (dir.sqrMagnitude < 1e-8f) dir = Vector3.forward;
             dir.Normalize();
@@ -511,21 +511,20 @@ namespace RenewKnife.Game.Workbench
             float ang = effAngle * Mathf.Deg2Rad;
             // At 0° this points straight down, and it tilts away from the edge as the angle grows.
             // At 12°, sin is 0.208 and cos is 0.978.
-            Vector3 toStone = -edgeDir * Mathf.Sin(ang) - sun * Mathf.Cos(ang);
+            Vector3 toStone = -edgeDir * Mathf.Sin(ang) - up * Mathf.Cos(ang);
             Quaternion q = view.OrientFace(side, toStone, spineDir);
 
             float stoneTop = pad != null ? pad.TopWorldY : grip.y;
             Vector3 midLocal = view.EdgeLocal(0.5f);
             Vector3 pos = grip - q * midLocal;
-            const int samples = 41;
             float tMin = 2f, tMax = -1f;
             // Sample 41 points along the edge and keep the first and last inside the pad as the
             // contact window. The 2/-1 sentinels leave found false when nothing touches, and then
             // the previous window and edgePos are kept.
             if (pad != null)
-                for (int i = 0; i < samples; i++)
+                for (int i = 0; i < ContactSamples; i++)
                 {
-                    float t = i / (float)(samples - 1);
+                    float t = i / (float)(ContactSamples - 1);
                     Vector3 w = pos + q * view.EdgeLocal(t);
                     if (pad.Contains(w, 0f)) { if (t < tMin) tMin = t; if (t > tMax) tMax = t; }
                 }
@@ -563,7 +562,7 @@ namespace RenewKnife.Game.Workbench
                 float u = Mathf.Clamp01(flipT);
                 float s = u * u * (3f - 2f * u);
                 q = Quaternion.Slerp(flipFrom, q, s);
-                pos += sun * Mathf.Sin(u * Mathf.PI) * 0.05f;
+                pos += up * Mathf.Sin(u * Mathf.PI) * 0.05f;
                 if (u >= 1f) flipping = false;
             }
 
@@ -578,23 +577,23 @@ namespace RenewKnife.Game.Workbench
 
             if (pad != null && intensity > 0.001f)
             {
-                float speed = intensity * dt * (stone == StoneKind.Strop ? 1.2f : 4f);
+                float amount = intensity * dt * (stone == StoneKind.Strop ? 1.2f : 4f);
                 float radius = 0.0035f + pressure * 0.003f;
                 // About 24 paint points per full edge, and at least 3.
                 int samples = Mathf.Max(2, Mathf.CeilToInt((edgeT1 - edgeT0) * 24f));
                 for (int i = 0; i <= samples; i++)
                 {
                     float t = Mathf.Lerp(edgeT0, edgeT1, i / (float)samples);
-                    pad.Paint(view.EdgeWorld(t), radius, speed);
+                    pad.Paint(view.EdgeWorld(t), radius, amount);
                 }
             }
 
-            float windowSpeed = fb.AngleError;
+            float angleError = fb.AngleError;
             // Both factors are 1 while AngleError stays within ±1. Below -1 the score drops 0.5
             // per unit, reaching 0 at -3, so -2 gives 0.5. Above +1 the coverage drops the same
             // way.
-            float score = windowSpeed >= -1f ? 1f : Mathf.Clamp01(1f + (windowSpeed + 1f) / 2f);
-            float cov = windowSpeed <= 1f ? 1f : Mathf.Clamp01(1f - (windowSpeed - 1f) / 2f);
+            float score = angleError >= -1f ? 1f : Mathf.Clamp01(1f + (angleError + 1f) / 2f);
+            float cov = angleError <= 1f ? 1f : Mathf.Clamp01(1f - (angleError - 1f) / 2f);
             view.AddGrindMarks(side, edgeT0, edgeT1, score, cov, Grit(stone), intensity * dt * 6f);
 
             EdgeSparkles sparks = BenchOptions.ShowSparks ? ctx.Bench.Sparkles : null;
@@ -664,8 +663,7 @@ namespace RenewKnife.Game.Workbench
                 // Poor quality takes up to 35% off the volume, pulsing with noise. At quality 1
                 // there is no cut.
                 volume = load * (1f - wrongness * 0.35f * (0.5f + 0.5f * burrPulse));
-                const float loopVolume = LoopVolume;
-                volume *= loopVolume;
+                volume *= LoopVolume;
                 // Pitch rises from 0.82 to 1.04 with quality, adds up to 0.06 for speed up to 1,
                 // and jitters by ±0.09 when quality is poor.
                 pitch = Mathf.Lerp(0.82f, 1.04f, quality) + 0.06f * Mathf.Clamp01(speedNorm) + wrongness * 0.09f * gritJitter;
