@@ -201,10 +201,10 @@ namespace RenewKnife.Game.Workbench
 
         private void BuildRoom()
         {
-            var drywall = BenchMaterials.Lit(new Color(0.42f, 0.33f, 0.27f), ProcTex.WoodAlbedo(), 0.25f);
-            BenchMaterials.SetNormalMap(drywall, ProcTex.WoodNormal(), 0.5f);
+            var floorMat = BenchMaterials.Lit(new Color(0.42f, 0.33f, 0.27f), ProcTex.WoodAlbedo(), 0.25f);
+            BenchMaterials.SetNormalMap(floorMat, ProcTex.WoodNormal(), 0.5f);
             var floorG = ProcMesh.Obj("Floor", transform,
-                ProcMesh.Box(new Vector3(4f, 0.02f, 3.5f), false, 0.7f), drywall, new Vector3(0, -0.01f, -0.6f));
+                ProcMesh.Box(new Vector3(4f, 0.02f, 3.5f), false, 0.7f), floorMat, new Vector3(0, -0.01f, -0.6f));
 
             var plaster = BenchMaterials.Lit(Color.white, ProcTex.Plaster(), 0.12f);
             // room back wall, with gap for the window
@@ -276,7 +276,7 @@ namespace RenewKnife.Game.Workbench
             for (int s = 0; s < 5; s++)
             {
                 // This value offsets plank height, not rotation, by at most ±0.0006.
-                float yaw = ((float)rnd.NextDouble() - 0.5f) * 0.0012f;
+                float lift = ((float)rnd.NextDouble() - 0.5f) * 0.0012f;
                 var uvOff = new Vector2((float)rnd.NextDouble() * 0.3f, (float)rnd.NextDouble() * 0.75f);
                 var plankMat = wood;
                 // Every odd plank gets its own lighter material instance to stagger the tones.
@@ -287,7 +287,7 @@ namespace RenewKnife.Game.Workbench
                 }
                 ProcMesh.Obj("Plank" + s, g,
                     ProcMesh.Box(new Vector3(1.50f, 0.035f, 0.157f), false, td, uvOff), plankMat,
-                    new Vector3(0f, TableTopY - 0.035f / 2 + yaw, pz),
+                    new Vector3(0f, TableTopY - 0.035f / 2 + lift, pz),
                     Quaternion.Euler(0f, ((float)rnd.NextDouble() - 0.5f) * 0.3f, 0f), true);
                 // Planks 0.157 deep on a 0.16 pitch leave 3 mm gaps. Five planks cover z −0.28 to
                 // 0.36.
