@@ -395,17 +395,17 @@ namespace RenewKnife.Game.Workbench
             };
             ProcMesh.Obj("Body", root.transform, ProcMesh.Lathe(profile, 28, 1f),
                          tin, Vector3.zero);
-            var nozzleBase = new Vector3(0.078f, 0.088f, 0f);
+            var spoutEnd = new Vector3(0.078f, 0.088f, 0f);
             ProcMesh.Stick("Spout", root.transform, brass,
-                new Vector3(0.004f, 0.038f, 0f), nozzleBase, 0.0024f);
+                new Vector3(0.004f, 0.038f, 0f), spoutEnd, 0.0024f);
             ProcMesh.Stick("HandleA", root.transform, tin,
                 new Vector3(-0.024f, 0.012f, 0f), new Vector3(-0.042f, 0.024f, 0f), 0.0025f);
             ProcMesh.Stick("HandleB", root.transform, tin,
                 new Vector3(-0.042f, 0.024f, 0f), new Vector3(-0.022f, 0.036f, 0f), 0.0025f);
-            // The tip sits at the far end of the spout (despite the variable's name) with identity
-            // rotation. Its axes follow the can, not the spout's direction. Moving nozzleBase
+            // The tip sits at the far end of the spout with identity
+            // rotation. Its axes follow the can, not the spout's direction. Moving spoutEnd
             // moves both the spout end and the returned tip.
-            var tip = ProcMesh.Empty("NozzleTip", root.transform, nozzleBase, Quaternion.identity);
+            var tip = ProcMesh.Empty("NozzleTip", root.transform, spoutEnd, Quaternion.identity);
             nozzleTip = tip.transform;
             return root;
         }
@@ -854,7 +854,7 @@ namespace RenewKnife.Game.Workbench
                     if (tool == CleaningTool.Sand)
                     {
                         // The key and values repeat SandDish's sand material. SteelWool and
-                        // WetedPaper below likewise repeat the bench props' materials, so keep
+                        // Sandpaper below likewise repeat the bench props' materials, so keep
                         // each pair the same.
                         var grit = BenchMaterials.Shared("sand", Color.white,
                             ProcTex.Grain("sandTex", new Color(0.66f, 0.55f, 0.38f),
