@@ -53,7 +53,7 @@ namespace RenewKnife.Game.Workbench
             // Indexed by (int)HandPose, so the entry order must match HandPose's integer values
             // and the count must cover them all.
             var list = new PoseDef[5];
-            // OPENPALM (0) — flat hand
+            // Relaxed (0) — flat hand
             list[0] = new PoseDef
             {
                 F = new[] {
@@ -64,7 +64,7 @@ namespace RenewKnife.Game.Workbench
                 },
                 T = new[] { 14f, -36f, 50f, 12f, 10f }
             };
-            // FIST (1) — all fingers deeply curled
+            // GripHandle (1) — all fingers deeply curled
             list[1] = new PoseDef
             {
                 F = new[] {
@@ -75,7 +75,7 @@ namespace RenewKnife.Game.Workbench
                 },
                 T = new[] { 40f, -16f, 72f, 26f, 22f }
             };
-            // HOLD (2) — relaxed grip
+            // Pinch (2) — relaxed grip
             list[2] = new PoseDef
             {
                 F = new[] {
@@ -86,7 +86,7 @@ namespace RenewKnife.Game.Workbench
                 },
                 T = new[] { 32f, -8f, 60f, 12f, 10f }
             };
-            // POINT (3) — fingers extended
+            // FlatPress (3) — fingers extended
             list[3] = new PoseDef
             {
                 F = new[] {
@@ -97,7 +97,7 @@ namespace RenewKnife.Game.Workbench
                 },
                 T = new[] { 8f, -42f, 45f, 4f, 2f }
             };
-            // THUMBUP (4) — fingers curled, thumb out
+            // Claw (4) — fingers curled, thumb out
             list[4] = new PoseDef
             {
                 F = new[] {
@@ -440,7 +440,7 @@ namespace RenewKnife.Game.Workbench
         {
             // Reference frame for the bare hand: local forward is -x (or +x when mirrored) and
             // local up is -z, the wrist side where the cuff sits at z = -0.16.
-            Quaternion geoUp = Quaternion.LookRotation(
+            Quaternion geoFrame = Quaternion.LookRotation(
                 mirrored ? Vector3.right : Vector3.left, Vector3.back);
             // A zero blade direction falls back to world left so LookRotation gets a usable
             // forward.
@@ -454,7 +454,7 @@ namespace RenewKnife.Game.Workbench
             if (up.sqrMagnitude < 1e-6f) up = Vector3.down;
             // Multiplying by the inverse reference frame sends that -x/+x axis onto the blade
             // direction and -z onto the forearm direction.
-            Quaternion q = Quaternion.LookRotation(fwd, up.normalized) * Quaternion.Inverse(geoUp);
+            Quaternion q = Quaternion.LookRotation(fwd, up.normalized) * Quaternion.Inverse(geoFrame);
             if (Mathf.Abs(leanDeg) > 0.01f)
             {
                 // The lean axis is perpendicular to both blade and forearm. Leans under 0.01° are
@@ -469,7 +469,7 @@ namespace RenewKnife.Game.Workbench
         }
 
         /// <summary>
-        /// Pose so the pinch point (midway between thumb tip and index tip in the hold pose) meets pointWorld:
+        /// Pose so the pinch point (midway between thumb tip and index tip in the Pinch pose) meets pointWorld:
         /// fingerDirWorld is the forward direction, backDirWorld is the 指背 direction.
         /// </summary>
         public Pose PinchPose(Vector3 pointWorld, Vector3 fingerDirWorld, Vector3 backDirWorld)
