@@ -113,7 +113,6 @@ namespace RenewKnife.Game.Workbench
             int rows = rings.Length, cols = seg + 1;
             List<Vector3> vs = new List<Vector3>(rows * cols + 2);
             List<Vector2> uvs = new List<Vector2>(rows * cols + 2);
-            const float TwoPi = Mathf.PI * 2f;
             float zMin = rings[0].Z, zMax = rings[rows - 1].Z;
             for (int r = 0; r < rows; r++)
             {
