@@ -63,7 +63,7 @@ namespace RenewKnife.Game.Workbench
                         // 128×256, 3 for 96×288). One pixel then covers the same span of the
                         // source in u and v, and the grain is not stretched along the tall
                         // texture. Values past 1 are resolved by the source texture's wrap mode.
-                        var uv = new Vector2((x + 0.5f) / w, (y + 0.5f) / h * h / (float)w);
+                        var uv = new Vector2((x + 0.5f) / w, (y + 0.5f) / h * h / w);
                         var c = marble.GetPixelBilinear(uv.x, uv.y);
                         // Each channel is the grain's value times the midpoint of a and b, scaled
                         // by 1.6. For the river stone that is (0.48, 0.46, 0.425) × 1.6 = (0.768,
