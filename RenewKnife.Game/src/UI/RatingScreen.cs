@@ -86,17 +86,17 @@ namespace RenewKnife.Game.UI
         {
             RepairStatus r = RepairModel.Inspect(k);
             List<string> notes = new List<string>();
-            if (r.Stiffness > 0.15f) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.StiffMechanism)));
+            if (r.Stiffness > RepairModel.StiffFreeLimit) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.StiffMechanism)));
             if (r.ForcedCount > 0) notes.Add(Loc.Format("ui.rating.repairs.forced", r.ForcedCount.ToString()));
-            if (r.MaxLoose > 0.1f) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.LooseHandle)));
+            if (r.MaxLoose > RepairModel.TightLimit) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.LooseHandle)));
             if (k.ScaleCrack > 0.001f)
             {
                 string crack = Loc.Get(CoreKeys.Damage(DamageKind.CrackedScale));
                 // A crack glued to at least 0.95 uses the glued wording. Below that, only the
                 // plain damage name is shown.
-                notes.Add(k.CrackGlued >= 0.95f ? Loc.Format("ui.damage.glued", crack) : crack);
+                notes.Add(k.CrackGlued >= RepairModel.CrackGlueDone ? Loc.Format("ui.damage.glued", crack) : crack);
             }
-            if (r.Bend > 0.05f) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.BentTip)));
+            if (r.Bend > RepairModel.StraightLimit) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.BentTip)));
             if (r.Snapped) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.BrokenTip)));
             if (r.MissingParts > 0) notes.Add(Loc.Get(CoreKeys.Damage(DamageKind.MissingPart)));
             if (r.NonOriginalParts > 0) notes.Add(Loc.Get("ui.rating.repairs.notoriginal"));
