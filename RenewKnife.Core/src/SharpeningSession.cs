@@ -11,7 +11,7 @@ namespace RenewKnife.Core
     /// </summary>
     public struct StrokeSample
     {
-        public float EdgePosition; // 0 tip .. 1 heel
+        public float EdgePosition; // 0 heel .. 1 tip
         public float AngleDeg;
         public float Pressure;
         public float Speed;

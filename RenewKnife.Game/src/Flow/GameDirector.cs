@@ -1025,15 +1025,15 @@ namespace RenewKnife.Game.Flow
             if (CurrentView == null || Bench == null || Bench.Camera == null) return;
             var cam = Bench.Camera;
             Pose basePose = Bench.ViewPose;
-            Pose axis = CurrentView.InspectPose(basePose, cam.fieldOfView, cam.aspect, BladeSide.Left, 0.34f);
+            Pose inspectPose = CurrentView.InspectPose(basePose, cam.fieldOfView, cam.aspect, BladeSide.Left, 0.34f);
             // Offset within the camera's view at the knife's depth.
-            float depth = Vector3.Dot(axis.position - basePose.position, basePose.rotation * Vector3.forward);
+            float depth = Vector3.Dot(inspectPose.position - basePose.position, basePose.rotation * Vector3.forward);
             float halfV = depth * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
             float halfH = halfV * cam.aspect;
             Vector3 offset = Phase == GamePhase.Auction
                 ? basePose.rotation * new Vector3(-0.30f * halfH, 0.05f * halfV, 0f)   // left
                 : basePose.rotation * new Vector3(0.05f * halfH, 0.42f * halfV, 0f);   // up
-            CurrentView.SetPoseTarget(axis.position + offset, axis.rotation, 6f);
+            CurrentView.SetPoseTarget(inspectPose.position + offset, inspectPose.rotation, 6f);
         }
 
         

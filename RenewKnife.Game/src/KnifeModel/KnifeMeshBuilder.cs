@@ -522,7 +522,7 @@ namespace RenewKnife.Game.KnifeModel
             // продольный профиль по длине лезвия
             var edgeY = new float[stations];
             var spineY = new float[stations];
-            var edgeZ = new float[stations]; // средняя линия по z на обухе
+            var edgeZ = new float[stations]; // средняя линия по z на кромке
             var bendZ = new float[stations];
             // A bend of ±1 moves the tip sideways by at most 0.0525·fullL. For a 10 cm blade that
             // is 5.25 mm. The offset starts at u = 0.75 and grows quadratically. Because it uses

@@ -350,7 +350,7 @@ namespace RenewKnife.Game.UI
 
                     // Snag spots from the last test, as a strip along the edge.
 
-                    System.Nullable<TestResult> last = Director.LastTestResult;
+                    TestResult? last = Director.LastTestResult;
                     // The snag strip appears only when the last test found at least one snag.
                     if (last.HasValue && last.Value.SnagPositions != null && last.Value.SnagPositions.Length > 0)
                     {
@@ -591,7 +591,7 @@ namespace RenewKnife.Game.UI
             BuildTestChoice(cards, SharpnessTestKind.Paper, kk, 1);
             BuildTestChoice(cards, SharpnessTestKind.Tomato, kk, 2);
 
-            System.Nullable<TestResult> last = dir.LastTestResult;
+            TestResult? last = dir.LastTestResult;
             if (last.HasValue)
             {
                 UIKit.Divider(panel, UIKit.WithAlpha(UIKit.BrassDark, 0.5f), 2f);

@@ -581,8 +581,8 @@ namespace RenewKnife.Game.Workbench
 
             hold.Constrain(g);
             hold.EndFrame(dt);
-            var pose = TestKnifeHold.RootFor(view, knifeRot, hold.Grip);
-            view.SetPoseImmediate(pose, knifeRot);
+            var knifeRoot = TestKnifeHold.RootFor(view, knifeRot, hold.Grip);
+            view.SetPoseImmediate(knifeRoot, knifeRot);
 
             // ---- Cutting ----
             if (phase == Phase.Cutting) CutStep(t, dt);
