@@ -64,7 +64,7 @@ namespace RenewKnife.Core
 
         /// <summary>
         /// Stiffness at or below StiffFreeLimit opens fully, because 1 - 0.15 equals
-        /// SafeForceOiled. Stiffness 0.575 gives 0.425 / 0.85 = 0.5. Non-folding knives count as
+        /// the 0.85 divisor. Stiffness 0.575 gives 0.425 / 0.85 = 0.5. Non-folding knives count as
         /// open, and an automatic missing its button cannot open.
         /// </summary>
         public static float Open01(KnifeState k)
@@ -73,7 +73,7 @@ namespace RenewKnife.Core
             KnifeDefinition def = Def(k);
             if (!def.Folding) return 1f;
             if (def.Automatic && k.IsPartMissing(KnifePartKind.Button)) return 0f;
-            return Mathf.Clamp01((1f - Mathf.Clamp01(k.MechanismStiffness)) / SafeForceOiled);
+            return Mathf.Clamp01((1f - Mathf.Clamp01(k.MechanismStiffness)) / 0.85f);
         }
 
         public static bool OpensFully(KnifeState k)
