@@ -210,11 +210,11 @@ namespace RenewKnife.Core
             // Mechanical problems stay hidden until the knife has been cleaned.
             if (!cleaned) return list;
             // Stiffness counts only on folding definitions.
-            if (Definition.Folding && MechanismStiffness > 0.15f) list.Add(DamageKind.StiffMechanism);
-            if (MaxRivetLooseness() > 0.1f) list.Add(DamageKind.LooseHandle);
+            if (Definition.Folding && MechanismStiffness > RepairModel.StiffFreeLimit) list.Add(DamageKind.StiffMechanism);
+            if (MaxRivetLooseness() > RepairModel.TightLimit) list.Add(DamageKind.LooseHandle);
             if (ScaleCrack > 0.001f) list.Add(DamageKind.CrackedScale);
             // The sign of TipBend gives the bend direction, so only its size matters here.
-            if (Mathf.Abs(TipBend) > 0.05f) list.Add(DamageKind.BentTip);
+            if (Mathf.Abs(TipBend) > RepairModel.StraightLimit) list.Add(DamageKind.BentTip);
             if (TipSnapped) list.Add(DamageKind.BrokenTip);
             return list;
         }

@@ -1024,17 +1024,17 @@ namespace RenewKnife.Game.UI
                 KnifeDefinition def = k.Definition;
                 // Stiffness counts as having been there only for folding knives that started above
                 // 0.15.
-                Structural(sb, known, DamageKind.StiffMechanism, def.Folding && k.InitialMechanismStiffness > 0.15f, done);
-                Structural(sb, known, DamageKind.LooseHandle, k.InitialRivetLooseness > 0.1f, done);
+                Structural(sb, known, DamageKind.StiffMechanism, def.Folding && k.InitialMechanismStiffness > RepairModel.StiffFreeLimit, done);
+                Structural(sb, known, DamageKind.LooseHandle, k.InitialRivetLooseness > RepairModel.TightLimit, done);
                 if (known.Contains(DamageKind.CrackedScale))
                 {
                     string crack = Loc.Get(CoreKeys.Damage(DamageKind.CrackedScale));
                     // Counts as glued from 0.95.
-                    if (k.CrackGlued >= 0.95f) crack = Loc.Format("ui.damage.glued", crack);
+                    if (k.CrackGlued >= RepairModel.CrackGlueDone) crack = Loc.Format("ui.damage.glued", crack);
                     Line(sb, k.CrackFromPlayer ? "<color=" + warm + ">" + crack + "</color>" : crack);
                 }
                 // A snapped tip is not listed as a fixed bend.
-                Structural(sb, known, DamageKind.BentTip, Mathf.Abs(k.InitialTipBend) > 0.05f && !k.TipSnapped, done);
+                Structural(sb, known, DamageKind.BentTip, Mathf.Abs(k.InitialTipBend) > RepairModel.StraightLimit && !k.TipSnapped, done);
                 if (known.Contains(DamageKind.BrokenTip)) Line(sb, "<color=" + warm + ">" + Loc.Get(CoreKeys.Damage(DamageKind.BrokenTip)) + "</color>");
             }
 
