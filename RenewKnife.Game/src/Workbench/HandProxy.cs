@@ -287,7 +287,7 @@ namespace RenewKnife.Game.Workbench
         GameObject AddNail(Transform distal, float len, float r0, float r1)
         {
             float bow = Mathf.Lerp(r0, r1, 0.6f);
-            float nw = bow * 2f * HandScale;
+            float nw = bow * 2f * 0.8f;
             float nl = len * 0.66f;
             // Tilt the nail to follow the taper of the distal phalanx and rest it on the back surface.
             float pitch = Mathf.Atan2(r0 - r1, len) * Mathf.Rad2Deg;
