@@ -423,7 +423,7 @@ namespace RenewKnife.Game.Workbench
             root = new GameObject("RepairProps");
             root.transform.SetParent(ctx.Bench.transform, false);
             // Fallback bench-top position when the bench has no test area.
-            Vector3 top = ctx.Bench.TestArea != null ? ctx.Bench.TestArea.position : new Vector3(0f, 0.78f, -0.13f);
+            Vector3 top = ctx.Bench.TestArea != null ? ctx.Bench.TestArea.position : new Vector3(0f, WorkbenchScene.TableTopY, -0.13f);
 
             board = BenchProps.RepairBoard(root.transform);
             board.transform.SetPositionAndRotation(top, Quaternion.identity);
@@ -542,7 +542,7 @@ namespace RenewKnife.Game.Workbench
             KnifeView v = ctx.View;
             if (v == null || board == null) return;
             Vector3 up = Vector3.up;
-            Vector3 onBoard = board.transform.position + up * 0.0152f;
+            Vector3 onBoard = board.transform.position + up * BenchProps.RepairBoardTop;
             Pose pose = v.LyingPose(onBoard, up, Vector3.right, faceUp);
             bool tipTask = activeKind == RepairKind.StraightenTip;
             Vector3 focus;
@@ -1153,7 +1153,7 @@ namespace RenewKnife.Game.Workbench
             Quaternion yaw = ToolYaw(toward);
             // At rest the head hovers 2 mm up; during a strike it touches.
             float settle = strikeAnim > 0f ? 0f : 0.002f;
-            Vector3 handleLocal = new Vector3(-0.17f, 0f, 0f);
+            Vector3 handleLocal = new Vector3(-BenchProps.HammerReach, 0f, 0f);
             // Places the head on the target by backing off the 17 cm handle offset along the
             // tool's yaw.
             Vector3 pos = hammerTarget + Vector3.up * settle - yaw * handleLocal;
