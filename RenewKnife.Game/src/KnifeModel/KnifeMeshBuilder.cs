@@ -981,11 +981,10 @@ namespace RenewKnife.Game.KnifeModel
                 // nearest −180° wins. Ties after the penalty keep the earliest angle tested,
                 // because the comparison is strict.
                 float penetration = 0.00001f * Mathf.Abs(angleDeg + 180f);
-                // Ring is reused here as a sample count: 25 points along the edge and 25 along the
-                // spine.
-                for (int i = 0; i <= Ring; i++)
+                // 25 points are sampled along the edge and 25 along the spine.
+                for (int i = 0; i <= 24; i++)
                 {
-                    float t = i / (float)Ring;
+                    float t = i / 24f;
                     for (int side = 0; side < 2; side++)
                     {
                         Vector3 p = side == 0 ? g.EdgePoint(t) : g.SpinePoint(t);
