@@ -671,7 +671,7 @@ namespace RenewKnife.Game.Workbench
                 float chip = TestKnifeHold.ChipAt(ctx.Knife, ct);
                 // Below 32 effective sharpness, or with a chip above 0.3, the edge counts as
                 // chipped. Its sharpness is then capped at 0.25 whatever the smooth curve gives.
-                chipped = eff < 32f || chip > 0.3f;
+                chipped = eff < SharpnessTests.PaperSnagBelow || chip > SharpnessTests.PaperChipSnag;
                 sharp = ProcTex.Smooth(28f, 48f, eff) *
                         (1f - Mathf.Clamp01(chip / 0.3f) * 0.6f);
                 if (chipped) { sharp = Mathf.Min(sharp, 0.25f); }
@@ -1004,7 +1004,7 @@ namespace RenewKnife.Game.Workbench
             {
                 statusKey = "bench.status.paper_clean";
             }
-            else if (before == 0 && smooth < 0.35f)
+            else if (before == 0 && smooth < SharpnessTests.PaperMinSmoothness)
             {
                 statusKey = "bench.status.paper_jerky";
             }

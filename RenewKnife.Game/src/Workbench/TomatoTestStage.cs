@@ -640,7 +640,7 @@ namespace RenewKnife.Game.Workbench
             float bite = Mathf.Clamp01((sharpness - DullRef) / (SharpRef - DullRef));
             bite *= 1f - Mathf.Clamp01(chip) * 0.8f;
 
-            bool dull = sharpness < 50f || chip > 0.15f;
+            bool dull = sharpness < SharpnessTests.TomatoSnagBelow || chip > SharpnessTests.TomatoChipSnag;
             float speed = hold.Holding ? Mathf.Abs(hold.Velocity.x) : 0f;
             // Worked example: bite 0.5 gives sliceNeed 0.35. A bite of 0 never loads the skin, so
             // the skin never breaks.
