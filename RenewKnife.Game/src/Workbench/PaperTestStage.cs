@@ -372,7 +372,7 @@ namespace RenewKnife.Game.Workbench
             Transform work = ctx.Bench.TestArea;
             root = new GameObject("PaperTest");
             root.transform.SetParent(ctx.Bench.transform, false);
-            topY = 1.0799999f;
+            topY = WorkbenchScene.TableTopY + SheetTop;
             crossX = work.position.x;
             planeZ = work.position.z;
             knifePlane = new Plane(Vector3.back,
