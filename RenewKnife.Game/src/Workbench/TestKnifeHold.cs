@@ -37,7 +37,7 @@ namespace RenewKnife.Game.Workbench
         /// <summary>
         /// One substep per 1/120 s.
         /// </summary>
-        public const float MaxSubstep = 0.008333334f;
+        public const float MaxSubstep = 1f / 120f;
         /// <summary>
         /// Speed change per second that maps to Jerk = 1.
         /// </summary>
