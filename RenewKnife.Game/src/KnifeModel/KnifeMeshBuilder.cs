@@ -1116,8 +1116,7 @@ namespace RenewKnife.Game.KnifeModel
             float t0, float t1, int sections, float side, float zInner,
             float inflate, float flatOuter)
         {
-            const int arcSegs = Arc;
-            int vpr = arcSegs + 1;
+            int vpr = Arc + 1;
             float n = fr.S.Exponent;
 
             // внешняя грань: дуга снизу (-y) вверх (+y)
@@ -1134,11 +1133,11 @@ namespace RenewKnife.Game.KnifeModel
                 // top and bottom it stays at least 0.3 mm outside, so it never folds through the
                 // slot.
                 float zw = Mathf.Max(b * inflate, zInner + 0.0008f);
-                for (int k = 0; k <= arcSegs; k++)
+                for (int k = 0; k <= Arc; k++)
                 {
                     // The shell covers half the section, from bottom to top through the outer
                     // side. The middle column (5) faces ±z, which the grid check relies on.
-                    float ang = -Mathf.PI * 0.5f + Mathf.PI * k / arcSegs;
+                    float ang = -Mathf.PI * 0.5f + Mathf.PI * k / Arc;
                     float y = cy + a * SignedPow(Mathf.Sin(ang), 2f / n);
                     // Liners pass zIn as flatOuter. They become flat slabs between hb and zIn
                     // instead of curved shells.
@@ -1147,13 +1146,13 @@ namespace RenewKnife.Game.KnifeModel
                         : Mathf.Max(zInner + 0.0003f, zw * SignedPow(Mathf.Cos(ang), 2f / n));
                     // The left side maps to v 0…0.5 and the right to 1…0.5, so each side uses its
                     // own half of the texture.
-                    float uv = side > 0f ? 0.5f * k / arcSegs : 1f - 0.5f * k / arcSegs;
+                    float uv = side > 0f ? 0.5f * k / Arc : 1f - 0.5f * k / Arc;
                     md.Add(new Vector3(x, y, side * z), new Vector2(1f - t, uv));
                     if (k == 0)
                     {
                         bladeO[si] = y;
                     }
-                    if (k == arcSegs)
+                    if (k == Arc)
                     {
                         spineO[si] = y;
                     }
@@ -1180,7 +1179,7 @@ namespace RenewKnife.Game.KnifeModel
                 int si = end == 0 ? 0 : sections;
                 var poly = new List<Vector3>();
                 var uv = new List<Vector2>();
-                for (int k = 0; k <= arcSegs; k++)
+                for (int k = 0; k <= Arc; k++)
                 {
                     poly.Add(md.V[start + si * vpr + k]);
                     uv.Add(md.UV[start + si * vpr + k]);
