@@ -32,20 +32,15 @@ namespace RenewKnife.Game.Workbench
         public static float TileFbm(float fx, float fy, float scale, int octaves, int seed)
         {
             float offX = seed * 13.71f + 3.1f, offY = seed * 7.37f + 9.4f;
-            float a = Fbm(fx * scale + offX, fy * scale + offY, octaves);
-            float b = Fbm((fx - 1f) * scale + offX, fy * scale + offY, octaves);
-            float c = Fbm(fx * scale + offX, (fy - 1f) * scale + offY, octaves);
-            float d = Fbm((fx - 1f) * scale + offX, (fy - 1f) * scale + offY, octaves);
-            // The blend weights make the edge seamless. At fx = 1 the result is tap b, which
-            // samples at (1 - 1) * scale + offX, the same point tap a samples at fx = 0. The same
-            // holds for fy, so this tiles for any scale.
-            float r = Mathf.Lerp(Mathf.Lerp(a, b, fx), Mathf.Lerp(c, d, fx), fy);
+            float r = Tiled((u, v) => Fbm(u * scale + offX, v * scale + offY, octaves), fx, fy);
             // Averaging four taps pulls values toward 0.5, so contrast is stretched back about the
             // midpoint. For example, r = 0.8 gives 0.905, and results are clamped to [0, 1].
             return Mathf.Clamp01((r - 0.5f) * 1.35f + 0.5f);
         }
 
-        // Blends four taps one period apart, as TileFbm does, so any noise field wraps at the edges.
+        // Blends four taps one period apart, so any noise field wraps at the edges. At fx = 1 the
+        // result is the tap at fx - 1 = 0, the same point the first tap samples at fx = 0. The same
+        // holds for fy, so this tiles for any scale.
         static float Tiled(System.Func<float, float, float> f, float fx, float fy)
         {
             return Mathf.Lerp(Mathf.Lerp(f(fx, fy), f(fx - 1f, fy), fx),
